@@ -1,0 +1,28 @@
+using System;
+using DevExpress.Xpo;
+using DevExpress.Persistent.BaseImpl;
+
+namespace BeltaTia.Module {
+    /// <summary>
+    /// Report storage record with an extra persisted flag.
+    /// </summary>
+    public class BeltatiaRelat : ReportData {
+        public BeltatiaRelat(Session session)
+            : base(session) {
+        }
+        public BeltatiaRelat(Session session, Type dataType)
+            : base(session, dataType) {
+        }
+
+        private bool _mostraRelatoiro;
+        /// <summary>
+        /// The backing field spelling differs from the property name. SetPropertyValue is keyed by
+        /// the property name "MostraRelatorio".
+        /// </summary>
+        public bool MostraRelatorio
+        {
+            get { return _mostraRelatoiro; }
+            set { SetPropertyValue<bool>("MostraRelatorio", ref _mostraRelatoiro, value); }
+        }
+    }
+}

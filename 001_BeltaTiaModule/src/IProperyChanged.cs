@@ -1,0 +1,17 @@
+using System.Reflection;
+using DevExpress.Data.Filtering;
+using DevExpress.Xpo;
+using DevExpress.ExpressApp;
+using TalnerenLib;
+using UniLIMS;
+
+namespace BeltaTia.Module
+{
+    /// <summary>
+    /// Receives a notification with the name of a property that changed.
+    /// </summary>
+    public interface IProperyChanged
+    {
+        void ChangedProperty(string propertyName);
+    }
+}
