@@ -5,7 +5,6 @@ using DevExpress.Persistent.Base;
 using DevExpress.Xpo;
 using DevExpress.ExpressApp;
 using DevExpress.Data.Filtering;
-using DevExpress.ExpressApp.SecuritySystem;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.ConditionalAppearance;
 using DevExpress.ExpressApp.Xpo;

@@ -10,7 +10,6 @@ using DevExpress.Persistent.Base;
 using DevExpress.Persistent.Validation;
 using DevExpress.Xpo;
 using TalnerenLib;
-using TalnerenLib.UniLOGSXPOBase;
 using DevExpress.Data.Filtering;
 
 namespace BeltaTia.Module 

@@ -6,7 +6,6 @@ using DevExpress.Persistent.Base;
 using DevExpress.ExpressApp.Web;
 using System.Web.UI;
 using DevExpress.ExpressApp;
-using DevExpress.ExpressApp.Web.Controls;
 using DevExpress.ExpressApp.Xpo;
 using DevExpress.ExpressApp.Web.Editors.ASPx;
 using DevExpress.ExpressApp.Editors;

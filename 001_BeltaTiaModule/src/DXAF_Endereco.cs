@@ -1,5 +1,4 @@
 using System;
-using Selteto.DevExpress.ExpressApp.BusinessImpl.Xpo;
 using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp.ConditionalAppearance;
 using DevExpress.Persistent.Validation;

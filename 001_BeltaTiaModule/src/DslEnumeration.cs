@@ -69,7 +69,8 @@ namespace BeltaTia.Module
         Finalizado,
         Andamento,
         Cancelado,
-        Vencido
+        Vencido,
+        Liberado
     }
 
     public enum IMPOSTOS

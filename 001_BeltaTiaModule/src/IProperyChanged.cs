@@ -3,7 +3,6 @@ using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using DevExpress.ExpressApp;
 using TalnerenLib;
-using UniLIMS;
 
 namespace BeltaTia.Module
 {

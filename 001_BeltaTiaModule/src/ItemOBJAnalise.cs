@@ -152,13 +152,13 @@ namespace BeltaTia.Module
                 // time always come from the analysis.
                 if (Modelo != null)
                 {
-                    this.Preco.Copy(Modelo, this);
+                    Preco.Copy(Modelo, this);
 
                     this.Acreditado = Modelo.Acreditado;
                 }
                 else
                 {
-                    this.Preco.Copy(this.CodOBJComercial as OBJComercialAnalise, this);
+                    Preco.Copy(this.CodOBJComercial as OBJComercialAnalise, this);
 
                     this.Acreditado = (this.CodOBJComercial as OBJComercialAnalise).Acreditado;
                 }

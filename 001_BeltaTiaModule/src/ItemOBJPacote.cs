@@ -58,7 +58,7 @@ namespace BeltaTia.Module
                 // Live pricing applies only while the proposal is EmElaboracao and
                 // BELTATIA_DESCONTOPACOTEPORPESO is "S". Otherwise the else branch reprices from
                 // the stored ValorUnitario and DescontoConsiderado.
-                if (CodItemProposta.CodProposta.VersaoStatus == VersaoStatus.EmElaboracao && CFGNetC.ObterValor(Session, "BELTATIA_DESCONTOPACOTEPORPESO") == "S")
+                if (CodItemProposta.CodProposta.VersaoStatus == StatusVersao.Parcial && CFGNetC.ObterValor(Session, "BELTATIA_DESCONTOPACOTEPORPESO") == "S")
                 {
                     if (IncompletoUsarPrecoSubItens)
                     {
@@ -100,12 +100,12 @@ namespace BeltaTia.Module
                         if ((this).AplicarDesconto)
                         {
                             preco = 
-                            (this).Preco.CalculaPreco(this) * (100M - (this).Desconto) / 100M * ((decimal)this.Qtd);
+                            Preco.CalculaPreco(this) * (100M - (this).Desconto) / 100M * ((decimal)this.Qtd);
                         }
                         else
                         {
                             preco =
-                            (this).Preco.CalculaPreco(this) * ((decimal)this.Qtd);
+                            Preco.CalculaPreco(this) * ((decimal)this.Qtd);
                         }
                            
                         // On this path ValorMinimo bounds the whole line total after Qtd, not the
@@ -157,7 +157,7 @@ namespace BeltaTia.Module
         public decimal? CalcValorPacoteSemAnalises()
         {
             decimal? porcentagem = CalcPorcentagemSemAnalises();
-            decimal custo = (this).Preco.CalculaPreco(this);
+            decimal custo = Preco.CalculaPreco(this);
             decimal? total = porcentagem * custo;
 
             return total * (decimal)this.Qtd;

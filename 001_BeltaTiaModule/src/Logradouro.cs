@@ -1,5 +1,4 @@
 using DevExpress.Xpo;
-using TalnerenLib.Utils;
 using DevExpress.Xpo.Metadata;
 using DevExpress.Xpo.DB;
 

@@ -10,7 +10,6 @@ namespace BeltaTia.Module
     using DevExpress.ExpressApp.Actions;
     using DevExpress.ExpressApp.SystemModule;
     using DevExpress.Xpo.Metadata;
-    using UniLIMS;
     using System.ComponentModel;
     using DevExpress.ExpressApp.Reports;
     using DevExpress.ExpressApp.Model;

@@ -4,7 +4,6 @@ using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
 using System.ComponentModel;
 using DevExpress.Persistent.Validation;
-using BeltaTia.Module.DB;
 using DevExpress.Xpo.DB;
 using TalnerenLib;
 

@@ -13,7 +13,6 @@ using DevExpress.ExpressApp.Editors;
 using System.Reflection;
 using DevExpress.ExpressApp.DC;
 using TalnerenLib;
-using Commons;
 using System.Collections.ObjectModel;
 using BeltaTia.Module;
 

@@ -5,7 +5,6 @@ using DevExpress.Persistent.Base;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.Model;
-using DevExpress.Persistent.ExpressApp.Utils;
 using DevExpress.Utils;
 using DevExpress.Persistent.Validation;
 using System.Drawing;

@@ -10,14 +10,12 @@ using DevExpress.ExpressApp.Model;
 using System.Drawing;
 using DevExpress.Persistent.BaseImpl;
 using DevExpress.Xpo;
-using DevExpress.ExpressApp.Filtering;
 using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp.Xpo;
 using System.ServiceModel;
 using DevExpress.ExpressApp.SystemModule;
 using DevExpress.Persistent.Validation;
 using DevExpress.XtraReports.UI;
-using DevExpress.ExpressApp.Layout;
 using DevExpress.ExpressApp.ConditionalAppearance;
 
 

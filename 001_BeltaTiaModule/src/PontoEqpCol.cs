@@ -3,7 +3,6 @@ using DevExpress.ExpressApp;
 using DevExpress.Xpo;
 
 
-using DevExpress.ExpressApp.Data;
 using DevExpress.ExpressApp.DC;
 
 using DevExpress.Xpo.DB;

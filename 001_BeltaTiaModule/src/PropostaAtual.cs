@@ -7,7 +7,6 @@ using System.ComponentModel;
 using DevExpress.ExpressApp.SystemModule;
 using DevExpress.Persistent.Base;
 using DevExpress.Persistent.Validation;
-using DevExpress.ExpressApp.Model.DomainLogics;
 using DevExpress.ExpressApp.Model;
 
 namespace BeltaTia.Module

@@ -7,7 +7,6 @@ using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.SystemModule;
 using DevExpress.Data.Filtering;
-using TalneRen.Controllers;
 using DevExpress.Xpo.Helpers;
 using System.ServiceModel;
 using DevExpress.ExpressApp.Editors;
@@ -142,13 +141,13 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
             // Save_Executing sets vCancelSaveReason. Showing it here tells the user why the
             // cancelled status was reverted.
             if (vCancelSaveReason != "")
-                TalnerenLib.UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, vCancelSaveReason);
+                UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, vCancelSaveReason);
         }
         
         private void Save_Execute(Object sender, SimpleActionExecuteEventArgs e)
         {
             if (vCancelSaveReason != "")
-                TalnerenLib.UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, vCancelSaveReason);
+                UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, vCancelSaveReason);
         }
 
         /// <summary>
@@ -517,15 +516,15 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
             Proposta proposta = e.CurrentObject as Proposta;
             proposta.Session.Reload(proposta, true);
 
-            if ((proposta.CodEmpresaSolicit != null) && (proposta.CodEmpresaSolicit.Cadastro == EmpresaCadastro.Provisorio))
+            if ((proposta.CodEmpresaSolicit != null) && (proposta.CodEmpresaSolicit.Cadastro == TipoCadastro.Provisorio))
             {
                 throw new Exception(CaptionHelper.GetLocalizedText("VC_PropostaController", "FecharContrato_CadSolicitanteProvisorio"));
             }
-            if ((proposta.CodEmpresaContr != null) && (proposta.CodEmpresaContr.Cadastro == EmpresaCadastro.Provisorio))
+            if ((proposta.CodEmpresaContr != null) && (proposta.CodEmpresaContr.Cadastro == TipoCadastro.Provisorio))
             {
                 throw new Exception(CaptionHelper.GetLocalizedText("VC_PropostaController", "FecharContrato_CadContratanteProvisorio"));
             }
-            if ((proposta.CodEmpresaFat != null) && (proposta.CodEmpresaFat.Cadastro == EmpresaCadastro.Provisorio))
+            if ((proposta.CodEmpresaFat != null) && (proposta.CodEmpresaFat.Cadastro == TipoCadastro.Provisorio))
             {
                 throw new Exception(CaptionHelper.GetLocalizedText("VC_PropostaController", "FecharContrato_CadFaturamentoProvisorio"));
             }
@@ -669,7 +668,7 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
             }
             else
             {
-                TalnerenLib.UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, "Já existe análise crítica(Aguardando) para esta versão.");
+                UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, "Já existe análise crítica(Aguardando) para esta versão.");
                 saCriaAnaliseCritica.Active["CanCreateAnaliseCritica"] = false;
             }
         }
@@ -904,18 +903,18 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
                     
                     // Refresh loads the changes the procedure made in the database into the view.
                     wos.Refresh();
-                    TalnerenLib.UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, "Contrato cancelado com sucesso!");
+                    UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, "Contrato cancelado com sucesso!");
                 }
                 catch (Exception ex)
                 {
                     os.Session.RollbackTransaction();
 
-                    TalnerenLib.UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, "Erro: " + ex.Message);
+                    UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, "Erro: " + ex.Message);
                 }
             }
             else
             {
-                TalnerenLib.UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, "O número do contrato está incorreto, operação cancelada!");
+                UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, "O número do contrato está incorreto, operação cancelada!");
             }
 
         }
@@ -950,13 +949,13 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
                 // The procedure changes data in the database, so the object space is refreshed to
                 // show it.
                 wos.Refresh();
-                TalnerenLib.UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, "Alterações da Proposta replicadas com sucesso. Proposta: " + p.NumProposta + '/' + p.AnoProposta);
+                UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, "Alterações da Proposta replicadas com sucesso. Proposta: " + p.NumProposta + '/' + p.AnoProposta);
             }
             catch (Exception ex)
             {
                 os.Session.RollbackTransaction();
 
-                TalnerenLib.UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, "Erro: " + ex.Message);
+                UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, "Erro: " + ex.Message);
             }
         }
     }

@@ -10,7 +10,6 @@ using DevExpress.Xpo;
 using DevExpress.Persistent.Base;
 using BeltaTia.Module.BusinessObjects;
 using System.Xml.Serialization;
-using TalnerenLib.Utils;
 
 namespace BeltaTia.Module
 {

@@ -1,6 +1,5 @@
 using System;
 using DevExpress.Xpo;
-using DevExpress.ExpressApp.Filtering;
 using DevExpress.Data.Filtering;
 using DevExpress.Persistent.Base;
 using System.Linq;

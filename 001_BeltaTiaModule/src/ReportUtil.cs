@@ -12,7 +12,6 @@ using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using DevExpress.XtraReports.Parameters;
 using DevExpress.Data.Filtering;
-using DevExpress.Data.Filtering.Exceptions;
 
 namespace BeltaTia.Module
 {

@@ -5,7 +5,6 @@ using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
 using System.ComponentModel;
 using DevExpress.Persistent.Validation;
-using BeltaTia.Module.DB;
 using TalnerenLib;
 using DevExpress.ExpressApp.Utils;
 using DevExpress.ExpressApp.Editors;

@@ -6,7 +6,6 @@ using DevExpress.Persistent.Base;
 using DevExpress.Persistent.Base.General;
 using System.Security.Cryptography;
 using System.Security.Permissions;
-using UniLIMS;
 
 using TalnerenLib;
 using System.Reflection;

@@ -6,7 +6,6 @@ using DevExpress.Data.Filtering;
 using DevExpress.Persistent.Base;
 using DevExpress.Persistent.BaseImpl;
 using DevExpress.ExpressApp;
-using DevExpress.ExpressApp.Filtering;
 using DevExpress.Persistent.Validation;
 using DevExpress.Xpo.DB.Helpers;
 using DevExpress.ExpressApp.DC;
@@ -14,9 +13,7 @@ using DevExpress.ExpressApp.SystemModule;
 using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.Utils;
-using Unilims;
 using System.Data.OracleClient;
-using DevExpress.Data.Filtering.Exceptions;
 
 namespace BeltaTia.Module
 {

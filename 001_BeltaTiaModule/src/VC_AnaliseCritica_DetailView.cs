@@ -105,7 +105,7 @@ namespace BeltaTia.Module
             {
                 foreach (AnaliseCriticaResposta item in _analiseCritica.Respostas)
                 {
-                    if (item.Resposta == AnaliseCriticaTipoResposta.Aguardando)
+                    if (item.Resposta == AnaliseCriticaTipoResposta.NaoRespondido)
                     {
                         throw new Exception(CaptionHelper.GetLocalizedText("VC_AnaliseCritica_DetailView", "NecessarioTodasPerguntas"));
                     }
@@ -168,7 +168,7 @@ namespace BeltaTia.Module
                 // the loop passes.
                 foreach (AnaliseCriticaResposta item in _analiseCritica.Respostas)
                 {
-                    if (item.Resposta == AnaliseCriticaTipoResposta.Aguardando)
+                    if (item.Resposta == AnaliseCriticaTipoResposta.NaoRespondido)
                     {
                         throw new Exception(CaptionHelper.GetLocalizedText("VC_AnaliseCritica_DetailView", "NecessarioTodasPerguntas"));
                     }
@@ -198,7 +198,7 @@ namespace BeltaTia.Module
             {
                 foreach (AnaliseCriticaResposta item in _analiseCritica.Respostas)
                 {
-                    if (item.Resposta == AnaliseCriticaTipoResposta.Aguardando)
+                    if (item.Resposta == AnaliseCriticaTipoResposta.NaoRespondido)
                     {
                         throw new Exception(CaptionHelper.GetLocalizedText("VC_AnaliseCritica_DetailView", "NecessarioTodasPerguntas"));
                     }

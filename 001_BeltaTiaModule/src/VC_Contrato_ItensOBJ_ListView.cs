@@ -16,10 +16,11 @@ using DevExpress.ExpressApp.Security;
 using DevExpress.ExpressApp.SystemModule;
 using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp.Model;
+using DevExpress.ExpressApp.Utils;
+using DevExpress.ExpressApp.Xpo;
 
 using TalnerenLib;
 using TalnerenLib.DevExpress;
-using TalnerenLib.DevExpress.Web;
 
 namespace BeltaTia.Module
 {

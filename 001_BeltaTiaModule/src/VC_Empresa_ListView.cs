@@ -7,9 +7,7 @@ using DevExpress.Persistent.Base;
 using DevExpress.Xpo;
 using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.SystemModule;
-using DevExpress.ExpressApp.Web.SystemModule;
 using DevExpress.ExpressApp.Web;
-using BeltaTia.Module.DB;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo.DB;
 

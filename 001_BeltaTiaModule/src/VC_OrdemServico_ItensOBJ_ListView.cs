@@ -21,7 +21,6 @@ using DevExpress.ExpressApp.Reports;
 using DevExpress.ExpressApp.ConditionalAppearance;
 using DevExpress.XtraReports;
 using DevExpress.Web;
-using DevExpress.Web.ASPxScheduler.Internal;
 using DevExpress.XtraScheduler;
 using DevExpress.XtraScheduler.Native;
 using DevExpress.Xpo;

@@ -12,7 +12,6 @@ using DevExpress.Persistent.Validation;
 using System.Drawing;
 using System.Linq;
 using DevExpress.ExpressApp.Templates;
-using TalnerenLib.Utils;
 using DevExpress.ExpressApp.Localization;
 
 namespace BeltaTia.Module

@@ -8,18 +8,14 @@ using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Utils;
 using TalnerenLib;
 using DevExpress.Data.Filtering;
-using DevExpress.ExpressApp.MiddleTier;
 using DevExpress.ExpressApp.Security;
-using DevExpress.ExpressApp.Scheduler.Web;
 using TalnerenLib.DevExpress;
 using DevExpress.Data;
 using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.SystemModule;
-using TalnerenLib.DevExpress.Contract.BLL;
 using DevExpress.ExpressApp.Xpo;
 using DevExpress.Persistent.Base;
 using DevExpress.Persistent.BaseImpl;
-using BeltaTia.Module.BLL;
 using DevExpress.XtraReports.UI;
 using DevExpress.ExpressApp.Model;
 

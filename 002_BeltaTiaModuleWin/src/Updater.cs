@@ -9,7 +9,6 @@ using DevExpress.ExpressApp.Security;
 using DevExpress.ExpressApp.Reports;
 using DevExpress.ExpressApp.DC;
 using System.Reflection;
-using DevExpress.Data.Helpers;
 
 namespace BeltaTia.Module.Win {
     public class Updater : ModuleUpdater {

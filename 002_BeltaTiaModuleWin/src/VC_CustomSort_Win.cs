@@ -4,7 +4,6 @@ using System.Linq;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.ExpressApp.Win.Editors;
-using GalroMex.Helpers;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Model;
 

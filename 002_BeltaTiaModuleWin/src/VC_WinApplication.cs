@@ -20,8 +20,8 @@ namespace BeltaTia.Module.Win {
             if ((vUsuario != null)&&(vUsuario.Registro > 0)){
                 // EditModelController must be present in the frame here; the column chooser may be
                 // absent.
-                var EditModelController = (EditModelController)Frame.GetController<EditModelController>();
-                EditModelController.EditModelAction.Active[Name] = false;
+                var vEditModelController = (EditModelController)Frame.GetController<EditModelController>();
+                vEditModelController.EditModelAction.Active[Name] = false;
                 ColumnChooserControllerBase vTemp = Frame.GetController<ColumnChooserControllerBase>();
                 if (vTemp != null)
                     vTemp.Active[Name] = false;

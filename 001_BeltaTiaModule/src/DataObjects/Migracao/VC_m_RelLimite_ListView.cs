@@ -8,7 +8,6 @@ using DevExpress.Xpo;
 
 using DevExpress.Data.Filtering;
 using DevExpress.Persistent.BaseImpl;
-using DevExpress.ExpressApp.Filtering;
 using DevExpress.Persistent.Validation;
 using DevExpress.Xpo.DB.Helpers;
 using DevExpress.ExpressApp.Model;

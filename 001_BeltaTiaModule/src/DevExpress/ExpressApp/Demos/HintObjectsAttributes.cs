@@ -21,4 +21,21 @@ namespace DevExpress.ExpressApp.Demos {
     public interface IHintTemplate {
         string Hint { get; set; }
     }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class HintAttribute : Attribute, IHintProviderEx {
+        private string hint;
+        private ViewType targetViewType;
+        private string hintPropertyName;
+        private string hintCriteria;
+        public HintAttribute(string hint, ViewType targetViewType, string hintPropertyName, string hintCriteria) {
+            this.hint = hint;
+            this.targetViewType = targetViewType;
+            this.hintPropertyName = hintPropertyName;
+            this.hintCriteria = hintCriteria;
+        }
+        public string Hint { get { return hint; } }
+        public ViewType TargetViewType { get { return targetViewType; } }
+        public string HintPropertyName { get { return hintPropertyName; } }
+        public string HintCriteria { get { return hintCriteria; } }
+    }
 }
