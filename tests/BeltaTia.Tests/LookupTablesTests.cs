@@ -1,0 +1,74 @@
+using System;
+using System.Linq;
+using BeltaTia.Module;
+using DevExpress.Data.Filtering;
+using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Editors;
+using DevExpress.ExpressApp.SystemModule;
+using DevExpress.Persistent.Validation;
+using Xunit;
+
+namespace BeltaTia.Tests
+{
+    [Collection("app")]
+    public class LookupTablesTests
+    {
+        readonly AppFixture fixture;
+        public LookupTablesTests(AppFixture fixture) { this.fixture = fixture; }
+
+        internal static Window Show(XafApplication app, View view)
+        {
+            if (!app.IsLoggedOn) app.Logon(new AuthenticationBeltatiaLogonParameters { UserName = "Administrador", Password = "admin" });
+            Window main = app.ShowViewStrategy.ShowStartupWindow();
+            app.ShowViewStrategy.ShowView(new ShowViewParameters(view) { TargetWindow = TargetWindow.NewWindow }, new ShowViewSource(main, null));
+            return app.ShowViewStrategy.LastShownWindow;
+        }
+
+        [Fact]
+        public void LookupTablesCheckTheirRulesSetDefaultsAndHideEditingOfConstants()
+        {
+            XafApplication app = fixture.CreateApplication();
+            string tag = Guid.NewGuid().ToString("N");
+            IObjectSpace os = app.CreateObjectSpace();
+            var ramo = os.CreateObject<Ramoativ>();
+            Assert.Equal(417, ramo.ConsTipoRamo);
+            var comp = os.CreateObject<COMPDIST>();
+            var twin = os.CreateObject<COMPDIST>();
+            comp.DESCCOMPDIST = twin.DESCCOMPDIST = tag;
+            var municipio = os.CreateObject<Municipio>();
+            municipio.DescMunicipio = tag;
+            Window window = Show(app, app.CreateDetailView(os, ramo));
+            var error = Assert.Throws<ValidationException>(() => window.GetController<ModificationsController>().SaveAction.DoExecute());
+            Assert.Equal(new object[] { ramo, comp, twin }, error.Result.BrokenRules.Select(r => r.Target));
+            ramo.DescRamoativ = tag;
+            os.Delete(twin);
+            window.GetController<ModificationsController>().SaveAction.DoExecute();
+            Assert.Equal(1, app.CreateObjectSpace().FindObject<Municipio>(new BinaryOperator("DescMunicipio", tag)).ConsLibLogra);
+
+            foreach (Type type in new[] { typeof(Constantes), typeof(PLANOFINALIDADE), typeof(ORGREGULA) })
+            {
+                Window list = Show(app, app.CreateListView(app.CreateObjectSpace(), type, true));
+                bool shown = type == typeof(ORGREGULA);
+                Assert.Equal(shown, list.GetController<NewObjectViewController>().NewObjectAction.Active);
+                Assert.Equal(shown, list.GetController<DeleteObjectsViewController>().DeleteAction.Active);
+            }
+        }
+
+        [Fact]
+        public void ContactExtraFieldCaptionsComeFromSettings()
+        {
+            XafApplication app = fixture.CreateApplication();
+            IObjectSpace os = app.CreateObjectSpace();
+            var setting = os.CreateObject<CFGNetC>();
+            setting.PARAMNETC = "LABEL_CONTATO.ADICIONAL2";
+            setting.VALORNETC = "Setor";
+            os.CommitChanges();
+            IObjectSpace viewSpace = app.CreateObjectSpace();
+            DetailView view = app.CreateDetailView(viewSpace, viewSpace.CreateObject<Contato>());
+            string before = ((PropertyEditor)view.FindItem("Adicional1")).Caption;
+            Show(app, view);
+            Assert.Equal("Setor", ((PropertyEditor)view.FindItem("Adicional2")).Caption);
+            Assert.Equal(before, ((PropertyEditor)view.FindItem("Adicional1")).Caption);
+        }
+    }
+}
