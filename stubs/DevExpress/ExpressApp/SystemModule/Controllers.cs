@@ -270,6 +270,8 @@ namespace DevExpress.ExpressApp.SystemModule
             Type type = View.ObjectTypeInfo.Type;
             IObjectSpace os = Application.CreateObjectSpace();
             var cs = new CollectionSource(os, type);
+            DataSourceCriteriaAttribute dsc = Source == null ? null : Source.MemberInfo.FindAttribute<DataSourceCriteriaAttribute>();
+            if (dsc != null) cs.Criteria["DataSourceCriteria"] = CriteriaOperator.Parse(dsc.DataSourceCriteria);
             string id = Application.FindLookupListViewId(type) ?? Application.FindListViewId(type);
             e.View = Application.CreateListView(id, cs, true);
             e.DialogController.SaveOnAccept = false;

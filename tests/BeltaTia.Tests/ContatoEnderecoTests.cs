@@ -1,0 +1,194 @@
+using System;
+using System.Linq;
+using BeltaTia.Module;
+using DevExpress.Data.Filtering;
+using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Actions;
+using DevExpress.ExpressApp.Editors;
+using DevExpress.ExpressApp.Security;
+using DevExpress.ExpressApp.SystemModule;
+using DevExpress.Persistent.Validation;
+using Xunit;
+
+namespace BeltaTia.Tests
+{
+    [Collection("app")]
+    public class ContatoEnderecoTests
+    {
+        readonly AppFixture fixture;
+        public ContatoEnderecoTests(AppFixture fixture) { this.fixture = fixture; }
+
+        // An address typed as new city, district and street of the given state (country "BR" made when missing).
+        internal static DXAF_Endereco NovoEndereco(IObjectSpace os, string uf, string cidade)
+        {
+            var e = os.CreateObject<DXAF_Endereco>();
+            e.CodUF = Uf(os, uf);
+            e.CriarMunicipio = true; e.DescMunicipio = cidade;
+            e.CriarBairro = true; e.DescBairro = "Centro";
+            e.CriarLogra = true; e.DescLogra = "das Flores";
+            e.Numero = 10; e.Cep = "13000-000";
+            return e;
+        }
+
+        [Fact]
+        public void J26_ContatosTelefonesEmailsEPropostaDaJanelaPrincipal()
+        {
+            XafApplication app = fixture.CreateApplication();
+            app.Logon(new AuthenticationBeltatiaLogonParameters { UserName = "Administrador", Password = "admin" });
+            Window main = app.ShowViewStrategy.ShowStartupWindow();
+            IObjectSpace os = app.CreateObjectSpace();
+            var contato = os.CreateObject<Contato>();
+            Window w = ClienteTests.Mostra(app, app.CreateDetailView(os, contato));
+            var dv = (DetailView)w.View;
+            Assert.False(dv.FindItem("CodBusinessPessoa").Visible);
+            var email = os.CreateObject<ContatoEmail>();
+            email.Email = "ana@";
+            contato.EmailPrincipal_Novo = email;
+            contato.TelefonePrincipal_Novo = os.CreateObject<ContatoTelefone>();
+            Assert.Same(email, contato.Emails.Single());
+            Assert.Same(contato.TelefonePrincipal, contato.Telefones.Single());
+            string erro = Assert.Throws<ValidationException>(() => ClienteTests.Salva(w)).Message;
+            Assert.Contains("É necessário preecher o nome do contato", erro);
+            Assert.Contains("Email inválido", erro);
+            Assert.DoesNotContain("empresa", erro);
+            contato.DescContato = "Ana";
+            email.Email = "ana@lab.com.br";
+            contato.AutorizadoInternet = true;
+            ClienteTests.Salva(w);
+            Assert.False(((PropertyEditor)dv.FindItem("DescContato")).AllowEdit);
+            Assert.False(w.GetController<DeleteObjectsViewController>().DeleteAction.Enabled);
+
+            IObjectSpace osProposta = app.CreateObjectSpace();
+            Empresa solicitante = osProposta.CreateObject<Empresa>(), contratante = osProposta.CreateObject<Empresa>();
+            osProposta.CommitChanges();
+            var proposta = osProposta.CreateObject<Proposta>();
+            proposta.CodEmpresaSolicit = solicitante;
+            proposta.CodEmpresaContr = contratante;
+            main.SetView(app.CreateDetailView(osProposta, proposta));
+            var novo = os.CreateObject<Contato>();
+            novo.DescContato = "Bia";
+            w = ClienteTests.Mostra(app, app.CreateDetailView(os, novo));
+            Assert.Same(proposta, novo.CodProposta);
+            Assert.True(((DetailView)w.View).FindItem("CodBusinessPessoa").Visible);
+            Assert.Equal(new[] { solicitante, contratante }, novo.EmpresasProposta);
+            Assert.Contains("É necessário selecionar a empresa", Assert.Throws<ValidationException>(() => ClienteTests.Salva(w)).Message);
+        }
+
+        static Cep_UFs Uf(IObjectSpace os, string sigla)
+        {
+            if (os.FindObject<Pais>(CriteriaOperator.Parse("AbrevPais = 'BR'")) == null) os.CreateObject<Pais>().AbrevPais = "BR";
+            Cep_UFs uf = os.FindObject<Cep_UFs>(CriteriaOperator.Parse("Sigla = ?", sigla)) ?? os.CreateObject<Cep_UFs>();
+            uf.Sigla = sigla; uf.Descricao = "Estado " + sigla;
+            return uf;
+        }
+
+        Window Edita(XafApplication app, IObjectSpace os, out DXAF_Endereco end, out Func<string, ActionBase> acao)
+        {
+            end = os.CreateObject<DXAF_Endereco>();
+            Window w = ClienteTests.Mostra(app, app.CreateDetailView(os, end));
+            var c = w.GetController<VC_DXAF_Endereco_DetailView>();
+            acao = id => c.Actions[id];
+            return w;
+        }
+
+        [Fact]
+        public void J28_EnderecoCriaOuSelecionaCidadeBairroERua()
+        {
+            XafApplication app = fixture.Application;
+            IObjectSpace os = app.CreateObjectSpace();
+            if (os.FindObject<TpoLogra>(CriteriaOperator.Parse("AbrevTpoLogra = 'R'")) == null) os.CreateObject<TpoLogra>().AbrevTpoLogra = "R";
+            Cep_UFs uf = Uf(os, "MG");
+            string cidade = "Cidade " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            os.CreateObject<Cep_Localidades>().Descricao = cidade;
+            os.CommitChanges();
+            DXAF_Endereco end;
+            Func<string, ActionBase> acao;
+            Window w = Edita(app, os, out end, out acao);
+            Assert.False(acao("saNovoMunicipio").Active);
+            end.CodUF = uf;
+            Assert.True(acao("saNovoMunicipio").Active);
+            Assert.False(acao("saSelecMunicipio").Active);
+            ((SimpleAction)acao("saNovoMunicipio")).DoExecute();
+            Assert.False(acao("saNovoMunicipio").Active);
+            Assert.True(acao("saSelecMunicipio").Active);
+            end.DescMunicipio = cidade;
+            end.DescBairro = "Savassi";
+            ((SimpleAction)acao("saNovoLogra")).DoExecute();
+            end.DescLogra = "da Bahia";
+            ClienteTests.Salva(w);
+            ((DetailView)w.View).ViewEditMode = ViewEditMode.View;
+            Assert.False(acao("saSelecMunicipio").Active);
+
+            DXAF_Endereco salvo = app.CreateObjectSpace().GetObject(end);
+            Assert.Equal("R da Bahia", salvo.CodLogra.LograCompleto);
+            Assert.Equal("Savassi " + cidade + " MG BR", string.Join(" ", salvo.CodBairro.DescBairro, salvo.CodBairro.CodMunicipio.DescMunicipio,
+                salvo.CodBairro.CodMunicipio.CodEstado.AbrevEstado, salvo.CodEstado.CodPais.AbrevPais));
+
+            // The same city picked from the list and a new district: the city is found, not made again.
+            w = Edita(app, os, out end, out acao);
+            end.CodUF = uf;
+            end.CodLocalidade = os.FindObject<Cep_Localidades>(CriteriaOperator.Parse("Descricao = ?", cidade));
+            Assert.Equal(cidade, end.DescMunicipio);
+            ((SimpleAction)acao("saNovoBairro")).DoExecute();
+            end.DescBairro = "Lourdes";
+            end.CodLogra = os.GetObject(salvo.CodLogra);
+            ClienteTests.Salva(w);
+            Assert.Equal(1L, fixture.Scalar("select count(*) from municipio where descmunicipio = '" + cidade + "'"));
+            Assert.Equal(2L, fixture.Scalar("select count(*) from bairro b join municipio m on m.codmunicipio = b.codmunicipio where m.descmunicipio = '" + cidade + "'"));
+            end.CodUF = null;
+            Assert.Null(end.CodLocalidade);
+            Assert.Null(end.CodBairro);
+        }
+
+        [Fact]
+        public void J29_BuscaDeCep()
+        {
+            XafApplication app = fixture.Application;
+            IObjectSpace os = app.CreateObjectSpace();
+            Uf(os, "SP");
+            int chave = Environment.TickCount & 0xFFFFFF;
+            foreach (var c in new[] { "01001000|da Sé", "01002000|Direita", "01002000|Quintino Bocaiúva" })
+            {
+                var v = os.CreateObject<VCEP>();
+                v.CodLogradouro = chave++; v.CEP = c.Split('|')[0]; v.Logradouro = c.Split('|')[1];
+                v.SiglaUF = "SP"; v.Localidade = "São Paulo"; v.Bairro = "Sé"; v.TipoLogradouro = "Praça"; v.AbrevTipoLogradouro = "Pç" + chave % 1000;
+            }
+            os.CommitChanges();
+            DXAF_Endereco end;
+            Func<string, ActionBase> acao;
+            Edita(app, os, out end, out acao);
+            var busca = (ParametrizedAction)acao("saBuscarCEP_PopupAction");
+            Assert.Equal("CEP inválido", Assert.Throws<Exception>(() => busca.DoExecute("0100-1000")).Message);
+            Assert.Equal("CEP não encontrado", Assert.Throws<Exception>(() => busca.DoExecute("99999-999")).Message);
+            busca.DoExecute("01001-000");
+            Assert.Equal(new[] { "SP", "São Paulo", "Sé", "da Sé", "01001-000", "Praça" },
+                new[] { end.CodEstado.AbrevEstado, end.DescMunicipio, end.DescBairro, end.DescLogra, end.Cep, end.CodTpoLogra.DescTpoLogra });
+            busca.DoExecute("01002000");
+            var lista = (ListView)app.ShowViewStrategy.LastShownWindow.View;
+            Assert.Equal(2, lista.CollectionSource.List.Count);
+            lista.Editor.FocusedObject = lista.CollectionSource.List.Cast<VCEP>().Single(v => v.Logradouro == "Quintino Bocaiúva");
+            app.ShowViewStrategy.LastShownWindow.GetController<DialogController>().AcceptAction.DoExecute();
+            Assert.Equal("Quintino Bocaiúva", end.DescLogra);
+            Assert.Equal("01002-000", end.Cep);
+        }
+
+        [Fact]
+        public void J16_EmailDoUsuarioLidoDoLims()
+        {
+            XafApplication app = fixture.CreateApplication();
+            IObjectSpace os = app.CreateObjectSpace();
+            var usuario = os.CreateObject<Usuario>();
+            usuario.NomeLogin = "lims" + Guid.NewGuid().ToString("N");
+            usuario.SetPassword("x");
+            usuario.Email = "guardado@lab.br";
+            os.CommitChanges();
+            fixture.Scalar("insert into pessoa (codpessoa, email) values (" + usuario.Registro + ", 'lims@lab.br'); update usuario set codpessoa = registro where registro = " + usuario.Registro);
+            Assert.Equal("guardado@lab.br", app.CreateObjectSpace().GetObject(usuario).Email);
+            using (new AppSettings("IntegracaoUnilims", "S"))
+            {
+                app.Logon(new AuthenticationBeltatiaLogonParameters { UserName = usuario.NomeLogin, Password = "outra" });
+                Assert.Equal("lims@lab.br", ((Usuario)SecuritySystem.CurrentUser).Email);
+            }
+        }
+    }
+}
