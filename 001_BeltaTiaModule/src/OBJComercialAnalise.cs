@@ -21,7 +21,7 @@ namespace BeltaTia.Module
 	/// Analysis, method and accreditation together identify a product; two products may share an
 	/// analysis and method only if one is accredited and the other is not.
 	/// </summary>
-	[RuleCombinationOfPropertiesIsUnique(DefaultContexts.Save, "Analise, Metodo, Acreditado", MessageTemplateCombinationOfPropertiesMustBeUnique = "Um produto com essa combinação de análise, método e acreditação já foi cadastrado", TargetContextIDs = "Analise, Metodo, Acreditado")]
+	[RuleCombinationOfPropertiesIsUnique(DefaultContexts.Save, "Analise, Metodo, Acreditado", MessageTemplateCombinationOfPropertiesMustBeUnique = "Um produto com essa combinação de análise, método e acreditação já foi cadastrado")]
 	public class OBJComercialAnalise : OBJComercial, IPreco, IAnaliMetodo
 	{
 		public OBJComercialAnalise(Session session) : base(session) { }

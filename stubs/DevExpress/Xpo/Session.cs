@@ -176,19 +176,40 @@ namespace DevExpress.Xpo
                 if (c2 != null && c2.IsAssignableTo(ci)) cls = c2;
             }
             var km = cls.KeyProperty;
-            object raw;
-            row.TryGetValue(store.Ident(km.MappingField), out raw);
-            var key = XpoStorage.FromStore(XpoStorage.StorageType(km), raw);
+            object raw, key;
+            if (km.IsPersistent)
+            {
+                row.TryGetValue(store.Ident(km.MappingField), out raw);
+                key = XpoStorage.FromStore(XpoStorage.StorageType(km), raw);
+            }
+            else key = CompositeKey(km.MemberType, row, store);
             XPBaseObject o;
             if (identity.TryGetValue(Tuple.Create(cls.TableRoot, key), out o)) return o;
             if (cls.IsAbstract) return null;
             o = NewForLoad(cls);
             Register(o, key);
+            if (!km.IsPersistent) km.SetValue(o, key);
             loadingDepth++;
             try { ApplyRow(o, cls, row, store); }
             finally { loadingDepth--; o.loading = 0; }
             o.CallOnLoaded();
             return o;
+        }
+
+        // A struct key over several columns: each [Persistent("COL")] property of it read from the row (references as objects).
+        object CompositeKey(Type keyType, Dictionary<string, object> row, DataStoreBase store)
+        {
+            object key = Activator.CreateInstance(keyType);
+            foreach (PropertyInfo p in keyType.GetProperties())
+            {
+                var pa = (PersistentAttribute)Attribute.GetCustomAttribute(p, typeof(PersistentAttribute));
+                object raw;
+                if (!row.TryGetValue(store.Ident(pa != null && pa.MapTo != null ? pa.MapTo : p.Name), out raw)) continue;
+                XPClassInfo rc = Dictionary.QueryClassInfo(p.PropertyType);
+                p.SetValue(key, rc == null ? XpoStorage.FromStore(p.PropertyType, raw)
+                    : raw == null ? null : GetObjectByKey(rc, XpoStorage.FromStore(XpoStorage.StorageType(rc.KeyProperty), raw)));
+            }
+            return key;
         }
 
         void ApplyRow(XPBaseObject o, XPClassInfo ci, Dictionary<string, object> row, DataStoreBase store)
