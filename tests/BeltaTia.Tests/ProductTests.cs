@@ -142,6 +142,9 @@ namespace BeltaTia.Tests
             list.Refresh();
             list.CurrentObject = p;
             var action = (PopupWindowShowAction)w.GetController<VC_OBJComercialAnalise>().Actions["paSelecionaHistIncerteza"];
+            p.Metodo = null;
+            Assert.IsType<UIMessageContainerObject>(action.ShowPopupWindow().View.CurrentObject);
+            p.Metodo = m;
             Window popup = action.ShowPopupWindow();
             var history = (ListView)popup.View;
             Assert.Single(history.CollectionSource.List);
