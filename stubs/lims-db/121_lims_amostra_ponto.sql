@@ -1,4 +1,4 @@
--- Stand-in for the LIMS samples and collection points (tables, INSERE_AMOSTRA, PKGBELTATIA.CRIAPONTO, descponto) on PostgreSQL: written from their callers in BeltaTia. Re-runnable.
+-- Stand-in for the LIMS samples and collection points (tables, INSERE_AMOSTRA, PKGBELTATIA.CRIAPONTO writing descponto of 010_clientes.sql) on PostgreSQL: written from their callers in BeltaTia. Re-runnable.
 -- amostra and pontocoleta are LIMS tables the application maps: their keys are NUMBER(15) as in the LIMS
 -- (a sample number reads "yyyy000nnnnnnnn"), and the columns no class maps are added here; the application
 -- adds the ones it maps.
@@ -16,12 +16,6 @@ alter table pontocoleta add column if not exists codmunicipio integer, add colum
     add column if not exists coordy numeric, add column if not exists rgijallaza varchar(30), add column if not exists codsistema varchar(1),
     add column if not exists modulo varchar(30), add column if not exists posto numeric, add column if not exists codtipoamostra integer,
     add column if not exists codinst numeric, add column if not exists codbusinesspessoa integer;
-
--- Description of a collection point: municipality and address (written when the point is created).
-create table if not exists descponto (ponto numeric primary key, descmunicipio varchar(255), endereco varchar(255));
-
--- The supply sector of each customer (read and written by Empresa.getSetorAbast).
-create table if not exists setorabastclienteub (codbusinesspessoa integer primary key, codsetorabast integer not null);
 
 -- A new sample: its number is the collection year, three zeros and the next number of that year.
 create or replace function insere_amostra(pmodulo text, pposto numeric, pregistro integer, pponto numeric,

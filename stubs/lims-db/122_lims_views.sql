@@ -1,22 +1,5 @@
 -- Stand-in for the LIMS master-data tables no class maps and the read-only V_*_DXAF views on PostgreSQL: written from the classes that map them in BeltaTia. Re-runnable.
--- Analysis and method pairs with the method's range and unit.
-create table if not exists analimetodo (
-    codanali numeric not null, codmet numeric not null, codeng integer, minmetodo numeric, maxmetodo numeric,
-    unideng varchar(20), nsignif integer not null default 0, consstatusim integer, primary key (codanali, codmet));
-create or replace view v_analimetodo_dxaf as
-    select codanali || '-' || codmet as pk, codanali, codmet, codeng, minmetodo, maxmetodo, unideng, nsignif, consstatusim
-    from analimetodo;
-
--- Uncertainty history of an analysis and method per instrument.
-create table if not exists histincerteza (
-    codhistincerteza serial primary key, codanali numeric not null, codmet numeric not null, codinst integer not null default 0,
-    instrumento varchar(46), liq double precision, lsq double precision, lid double precision, lsd double precision,
-    codeng integer, unideng varchar(20), nsignif integer, casasdecimais boolean);
-create or replace view v_histincerteza_dxaf as
-    select cast(codhistincerteza as varchar) as pk, codanali, codmet, codinst, instrumento, liq, lsq, lid, lsd, codeng, unideng,
-        nsignif, casasdecimais
-    from histincerteza;
-
+-- V_ANALIMETODO_DXAF and V_HISTINCERTEZA_DXAF are in 060_products.sql.
 -- Standard limits of the legislation groups (portarias) per analysis, regulator and matrix (component and class).
 create table if not exists gruport (gruport integer primary key, descgruport varchar(100) not null);
 create table if not exists limitepadrao (
