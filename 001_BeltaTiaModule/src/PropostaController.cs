@@ -413,6 +413,12 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
                     CloneIXPSimpleObjectHelper wHelper = new CloneIXPSimpleObjectHelper(wSessao, uow);
 
                     Proposta wNewProposta = wHelper.Clone<Proposta>(lUltimaVersao);
+                    // The clone carries the version numbers of its source: the new version and each
+                    // of its lines are the next ones.
+                    wNewProposta.VersaoNumero = lUltimaVersao.VersaoNumero + 1;
+                    foreach (ItemProposta itemProposta in wNewProposta.Itens)
+                        foreach (ItemOBJ itemObj in itemProposta.OBJs)
+                            itemObj.VersaoNumero++;
                     wNewProposta.VersaoStatus = StatusVersao.Parcial;
                     wNewProposta.UltimaVersao = true;
                     wNewProposta.Contrato = false;//sempre sai false....
