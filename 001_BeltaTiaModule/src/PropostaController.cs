@@ -794,7 +794,7 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
                         // AnoProposta, so numbers run separately within each year.
                         wNewProposta.NumProposta = XpoSequencer.GetNextValue(uow.DataLayer, "PROPOSTA_" + wNewProposta.AnoProposta.ToString());
                         //Remove os follows da proposta.
-                        for (int i = 0; i < wNewProposta.Follows.Count; i++)
+                        for (int i = wNewProposta.Follows.Count - 1; i >= 0; i--)
                         {
                             wNewProposta.Follows[i].Delete();
                         }

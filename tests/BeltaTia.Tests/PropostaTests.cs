@@ -4,6 +4,7 @@ using BeltaTia.Module;
 using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Actions;
+using DevExpress.ExpressApp.Security;
 using DevExpress.ExpressApp.SystemModule;
 using DevExpress.Xpo;
 using Xunit;
@@ -16,15 +17,26 @@ namespace BeltaTia.Tests
         readonly AppFixture fixture;
         public PropostaTests(AppFixture fixture) { this.fixture = fixture; }
 
-        XafApplication Logon()
+        // A new start with a new salesman logged on; his role grants everything or only proposals.
+        XafApplication Logon(bool gerente = true) { return Logon(fixture, gerente); }
+        internal static XafApplication Logon(AppFixture fixture, bool gerente)
         {
             XafApplication app = fixture.CreateApplication();
-            app.Logon(new AuthenticationBeltatiaLogonParameters { UserName = "Administrador", Password = "admin" });
+            IObjectSpace os = app.CreateObjectSpace();
+            var u = os.CreateObject<Usuario>();
+            u.NomeLogin = u.Nome = "vendedor" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            u.SetPassword("senha");
+            var r = os.CreateObject<RegraAcesso>();
+            r.NomeRegraAcesso = u.NomeLogin;
+            ((DevExpress.Persistent.Base.Security.ICustomizableRole)r).AddPermission(new ObjectAccessPermission(gerente ? typeof(object) : typeof(Proposta), ObjectAccess.AllAccess));
+            u.Regras.Add(r);
+            os.CommitChanges();
+            app.Logon(new AuthenticationBeltatiaLogonParameters { UserName = u.NomeLogin, Password = "senha" });
             return app;
         }
 
         // System statuses (key = TipoStatusProposta), a company with a contact, payment data and two generic products.
-        static int[] Cadastros(XafApplication app, TipoCadastro cadastro = TipoCadastro.Definitivo)
+        internal static int[] Cadastros(XafApplication app, TipoCadastro cadastro = TipoCadastro.Definitivo)
         {
             IObjectSpace os = app.CreateObjectSpace();
             foreach (TipoStatusProposta t in new[] { TipoStatusProposta.Aberta, TipoStatusProposta.Aprovada, TipoStatusProposta.NAprovada })
@@ -48,7 +60,7 @@ namespace BeltaTia.Tests
             return new[] { e.CodBusinessPessoa, c.CodContato, cp.CodCondPagamento, fp.CodFormaPagamento, g1.CodObjComercial, g2.CodObjComercial, cv.CodBusinessPessoa };
         }
 
-        static Window Abrir(XafApplication app, IObjectSpace os, object obj, string viewId = "Proposta_DetailView")
+        internal static Window Abrir(XafApplication app, IObjectSpace os, object obj, string viewId = "Proposta_DetailView")
         {
             Window w = app.CreateWindow(TemplateContext.View, null, false);
             w.SetView(app.CreateDetailView(os, viewId, true, obj));
@@ -56,7 +68,7 @@ namespace BeltaTia.Tests
         }
 
         // A new proposal filled in and saved through its detail view, then opened again as from the list.
-        static Window NovaProposta(XafApplication app, int[] k)
+        internal static Window NovaProposta(XafApplication app, int[] k)
         {
             IObjectSpace os = app.CreateObjectSpace();
             var p = os.CreateObject<Proposta>();
@@ -72,16 +84,16 @@ namespace BeltaTia.Tests
                 var item = os.CreateObject<ItemPropostaEnsaio>();
                 item.DescitemProposta = "Item " + prod;
                 p.Itens.Add(item);
-                item.AdicionaProduto(os.GetObjectByKey<OBJComercial>(prod));
+                item.AdicionaProduto(os.GetObjectByKey<OBJComercial>(prod)).Qtd = 10;
             }
             Salvar(Abrir(app, os, p));
             IObjectSpace os2 = app.CreateObjectSpace();
             return Abrir(app, os2, os2.GetObjectByKey<Proposta>(p.CodProposta));
         }
 
-        static SimpleAction Acao(Window w, string id) { return (SimpleAction)w.GetController<PropostaController>().Actions[id]; }
+        internal static SimpleAction Acao(Window w, string id) { return (SimpleAction)w.GetController<PropostaController>().Actions[id]; }
 
-        static Proposta Ler(XafApplication app, int cod) { return app.CreateObjectSpace().GetObjectByKey<Proposta>(cod); }
+        internal static Proposta Ler(XafApplication app, int cod) { return app.CreateObjectSpace().GetObjectByKey<Proposta>(cod); }
 
         [Fact]
         public void J40_NovaPropostaNumeradaNaPrimeiraGravacaoComPadroesDoUsuario()
@@ -89,7 +101,7 @@ namespace BeltaTia.Tests
             XafApplication app = Logon();
             Window w = NovaProposta(app, Cadastros(app));
             Proposta p = Ler(app, ((Proposta)w.View.CurrentObject).CodProposta);
-            Usuario admin = (Usuario)DevExpress.ExpressApp.SecuritySystem.CurrentUser;
+            Usuario admin = (Usuario)SecuritySystem.CurrentUser;
             int ano = DateTime.Now.Year;
             Assert.Equal(ano, p.AnoProposta);
             Assert.Equal(Convert.ToInt32(fixture.Scalar("select value from xpsequencer where name = 'PROPOSTA_" + ano + "'")), p.NumProposta);
@@ -135,7 +147,7 @@ namespace BeltaTia.Tests
         }
 
         // Sets a CFGNetC setting until disposed.
-        sealed class Cfg : IDisposable
+        internal sealed class Cfg : IDisposable
         {
             readonly XafApplication app; readonly string key;
             public Cfg(XafApplication app, string key, string value)
@@ -154,7 +166,7 @@ namespace BeltaTia.Tests
             }
         }
 
-        static void Salvar(Window w) { w.GetController<ModificationsController>().SaveAction.DoExecute(); }
+        internal static void Salvar(Window w) { w.GetController<ModificationsController>().SaveAction.DoExecute(); }
 
         [Fact]
         public void J47_FinalizarComAnaliseCriticaObrigatoriaNovaVersaoETrocaDeVersao()
@@ -239,24 +251,59 @@ namespace BeltaTia.Tests
             Assert.Contains("Não é possivel apagar itens de um contrato", Assert.ThrowsAny<Exception>(() => w.View.ObjectSpace.Delete(linhaC)).Message);
         }
 
-        [Fact]
-        public void Explore()
+        // A proposal saved, finalized and turned into a contract through its detail view.
+        internal static Window Contrato(XafApplication app, int[] k)
         {
-            XafApplication app = Logon();
-            int[] k = Cadastros(app);
             Window w = NovaProposta(app, k);
-            var p = (Proposta)w.View.CurrentObject;
-            Acao(w, "acFinalizaVersao").DoExecute();
-            Assert.Equal(StatusVersao.Finalizada, p.VersaoStatus);
-            Acao(w, "acNovaVersao").DoExecute();
-            var p2 = (Proposta)w.View.CurrentObject;
-            Assert.Equal(2, p2.VersaoNumero);
             Acao(w, "acFinalizaVersao").DoExecute();
             Acao(w, "acCriarContrato").DoExecute();
+            return w;
+        }
+
+        [Fact]
+        public void J48_PropostaFinalizadaViraContratoMasNaoComEmpresaProvisoria()
+        {
+            XafApplication app = Logon();
+            Window w = NovaProposta(app, Cadastros(app, TipoCadastro.Provisorio));
+            Acao(w, "acFinalizaVersao").DoExecute();
+            Assert.Contains("solicitante é provisório", Assert.ThrowsAny<Exception>(() => Acao(w, "acCriarContrato").DoExecute()).Message);
+            w = NovaProposta(app, Cadastros(app));
+            Acao(w, "acFinalizaVersao").DoExecute();
+            Assert.Contains("não foi aprovada pelo cliente", Acao(w, "acCriarContrato").ConfirmationMessage);
+            Acao(w, "acCriarContrato").DoExecute();
             Assert.Equal("Contrato_DetailView", w.View.Id);
+            Proposta c = Ler(app, ((Proposta)w.View.CurrentObject).CodProposta);
+            Assert.True(c.Contrato && c.UltimaVersao);
+            Assert.Equal(TipoStatusProposta.Aprovada, c.Status.TipoStatus);
+            Assert.Equal(DateTime.Today, c.DataInicioContrato.Value.Date);
+            Assert.Same(c, c.CodPropostaAtual.CodPropostaContrato);
+            Assert.All(c.ItensOBJ, l => Assert.Same(l, l.NumItemOBJ.CodItemOBJContrato));
+            Assert.True(Acao(w, "saCancelarContrato").Active);
+            Assert.True(Acao(w, "acNovaVersao").Active);
+        }
+
+        [Fact]
+        public void J49_CopiaDeContratoViraPropostaNovaIndependente()
+        {
+            XafApplication app = Logon();
+            Window w = Contrato(app, Cadastros(app));
             var c = (Proposta)w.View.CurrentObject;
-            Assert.True(c.Contrato);
+            for (int i = 0; i < 2; i++) c.Follows.Add(w.View.ObjectSpace.CreateObject<PropostaFollow>());
+            Salvar(w);
             Acao(w, "acCopiaPropsota").DoExecute();
+            Proposta n = Ler(app, ((Proposta)w.View.CurrentObject).CodProposta);
+            Assert.NotEqual(c.NumProposta, n.NumProposta);
+            Assert.Equal(1, n.VersaoNumero);
+            Assert.False(n.Contrato);
+            Assert.Equal(StatusVersao.Parcial, n.VersaoStatus);
+            Assert.Equal(TipoStatusProposta.Aberta, n.Status.TipoStatus);
+            Assert.Null(n.DataInicioContrato);
+            Assert.Empty(n.Follows);
+            Assert.Same(n, n.CodPropostaAtual.CodProposta);
+            Assert.Equal(2, n.ItensOBJ.Count);
+            Assert.All(n.ItensOBJ, l => { Assert.Same(l, l.NumItemOBJ.CodItemOBJ); Assert.Null(l.NumItemOBJ.CodItemOBJContrato); });
+            Assert.Empty(n.Itens.Select(i => i.NumItemProposta).Intersect(c.Itens.Select(i => i.NumItemProposta)));
+            Assert.Equal(2, Ler(app, c.CodProposta).Follows.Count);
         }
     }
 }
