@@ -164,9 +164,9 @@ namespace BeltaTia.Module
                             }
                         }
 
-                        // Unless the stored value equals i, an item walked past is rewritten with
-                        // its 1-based position i + 1.
-                        if (lista[i].OrdemItemProposta != i)
+                        // An item walked past is rewritten with its 1-based position i + 1 when
+                        // it holds another value.
+                        if (lista[i].OrdemItemProposta != i + 1)
                         {
                             lista[i].OrdemItemProposta = i + 1;
                             lista[i].Save();
@@ -219,7 +219,7 @@ namespace BeltaTia.Module
                             }
                         }
 
-                        if (lista[i].OrdemItemProposta != i)
+                        if (lista[i].OrdemItemProposta != i + 1)
                         {
                             lista[i].OrdemItemProposta = i + 1;
                             lista[i].Save();

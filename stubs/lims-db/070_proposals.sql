@@ -95,3 +95,36 @@ begin
     end loop;
     return vinseridos;
 end $$;
+
+-- Legend of the marks the descriptions of the given proposal items carry (OBJComercialAnalise.FormatDescAnali:
+-- " *" accredited, " **" outsourced, " ***" both), one line per mark used by their analysis lines and by
+-- the analyses included in their packages; empty when none is used.
+create or replace function pkgbeltatia.legendaitens(pitens integer[]) returns text
+language plpgsql stable as $$
+begin
+    return coalesce((select string_agg(marca, E'\n' order by length(marca))
+      from (select distinct case when acreditado and terceirizado then '*** Ensaio acreditado realizado por colaborador subcontratado'
+                                 when terceirizado then '** Ensaio realizado por colaborador subcontratado'
+                                 else '* Ensaio acreditado' end marca
+              from (select coalesce(l.acreditado, false) acreditado, coalesce(l.ensaioterceirizado, false) terceirizado
+                      from itemobj l where l.coditemproposta = any(pitens) and l.objecttype = 'BeltaTia.Module.ItemOBJAnalise'
+                    union all
+                    select coalesce(o.acreditado, false), coalesce(o.ensaioterceirizado, false)
+                      from itemobj l join itemobjpacoteobj s on s.coditemobj = l.coditemobj and s.incluido
+                      join objcomercial o on o.codobjcomercial = s.codobjcomercial and o.objecttype = 'BeltaTia.Module.OBJComercialAnalise'
+                     where l.coditemproposta = any(pitens)) x
+             where acreditado or terceirizado) m), '');
+end $$;
+
+-- The functions named by BELTATIA_FUNCAOLEGENDAITEMPROPOSTA and BELTATIA_FUNCAOLEGENDAPROPOSTA.
+create or replace function pkgbeltatia.legendaitemproposta(pcoditemproposta integer) returns text
+language plpgsql stable as $$
+begin
+    return pkgbeltatia.legendaitens(array[pcoditemproposta]);
+end $$;
+
+create or replace function pkgbeltatia.legendaproposta(pcodproposta integer) returns text
+language plpgsql stable as $$
+begin
+    return pkgbeltatia.legendaitens(array(select coditemproposta from itemproposta where codproposta = pcodproposta));
+end $$;

@@ -146,24 +146,18 @@ namespace BeltaTia.Tests
             Assert.NotEqual(TimeSpan.Zero, p.DhAprovacao.Value.TimeOfDay);
         }
 
-        // Sets a CFGNetC setting until disposed.
+        // Sets a CFGNetC setting in the given object space until disposed.
         internal sealed class Cfg : IDisposable
         {
-            readonly XafApplication app; readonly string key;
-            public Cfg(XafApplication app, string key, string value)
+            readonly IObjectSpace os; readonly CFGNetC c;
+            public Cfg(IObjectSpace os, string key, string value)
             {
-                this.app = app; this.key = key;
-                IObjectSpace os = app.CreateObjectSpace();
-                var c = os.GetObjectByKey<CFGNetC>(key) ?? os.CreateObject<CFGNetC>();
+                this.os = os;
+                c = os.GetObjectByKey<CFGNetC>(key) ?? os.CreateObject<CFGNetC>();
                 c.PARAMNETC = key; c.VALORNETC = value;
                 os.CommitChanges();
             }
-            public void Dispose()
-            {
-                IObjectSpace os = app.CreateObjectSpace();
-                os.Delete(os.GetObjectByKey<CFGNetC>(key));
-                os.CommitChanges();
-            }
+            public void Dispose() { os.Delete(c); os.CommitChanges(); }
         }
 
         internal static void Salvar(Window w) { w.GetController<ModificationsController>().SaveAction.DoExecute(); }
@@ -176,7 +170,7 @@ namespace BeltaTia.Tests
             var v1 = (Proposta)w.View.CurrentObject;
             Assert.True(Acao(w, "acFinalizaVersao").Active);
             Assert.False(Acao(w, "acNovaVersao").Active);
-            using (new Cfg(app, "ANALISECRITICA_OBRIGATORIA", "S"))
+            using (new Cfg(w.View.ObjectSpace, "ANALISECRITICA_OBRIGATORIA", "S"))
             {
                 Assert.Contains("análise crítica", Assert.ThrowsAny<Exception>(() => Acao(w, "acFinalizaVersao").DoExecute()).Message);
                 var ac = w.View.ObjectSpace.CreateObject<AnaliseCritica>();
@@ -304,6 +298,33 @@ namespace BeltaTia.Tests
             Assert.All(n.ItensOBJ, l => { Assert.Same(l, l.NumItemOBJ.CodItemOBJ); Assert.Null(l.NumItemOBJ.CodItemOBJContrato); });
             Assert.Empty(n.Itens.Select(i => i.NumItemProposta).Intersect(c.Itens.Select(i => i.NumItemProposta)));
             Assert.Equal(2, Ler(app, c.CodProposta).Follows.Count);
+        }
+
+        [Fact]
+        public void J52_MudarOrdemMoveOsItensSelecionadosERenumera()
+        {
+            XafApplication app = Logon();
+            Window w = NovaProposta(app, Cadastros(app));
+            var p = (Proposta)w.View.CurrentObject;
+            p.Itens.Add(w.View.ObjectSpace.CreateObject<ItemPropostaEnsaio>());
+            Salvar(w);
+            ItemProposta[] itens = p.Itens.OrderBy(i => i.CodItemProposta).ToArray();
+            Acao(w, "saPropostaChangeOrder").DoExecute();
+            Window janela = app.ShowViewStrategy.LastShownWindow;
+            Assert.Equal("Proposta_DetailView_MudarOrdem", janela.View.Id);
+            janela.View.CreateControls();
+            var editor = (DevExpress.ExpressApp.Editors.ListPropertyEditor)((DetailView)janela.View).FindItem("Itens");
+            editor.ListView.Editor.SetSelection(new[] { itens[2] });
+            SimpleAction subir = (SimpleAction)editor.Frame.GetController<VC_Proposta_Itens_ListView_MudarOrdem>().Actions["saItensPropostaMoveUp"];
+            subir.DoExecute();
+            Assert.Equal(new[] { 1, 3, 2 }, itens.Select(i => i.OrdemItemProposta));
+            subir.DoExecute();
+            Assert.Equal(new[] { 2, 3, 1 }, itens.Select(i => i.OrdemItemProposta));
+            janela.GetController<DialogController>().AcceptAction.DoExecute();
+            Assert.Equal(new[] { 2, 3, 1 }, Ler(app, p.CodProposta).Itens.OrderBy(i => i.CodItemProposta).Select(i => i.OrdemItemProposta));
+            // Removing an item renumbers the others.
+            p.Itens.Remove(itens[2]);
+            Assert.Equal(new[] { 1, 2 }, itens.Take(2).Select(i => i.OrdemItemProposta));
         }
     }
 }

@@ -54,7 +54,7 @@ namespace DevExpress.Xpo
         bool explicitTransaction;
         XPClassInfo constructingForLoad;
         int loadingDepth;
-        internal int DeleteVersion;
+        internal int DeleteVersion, ChangeVersion;
 
         public Session() : this(XpoDefault.DataLayer) { }
         public Session(IDataLayer layer)
@@ -156,6 +156,7 @@ namespace DevExpress.Xpo
         internal void OnObjectChanged(XPBaseObject o, string propertyName, object oldValue, object newValue)
         {
             if (o.isDeleted || o.Session != this || !o.ClassInfo.IsPersistent) return;
+            ChangeVersion++;
             var m = o.ClassInfo.FindMember(propertyName);
             if ((m == null || !(m.IsPersistent || m.IsAliased || m.IsAssociationList)) && !IsObjectModifiedOnNonPersistentPropertyChange) return;
             o.isModified = true;

@@ -20,7 +20,7 @@ namespace DevExpress.Xpo
         readonly XPCollection source;
         List<object> items = new List<object>();
         List<object> view;
-        int viewSortVersion, viewDeleteVersion;
+        int viewSortVersion, viewDeleteVersion, viewChangeVersion;
         bool loaded;
         CriteriaOperator criteria, filter;
         SortingCollection sorting = new SortingCollection();
@@ -104,14 +104,16 @@ namespace DevExpress.Xpo
             get
             {
                 EnsureLoaded();
-                if (view == null || viewSortVersion != sorting.Version || viewDeleteVersion != Session.DeleteVersion)
+                // A sorted view follows changes of its objects' values.
+                if (view == null || viewSortVersion != sorting.Version || viewDeleteVersion != Session.DeleteVersion
+                    || (sorting.Count > 0 && viewChangeVersion != Session.ChangeVersion))
                 {
                     IEnumerable<object> v = items.Where(o => { var x = o as XPBaseObject; return x == null || !x.IsDeleted; });
                     if ((owner != null || source != null) && !ReferenceEquals(criteria, null)) { var ev = new ExpressionEvaluator(criteria); v = v.Where(ev.Fit).ToList(); }
                     if (!ReferenceEquals(filter, null)) { var ev = new ExpressionEvaluator(filter); v = v.Where(ev.Fit).ToList(); }
                     var list = Sort(v.ToList(), sorting);
                     if (top > 0 && list.Count > top) list = list.Take(top).ToList();
-                    view = list; viewSortVersion = sorting.Version; viewDeleteVersion = Session.DeleteVersion;
+                    view = list; viewSortVersion = sorting.Version; viewDeleteVersion = Session.DeleteVersion; viewChangeVersion = Session.ChangeVersion;
                 }
                 return view;
             }
