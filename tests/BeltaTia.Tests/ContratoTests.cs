@@ -16,7 +16,7 @@ namespace BeltaTia.Tests
         static decimal amostra = DateTime.Now.Year * 100000000000m + DateTime.Now.Ticks % 10000000 * 1000;
 
         // A service order of the contract with its first line (one execution); with a sheet, one sample of the given status.
-        static OrdemServico Ordem(IObjectSpace os, Proposta contrato, decimal? planilha, string statusAmostra)
+        internal static OrdemServico Ordem(IObjectSpace os, Proposta contrato, decimal? planilha, string statusAmostra)
         {
             var o = os.CreateObject<OrdemServico>();
             o.CodPropostaAtual = os.GetObject(contrato.CodPropostaAtual);

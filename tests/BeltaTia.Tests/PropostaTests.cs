@@ -326,5 +326,141 @@ namespace BeltaTia.Tests
             p.Itens.Remove(itens[2]);
             Assert.Equal(new[] { 1, 2 }, itens.Take(2).Select(i => i.OrdemItemProposta));
         }
+
+        [Fact]
+        public void StatusComMotivoObrigatorioExigeMotivoQueSeLimpaAoTrocarDeStatus()
+        {
+            XafApplication app = Logon();
+            Window w = NovaProposta(app, Cadastros(app));
+            var p = (Proposta)w.View.CurrentObject;
+            IObjectSpace os = w.View.ObjectSpace;
+            var perdida = os.CreateObject<StatusProposta>();
+            perdida.DescStatus = "Perdida " + Guid.NewGuid(); perdida.TipoStatus = TipoStatusProposta.Perdida; perdida.ObrigaMotivo = true;
+            var motivo = os.CreateObject<MotivoStatusProposta>(); motivo.DescMotivo = "Preço";
+            perdida.MotivoStatusProposta.Add(motivo);
+            p.MotivoStatus = motivo;
+            p.Status = perdida;
+            Assert.Null(p.MotivoStatus);
+            Assert.Contains("Este Status exige um motivo", Assert.Throws<DevExpress.Persistent.Validation.ValidationException>(() => Salvar(w)).Message);
+            p.MotivoStatus = motivo;
+            Salvar(w);
+            Assert.Equal(motivo.CodMotivo, Ler(app, p.CodProposta).MotivoStatus.CodMotivo);
+            Assert.True(((DetailView)w.View).FindItem("MotivoStatus").Visible);
+            p.Status = os.GetObjectByKey<StatusProposta>((int)TipoStatusProposta.Aberta);
+            Assert.Null(p.MotivoStatus);
+            Assert.False(((DetailView)w.View).FindItem("MotivoStatus").Visible);
+        }
+
+        [Fact]
+        public void J53_ValoresSoEmVisualizacaoEVersoesAnterioresSemLinksNemFollows()
+        {
+            XafApplication app = Logon();
+            Window w = NovaProposta(app, Cadastros(app));
+            var dv = (DetailView)w.View;
+            Func<string, DevExpress.ExpressApp.Editors.ViewItem> item = id => dv.FindItem(id);
+            dv.ViewEditMode = DevExpress.ExpressApp.Editors.ViewEditMode.View;
+            Assert.True(item("Valor").Visible);
+            Assert.False(item("StatusAnaliseCritica").Visible);
+            dv.ViewEditMode = DevExpress.ExpressApp.Editors.ViewEditMode.Edit;
+            Assert.False(item("Valor").Visible);
+            Assert.True(item("StatusAnaliseCritica").Visible);
+            Assert.True(((DevExpress.ExpressApp.Editors.PropertyEditor)item("CanalVenda")).AllowEdit);
+            Acao(w, "acFinalizaVersao").DoExecute();
+            Acao(w, "acNovaVersao").DoExecute();
+            SingleChoiceAction versoes = (SingleChoiceAction)w.GetController<PropostaController>().Actions["scaVersoes"];
+            versoes.DoExecute(versoes.Items.First(i => ((Proposta)i.Data).VersaoNumero == 1));
+            dv = (DetailView)w.View;
+            dv.ViewEditMode = DevExpress.ExpressApp.Editors.ViewEditMode.View;
+            Assert.False(item("VersaoPosterior").Visible);
+            Assert.False(((DevExpress.ExpressApp.Editors.PropertyEditor)item("Follows")).AllowEdit);
+            dv.ViewEditMode = DevExpress.ExpressApp.Editors.ViewEditMode.Edit;
+            Assert.True(item("VersaoPosterior").Visible);
+            // A salesman tied to a sales channel cannot change it.
+            ((Usuario)SecuritySystem.CurrentUser).CanalVenda = ((Proposta)dv.CurrentObject).CanalVenda;
+            dv.ViewEditMode = DevExpress.ExpressApp.Editors.ViewEditMode.View;
+            Assert.False(((DevExpress.ExpressApp.Editors.PropertyEditor)item("CanalVenda")).AllowEdit);
+        }
+
+        [Fact]
+        public void J54_MatrizItemContatoComUmaLinhaPorParEMarcacoes()
+        {
+            XafApplication app = Logon();
+            int[] k = Cadastros(app);
+            Window w = NovaProposta(app, k);
+            var p = (Proposta)w.View.CurrentObject;
+            var c2 = w.View.ObjectSpace.CreateObject<Contato>();
+            c2.DescContato = "Outro"; c2.CodBusinessPessoa = p.CodEmpresaSolicit;
+            Salvar(w);
+            w.View.CreateControls();
+            var editor = (DevExpress.ExpressApp.Editors.ListPropertyEditor)((DetailView)w.View).FindItem("NotificacaoContatos");
+            var vc = editor.Frame.GetController<VC_Proposta_NotificacaoContatos_ListView>();
+            string linhas = "select count(*) from itempropostacontato c join itemproposta i on i.coditemproposta = c.coditemproposta where i.codproposta = " + p.CodProposta;
+            ((SimpleAction)vc.Actions["saPopulaItemPropostaContato"]).DoExecute();
+            Assert.Equal(4L, fixture.Scalar(linhas));
+            ((SimpleAction)vc.Actions["saPopulaItemPropostaContato"]).DoExecute();
+            Assert.Equal(4L, fixture.Scalar(linhas));
+            editor.ListView.Editor.SetSelection(editor.ListView.CollectionSource.List.Cast<ItemPropostaContato>().Where(c => c.CodContato == c2).ToList());
+            ((SimpleAction)vc.Actions["saNotificacaoLaudo"]).DoExecute();
+            Assert.Equal(2L, fixture.Scalar(linhas + " and c.notificacaolaudo and c.codcontato = " + c2.CodContato));
+            w.View.ObjectSpace.Delete(c2);
+            Salvar(w);
+            ((SimpleAction)vc.Actions["saPopulaItemPropostaContato"]).DoExecute();
+            Assert.Equal(2L, fixture.Scalar(linhas));
+        }
+
+        [Fact]
+        public void J55_PlanoDeAmostragemVaiParaAsPlanilhasDasAmostrasColetadas()
+        {
+            XafApplication app = Logon();
+            IObjectSpace os = app.CreateObjectSpace();
+            Func<int, string, Constantes> cons = (g, a) => { var k = os.CreateObject<Constantes>(); k.GruConsts = g; k.Abrev = a; k.DescConst = a; return k; };
+            Constantes acom = cons(121, "ACOM"), livre = cons(121, "LIVR"), dificil = cons(124, "DIFI");
+            os.CommitChanges();
+            Window w = Contrato(app, Cadastros(app));
+            var c = (Proposta)w.View.CurrentObject;
+            decimal planilha = 700000000000000m + c.CodProposta;
+            IObjectSpace os2 = app.CreateObjectSpace();
+            ContratoTests.Ordem(os2, c, planilha, "C");
+            os2.CommitChanges();
+            Acao(w, "acNovaVersao").DoExecute();
+            var v2 = (Proposta)w.View.CurrentObject;
+            PropostaPlano plano = v2.Plano;
+            Assert.Equal(v2.CodProposta, Ler(app, v2.CodProposta).Plano.CodProposta.CodProposta);
+            plano.ConsAcessibilidade = w.View.ObjectSpace.GetObject(acom);
+            plano.DescAcompanhamento = "Com o técnico";
+            plano.ConsCondicoes = w.View.ObjectSpace.GetObject(dificil);
+            plano.DescDificilAcesso = "Barco";
+            Salvar(w);
+            var folha = app.CreateObjectSpace().GetObjectByKey<BeltaTia.Module.BusinessObjects.PlanColetInfGeral>(planilha);
+            Assert.Equal(new[] { "ACOM", "Com o técnico", "DIFI", "Barco" }, new[] { folha.ConsAcessibilidade.Abrev, folha.DescAcompanhamento, folha.ConsCondicoes.Abrev, folha.DescDificilAcesso });
+            plano.ConsAcessibilidade = w.View.ObjectSpace.GetObject(livre);
+            Assert.Equal("", plano.DescAcompanhamento);
+        }
+
+        [Fact]
+        public void J56_FollowsArquivosEObservacoesComAutorEHora()
+        {
+            XafApplication app = Logon();
+            Window w = NovaProposta(app, Cadastros(app));
+            var p = (Proposta)w.View.CurrentObject;
+            IObjectSpace os = w.View.ObjectSpace;
+            var usuario = (Usuario)SecuritySystem.CurrentUser;
+            var f = os.CreateObject<PropostaFollow>(); p.Follows.Add(f);
+            var arq = os.CreateObject<PropostaArquivo>(); p.Arquivos.Add(arq);
+            var obs = os.CreateObject<ItemPropostaOBS>(); p.Itens[0].Observacoes.Add(obs);
+            var eo = os.CreateObject<EmpresaOBS>(); eo.CodBusinessPessoa = p.CodEmpresaSolicit;
+            Assert.All(new[] { f.DataFollow, arq.DhPropostaArquivo, obs.DhItemPropostaOBS, eo.DhEmpresaOBS }, d => Assert.True((DateTime.Now - d).TotalMinutes < 1));
+            Assert.Equal(new[] { usuario.Registro, usuario.Registro }, new[] { arq.UsuarioLogado.Registro, eo.UsuarioLogado.Registro });
+            Assert.Equal(usuario.NomeLogin, obs.AutorItemPropostaOBS);
+            f.DataFollow = DateTime.Today.AddDays(-1);
+            Salvar(w);
+            Acao(w, "acFinalizaVersao").DoExecute();
+            Acao(w, "acNovaVersao").DoExecute();
+            Assert.Equal(arq.CodPropostaArquivo, ((Proposta)w.View.CurrentObject).Arquivos.Single().CodPropostaArquivo);
+            w.View.CreateControls();
+            var follows = (DevExpress.ExpressApp.Editors.ListPropertyEditor)((DetailView)w.View).FindItem("Follows");
+            var appearance = follows.Frame.GetController<DevExpress.ExpressApp.ConditionalAppearance.AppearanceController>();
+            Assert.Equal(System.Drawing.Color.LightCoral, appearance.GetCellAppearance("DescFollow", follows.ListView.CollectionSource.List[0]).BackColor);
+        }
     }
 }

@@ -120,6 +120,17 @@ namespace DevExpress.ExpressApp
             MasterObjectType = masterObjectType;
             MemberInfo = memberInfo;
             this.masterObject = masterObject;
+            // The master object announcing a change of the property makes the list read it again.
+            if (objectSpace != null) objectSpace.ObjectChanged += ObjectSpace_ObjectChanged;
+        }
+        void ObjectSpace_ObjectChanged(object sender, ObjectChangedEventArgs e)
+        {
+            if (masterObject != null && e.Object == masterObject && e.PropertyName == MemberInfo.Name) Reload();
+        }
+        public override void Dispose()
+        {
+            if (ObjectSpace != null) ObjectSpace.ObjectChanged -= ObjectSpace_ObjectChanged;
+            base.Dispose();
         }
         public Type MasterObjectType { get; private set; }
         public IMemberInfo MemberInfo { get; private set; }
