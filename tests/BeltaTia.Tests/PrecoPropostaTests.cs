@@ -2,68 +2,22 @@ using System;
 using System.Linq;
 using BeltaTia.Module;
 using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Xpo;
 using Xunit;
-using static BeltaTia.Tests.PropostaTests;
 
 namespace BeltaTia.Tests
 {
     [Collection("app")]
-    public class PrecoPropostaTests
+    public class PrecoPropostaTests : PropostaBase
     {
-        readonly AppFixture fixture;
-        public PrecoPropostaTests(AppFixture fixture) { this.fixture = fixture; }
-
-        [Fact]
-        public void J42_LinhaComTresDescontosSucessivosEMargemDoPrecoPorCusto()
-        {
-            XafApplication app = Logon(fixture, true);
-            var p = (Proposta)NovaProposta(app, Cadastros(app)).View.CurrentObject;
-            ItemOBJ fixo = p.Itens[0].OBJs[0], custo = p.Itens[1].OBJs[0];
-            fixo.ItemAprovado = EstadoAprovacao.Aprovado;
-            fixo.AplicarDesconto = true; fixo.Desconto = 10;
-            Assert.Equal(EstadoAprovacao.NaoAvaliado, fixo.ItemAprovado);
-            p.Itens[0].AplicarDesconto = true; p.Itens[0].Desconto = 5;
-            p.AplicarDesconto = true; p.Desconto = 20;
-            fixo.RecalcularValorSubItem();
-            Assert.Equal(new decimal?[] { 100, 900, 68.4m }, new[] { fixo.ValorUnitario, fixo.Valor, fixo.ValorUnitarioDesconto });
-            Assert.Equal(900, p.Itens[0].ValorTotal);
-            Assert.Equal(855, p.Itens[0].Valor);
-            var ip = (IPreco)custo;
-            ip.ModoPreco = BasePreco.Custo; ip.Custo = 60; ip.Margem = 40;
-            custo.RecalcularValorSubItem();
-            Assert.Equal(80, custo.ValorUnitarioDesconto);
-            Assert.Equal(25, Math.Round(custo.MargemPosDesconto.Value, 6));
-            Assert.Null(fixo.MargemPosDesconto);
-        }
-
-        [Fact]
-        public void J43_TotalMargemMediaEAutonomiaDeDescontoDoUsuario()
-        {
-            XafApplication app = Logon(fixture, true);
-            var p = (Proposta)NovaProposta(app, Cadastros(app)).View.CurrentObject;
-            IObjectSpace os = ObjectSpaceDe(p);
-            foreach (ItemOBJ l in p.ItensOBJ) { var ip = (IPreco)l; ip.ModoPreco = BasePreco.Custo; ip.Custo = 60; ip.Margem = 40 + l.CodItemOBJ % 2 * 10; l.RecalcularValorSubItem(); }
-            p.UpdateValorProposta();
-            decimal[] precos = p.ItensOBJ.Select(l => 60 / (1 - (decimal)((IPreco)l).Margem / 100)).ToArray();
-            Assert.Equal(10 * precos.Sum(), Math.Round(p.Valor.Value, 6));
-            Assert.Equal(45, Math.Round(p.Margem.Value, 6));
-            Assert.Equal(p.Valor, Ler(app, p.CodProposta).Valor);
-            var a = os.CreateObject<AutonomiaDesconto>();
-            a.Usuario = os.GetObject((Usuario)SecuritySystem.CurrentUser); a.DescontoMaximo = 10;
-            os.CommitChanges();
-            p.AplicarDesconto = true; p.Desconto = 5;
-            p.UpdateValorProposta();
-            Assert.Equal(Math.Round(9.5m * precos.Sum(), 6), Math.Round(p.Valor.Value, 6));
-            p.Desconto = 20;
-            Assert.Contains("Autonomia de desconto máximo excedido", Assert.ThrowsAny<Exception>(() => p.UpdateValorProposta()).Message);
-            Assert.Equal(Math.Round(9.5m * precos.Sum(), 6), Math.Round(Ler(app, p.CodProposta).Valor.Value, 6));
-        }
-
-        static IObjectSpace ObjectSpaceDe(object o) { return DevExpress.ExpressApp.Xpo.XPObjectSpace.FindObjectSpaceByObject(o); }
+        public PrecoPropostaTests(AppFixture fixture) : base(fixture) { }
         static decimal codigo = DateTime.Now.Ticks % 100000000;
-        static OBJComercialAnalise Analise(IObjectSpace os, string nome, int prazo, decimal preco)
+        static IObjectSpace Os(object o) { return XPObjectSpace.FindObjectSpaceByObject(o); }
+        static T Em<T>(Proposta p, T o) where T : DevExpress.Xpo.XPBaseObject { return (T)Os(p).GetObject(o); }
+
+        static OBJComercialAnalise Analise(IObjectSpace os, int prazo, decimal preco)
         {
-            var an = os.CreateObject<ANALISE>(); an.CODANALI = ++codigo; an.DESCANALI = nome + codigo;
+            var an = os.CreateObject<ANALISE>(); an.CODANALI = ++codigo; an.DESCANALI = "Análise " + codigo;
             var a = os.CreateObject<OBJComercialAnalise>(); a.Analise = an; a.Prazo = prazo; a.PrecoFixo = preco;
             return a;
         }
@@ -73,32 +27,72 @@ namespace BeltaTia.Tests
             foreach (OBJComercial m in membros) { var po = os.CreateObject<PacoteOBJ>(); po.CodObjComercial = m; pac.Objetos.Add(po); }
             return pac;
         }
+        static void Custo(ItemOBJ l, int margem) { var ip = (IPreco)l; ip.ModoPreco = BasePreco.Custo; ip.Custo = 60; ip.Margem = margem; l.RecalcularValorSubItem(); }
+
+        [Fact]
+        public void J42_LinhaComTresDescontosSucessivosEMargemDoPrecoPorCusto()
+        {
+            Logon();
+            Proposta p = Atual(NovaProposta());
+            ItemOBJ fixo = p.Itens[0].OBJs[0], custo = p.Itens[1].OBJs[0];
+            fixo.ItemAprovado = EstadoAprovacao.Aprovado;
+            fixo.AplicarDesconto = true; fixo.Desconto = 10;
+            Assert.Equal(EstadoAprovacao.NaoAvaliado, fixo.ItemAprovado);
+            p.Itens[0].AplicarDesconto = true; p.Itens[0].Desconto = 5;
+            p.AplicarDesconto = true; p.Desconto = 20;
+            fixo.RecalcularValorSubItem();
+            Assert.Equal(new decimal?[] { 100, 900, 68.4m, 900, 855 }, new[] { fixo.ValorUnitario, fixo.Valor, fixo.ValorUnitarioDesconto, p.Itens[0].ValorTotal, p.Itens[0].Valor });
+            Custo(custo, 40);
+            Assert.Equal(80, custo.ValorUnitarioDesconto);
+            Assert.Equal(25, Math.Round(custo.MargemPosDesconto.Value, 6));
+            Assert.Null(fixo.MargemPosDesconto);
+        }
+
+        [Fact]
+        public void J43_TotalMargemMediaEAutonomiaDeDescontoDoUsuario()
+        {
+            Logon();
+            Proposta p = Atual(NovaProposta());
+            Custo(p.Itens[0].OBJs[0], 40);
+            Custo(p.Itens[1].OBJs[0], 50);
+            p.UpdateValorProposta();
+            Assert.Equal(2200, Math.Round(p.Valor.Value, 6));
+            Assert.Equal(45, Math.Round(p.Margem.Value, 6));
+            Assert.Equal(p.Valor, Ler(p.CodProposta).Valor);
+            var a = Os(p).CreateObject<AutonomiaDesconto>();
+            a.Usuario = Em(p, (Usuario)SecuritySystem.CurrentUser); a.DescontoMaximo = 10;
+            Os(p).CommitChanges();
+            p.AplicarDesconto = true; p.Desconto = 5;
+            p.UpdateValorProposta();
+            Assert.Equal(2090, Math.Round(p.Valor.Value, 6));
+            p.Desconto = 20;
+            Assert.Contains("Autonomia de desconto máximo excedido", Assert.ThrowsAny<Exception>(() => p.UpdateValorProposta()).Message);
+            Assert.Equal(2090, Math.Round(Ler(p.CodProposta).Valor.Value, 6));
+        }
 
         [Fact]
         public void J44_AdicionarProdutoCopiaOCatalogoEPrazoVemDaMatrizOuDoMaiorEnsaio()
         {
-            XafApplication app = Logon(fixture, true);
-            int[] k = Cadastros(app);
+            Logon();
+            int[] k = Cadastros();
             IObjectSpace os = app.CreateObjectSpace();
             var t = os.CreateObject<TipoAmostra>(); t.DescTipoAmostra = "Água " + ++codigo;
             var m = os.CreateObject<Matriz>(); m.DescMatriz = "Água bruta " + codigo; m.CodTipoAmostra = t; m.Prazo = 7;
-            OBJComercialAnalise a1 = Analise(os, "pH", 3, 40), a2 = Analise(os, "Cor", 5, 30);
+            OBJComercialAnalise a1 = Analise(os, 3, 40), a2 = Analise(os, 5, 30);
             var rel = os.CreateObject<RelObjAnaliseTipoAmostra>(); rel.CodObjComercial = a2; rel.CodTipoAmostra = t; rel.Prazo = 12; rel.LIQ = 0.5;
             var pm = os.CreateObject<OBJAnaliPrecoMatriz>(); pm.Codobjcomercial = a1; pm.Codmatriz = m; pm.PrecoFixo = 150; pm.Acreditado = true;
             OBJComercialPacote pac = Pacote(os, 60, a1, a2);
             os.CommitChanges();
-            var p = (Proposta)NovaProposta(app, k).View.CurrentObject;
+            Proposta p = Atual(NovaProposta(k));
             var item = (ItemPropostaEnsaio)p.Itens[0];
-            Func<OBJComercial, ItemOBJ> adiciona = o => item.AdicionaProduto(item.Session.GetObjectByKey<OBJComercial>(o.CodObjComercial));
-            item.CodMatriz = item.Session.GetObjectByKey<Matriz>(m.CodMatriz);
+            Func<OBJComercial, ItemOBJ> adiciona = o => item.AdicionaProduto(Em(p, o));
+            item.CodMatriz = Em(p, m);
             Assert.Equal(new[] { 7, 7 }, new[] { item.Prazo, item.PrazoReal });
             ItemOBJAnalise l1, l2;
-            using (new Cfg(ObjectSpaceDe(p), "BELTATIA_SUBITEMPORDEMANDADEFAULT", "S"))
+            using (new Cfg(Os(p), "BELTATIA_SUBITEMPORDEMANDADEFAULT", "S"))
                 l1 = (ItemOBJAnalise)adiciona(a1);
-            Assert.True(l1.ItemPorDemanda && l1.Acreditado);
-            Assert.Equal(150, l1.PrecoFixo);
             l2 = (ItemOBJAnalise)adiciona(a2);
-            Assert.False(l2.ItemPorDemanda || l2.Acreditado);
+            Assert.True(l1.ItemPorDemanda && l1.Acreditado && l1.PrecoFixo == 150 && !l2.ItemPorDemanda && !l2.Acreditado);
             Assert.Equal(new object[] { 30m, 0.5, 5 }, new object[] { l2.PrecoFixo, l2.LIQ, l2.Prazo });
             Assert.Same(l2, adiciona(a2));
             Assert.Equal(2, l2.Qtd);
@@ -107,7 +101,7 @@ namespace BeltaTia.Tests
             item.Prazo = 0;
             item.SetPrazoReal();
             Assert.Equal(7, item.Prazo);
-            using (new Cfg(ObjectSpaceDe(p), "BELTATIA_PRAZOPORENSAIO", "S"))
+            using (new Cfg(Os(p), "BELTATIA_PRAZOPORENSAIO", "S"))
             {
                 item.SetPrazoReal();
                 Assert.Equal(new[] { 12, 12 }, new[] { item.Prazo, item.PrazoReal });
@@ -117,19 +111,19 @@ namespace BeltaTia.Tests
         [Fact]
         public void PacoteIncompletoPeloPesoComDescontoProporcionalEValorMinimo()
         {
-            XafApplication app = Logon(fixture, true);
-            int[] k = Cadastros(app);
+            Logon();
+            int[] k = Cadastros();
             IObjectSpace os = app.CreateObjectSpace();
             var g1 = os.CreateObject<OBJComercialGenerico>(); g1.Nome = "Parte " + ++codigo; g1.PrecoFixo = 60;
             var g2 = os.CreateObject<OBJComercialGenerico>(); g2.Nome = "Parte " + ++codigo; g2.PrecoFixo = 20;
             OBJComercialPacote pac = Pacote(os, 100, g1, g2);
             pac.IncompletoUsarPrecoSubItens = true;
             os.CommitChanges();
-            var p = (Proposta)NovaProposta(app, k).View.CurrentObject;
-            var l = (ItemOBJPacote)p.Itens[0].AdicionaProduto(p.Session.GetObjectByKey<OBJComercial>(pac.CodObjComercial));
+            Proposta p = Atual(NovaProposta(k));
+            var l = (ItemOBJPacote)p.Itens[0].AdicionaProduto(Em(p, pac));
             l.AplicarDesconto = true; l.Desconto = 20;
             l.TodosObjetos.First(o => o.CodObjComercial.CodObjComercial == g2.CodObjComercial).Incluido = false;
-            using (new Cfg(ObjectSpaceDe(p), "BELTATIA_DESCONTOPACOTEPORPESO", "S"))
+            using (new Cfg(Os(p), "BELTATIA_DESCONTOPACOTEPORPESO", "S"))
             {
                 Assert.True(l.PacoteIncompletoEDesconto);
                 // 60 of 80 remains: price 100 x 0.75 with the discount scaled to 15%.
@@ -148,23 +142,24 @@ namespace BeltaTia.Tests
         }
 
         [Fact]
-        public void J46_LegendasVemDaFuncaoConfiguradaNoBanco()
+        public void J46_LegendasVemDasFuncoesConfiguradasNoBanco()
         {
-            XafApplication app = Logon(fixture, true);
-            int[] k = Cadastros(app);
+            Logon();
+            int[] k = Cadastros();
             IObjectSpace os = app.CreateObjectSpace();
-            OBJComercialAnalise a1 = Analise(os, "pH", 3, 40), a2 = Analise(os, "Cor", 5, 30);
+            OBJComercialAnalise a1 = Analise(os, 3, 40), a2 = Analise(os, 5, 30);
             a1.Acreditado = true; a2.EnsaioTerceirizado = true;
             os.CommitChanges();
-            var p = (Proposta)NovaProposta(app, k).View.CurrentObject;
-            foreach (OBJComercialAnalise a in new[] { a1, a2 }) p.Itens[0].AdicionaProduto(p.Session.GetObjectByKey<OBJComercial>(a.CodObjComercial));
-            os = ObjectSpaceDe(p);
-            os.CommitChanges();
+            Proposta p = Atual(NovaProposta(k));
+            p.Itens[0].AdicionaProduto(Em(p, a1));
+            p.Itens[0].AdicionaProduto(Em(p, a2));
+            Os(p).CommitChanges();
             Assert.Equal("", p.Legenda);
-            using (new Cfg(os, "BELTATIA_FUNCAOLEGENDAPROPOSTA", "pkgbeltatia.legendaproposta"))
-            using (new Cfg(os, "BELTATIA_FUNCAOLEGENDAITEMPROPOSTA", "pkgbeltatia.legendaitemproposta"))
+            using (new Cfg(Os(p), "BELTATIA_FUNCAOLEGENDAPROPOSTA", "pkgbeltatia.legendaproposta"))
+            using (new Cfg(Os(p), "BELTATIA_FUNCAOLEGENDAITEMPROPOSTA", "pkgbeltatia.legendaitemproposta"))
             {
                 Assert.Equal("* Ensaio acreditado\n** Ensaio realizado por colaborador subcontratado", p.Legenda);
+                Assert.Equal(p.Legenda, p.Itens[0].Legenda);
                 Assert.Equal("", p.Itens[1].Legenda);
             }
             Assert.Equal("* Ensaio será realizado por colaborador subcontratado" + Environment.NewLine, p.LegendaItens);

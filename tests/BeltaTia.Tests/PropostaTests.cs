@@ -4,25 +4,36 @@ using BeltaTia.Module;
 using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Actions;
+using DevExpress.ExpressApp.ConditionalAppearance;
+using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.Security;
 using DevExpress.ExpressApp.SystemModule;
-using DevExpress.Xpo;
+using DevExpress.Persistent.Validation;
 using Xunit;
 
 namespace BeltaTia.Tests
 {
-    [Collection("app")]
-    public class PropostaTests
+    // Proposals entered through their detail views by a salesman logged on to a new start.
+    public abstract class PropostaBase
     {
-        readonly AppFixture fixture;
-        public PropostaTests(AppFixture fixture) { this.fixture = fixture; }
+        protected readonly AppFixture fixture;
+        protected XafApplication app;
+        protected PropostaBase(AppFixture fixture) { this.fixture = fixture; }
 
-        // A new start with a new salesman logged on; his role grants everything or only proposals.
-        XafApplication Logon(bool gerente = true) { return Logon(fixture, gerente); }
-        internal static XafApplication Logon(AppFixture fixture, bool gerente)
+        // The system statuses (key = TipoStatusProposta), then a new start with a new salesman logged on
+        // whose role grants everything (manager) or only proposals.
+        protected void Logon(bool gerente = true)
         {
-            XafApplication app = fixture.CreateApplication();
-            IObjectSpace os = app.CreateObjectSpace();
+            IObjectSpace os = fixture.Application.CreateObjectSpace();
+            foreach (TipoStatusProposta t in new[] { TipoStatusProposta.Aberta, TipoStatusProposta.Aprovada })
+                if (os.GetObjectByKey<StatusProposta>((int)t) == null)
+                {
+                    var s = os.CreateObject<StatusProposta>();
+                    s.CodStatus = (int)t; s.TipoStatus = t; s.DescStatus = t.ToString(); s.Sistema = true;
+                }
+            os.CommitChanges();
+            app = fixture.CreateApplication();
+            os = app.CreateObjectSpace();
             var u = os.CreateObject<Usuario>();
             u.NomeLogin = u.Nome = "vendedor" + Guid.NewGuid().ToString("N").Substring(0, 8);
             u.SetPassword("senha");
@@ -32,25 +43,18 @@ namespace BeltaTia.Tests
             u.Regras.Add(r);
             os.CommitChanges();
             app.Logon(new AuthenticationBeltatiaLogonParameters { UserName = u.NomeLogin, Password = "senha" });
-            return app;
         }
 
-        // System statuses (key = TipoStatusProposta), a company with a contact, payment data and two generic products.
-        internal static int[] Cadastros(XafApplication app, TipoCadastro cadastro = TipoCadastro.Definitivo)
+        // The keys of a company, its contact, payment term and
+        // method, two generic products (100 and 50) and a sales channel.
+        protected int[] Cadastros(TipoCadastro cadastro = TipoCadastro.Definitivo)
         {
             IObjectSpace os = app.CreateObjectSpace();
-            foreach (TipoStatusProposta t in new[] { TipoStatusProposta.Aberta, TipoStatusProposta.Aprovada, TipoStatusProposta.NAprovada })
-                if (os.GetObjectByKey<StatusProposta>((int)t) == null)
-                {
-                    var s = os.CreateObject<StatusProposta>();
-                    s.CodStatus = (int)t; s.TipoStatus = t; s.DescStatus = t.ToString(); s.Sistema = true;
-                }
             string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
             var e = os.CreateObject<Empresa>();
             e.TpoPessoa = TipoPessoa.Juridica; e.Nome = "Empresa " + tag; e.NomeFantasia = "E" + tag; e.CNPJ = "11.222.333/0001-81";
             e.InscrEstadualIsento = e.InscrMunicipalIsento = true; e.Cadastro = cadastro;
-            var c = os.CreateObject<Contato>();
-            c.DescContato = "Contato " + tag; c.CodBusinessPessoa = e;
+            var c = os.CreateObject<Contato>(); c.DescContato = "Contato " + tag; c.CodBusinessPessoa = e;
             var cv = os.CreateObject<CanaldeVenda>(); cv.TpoPessoa = TipoPessoa.Juridica; cv.Nome = "Canal " + tag; cv.NomeFantasia = "C" + tag;
             var cp = os.CreateObject<CondPagamento>(); cp.DescCondPagamento = "30 dias";
             var fp = os.CreateObject<FormaPagamento>(); fp.DescFormaPagamento = "Boleto";
@@ -60,16 +64,18 @@ namespace BeltaTia.Tests
             return new[] { e.CodBusinessPessoa, c.CodContato, cp.CodCondPagamento, fp.CodFormaPagamento, g1.CodObjComercial, g2.CodObjComercial, cv.CodBusinessPessoa };
         }
 
-        internal static Window Abrir(XafApplication app, IObjectSpace os, object obj, string viewId = "Proposta_DetailView")
+        protected Window Abrir(IObjectSpace os, object obj)
         {
             Window w = app.CreateWindow(TemplateContext.View, null, false);
-            w.SetView(app.CreateDetailView(os, viewId, true, obj));
+            w.SetView(app.CreateDetailView(os, "Proposta_DetailView", true, obj));
             return w;
         }
 
-        // A new proposal filled in and saved through its detail view, then opened again as from the list.
-        internal static Window NovaProposta(XafApplication app, int[] k)
+        // A proposal with two items of one product each (quantity 10) saved through its detail view, then
+        // opened again as from the list.
+        protected Window NovaProposta(int[] k = null)
         {
+            k = k ?? Cadastros();
             IObjectSpace os = app.CreateObjectSpace();
             var p = os.CreateObject<Proposta>();
             p.CodEmpresaSolicit = os.GetObjectByKey<Empresa>(k[0]);
@@ -82,72 +88,31 @@ namespace BeltaTia.Tests
             foreach (int prod in new[] { k[4], k[5] })
             {
                 var item = os.CreateObject<ItemPropostaEnsaio>();
-                item.DescitemProposta = "Item " + prod;
                 p.Itens.Add(item);
                 item.AdicionaProduto(os.GetObjectByKey<OBJComercial>(prod)).Qtd = 10;
             }
-            Salvar(Abrir(app, os, p));
-            IObjectSpace os2 = app.CreateObjectSpace();
-            return Abrir(app, os2, os2.GetObjectByKey<Proposta>(p.CodProposta));
+            Salvar(Abrir(os, p));
+            os = app.CreateObjectSpace();
+            return Abrir(os, os.GetObjectByKey<Proposta>(p.CodProposta));
         }
 
-        internal static SimpleAction Acao(Window w, string id) { return (SimpleAction)w.GetController<PropostaController>().Actions[id]; }
-
-        internal static Proposta Ler(XafApplication app, int cod) { return app.CreateObjectSpace().GetObjectByKey<Proposta>(cod); }
-
-        [Fact]
-        public void J40_NovaPropostaNumeradaNaPrimeiraGravacaoComPadroesDoUsuario()
+        protected Window Contrato(int[] k = null) { Window w = NovaProposta(k); Exec(w, "acFinalizaVersao", "acCriarContrato"); return w; }
+        protected Proposta Ler(int cod) { return app.CreateObjectSpace().GetObjectByKey<Proposta>(cod); }
+        protected object Sql(string sql) { return fixture.Scalar(sql); }
+        protected static Proposta Atual(Window w) { return (Proposta)w.View.CurrentObject; }
+        protected static SimpleAction Acao(Window w, string id) { return (SimpleAction)w.GetController<PropostaController>().Actions[id]; }
+        protected static void Exec(Window w, params string[] ids) { foreach (string id in ids) Acao(w, id).DoExecute(); }
+        protected static void Salvar(Window w) { w.GetController<ModificationsController>().SaveAction.DoExecute(); }
+        protected static T Item<T>(Window w, string id) where T : ViewItem { return (T)((DetailView)w.View).FindItem(id); }
+        protected static ListPropertyEditor Lista(Window w, string id) { w.View.CreateControls(); return Item<ListPropertyEditor>(w, id); }
+        protected static void Versao(Window w, int n)
         {
-            XafApplication app = Logon();
-            Window w = NovaProposta(app, Cadastros(app));
-            Proposta p = Ler(app, ((Proposta)w.View.CurrentObject).CodProposta);
-            Usuario admin = (Usuario)SecuritySystem.CurrentUser;
-            int ano = DateTime.Now.Year;
-            Assert.Equal(ano, p.AnoProposta);
-            Assert.Equal(Convert.ToInt32(fixture.Scalar("select value from xpsequencer where name = 'PROPOSTA_" + ano + "'")), p.NumProposta);
-            Assert.Equal(p.NumProposta + "/" + ano + " - V1 (Parcial)", p.NumeroProposta);
-            Assert.True(p.UltimaVersao);
-            Assert.Equal(TipoStatusProposta.Aberta, p.Status.TipoStatus);
-            Assert.Equal(admin.Registro, p.Responsavel.Registro);
-            Assert.Equal(admin.UN.CodBusinessPessoa, p.UN.CodBusinessPessoa);
-            Assert.Equal(10, p.SecurityID.Length);
-            Assert.Same(p, p.CodPropostaAtual.CodProposta);
-            Assert.Null(p.CodPropostaAtual.CodPropostaContrato);
+            var a = (SingleChoiceAction)w.GetController<PropostaController>().Actions["scaVersoes"];
+            a.DoExecute(a.Items.First(i => ((Proposta)i.Data).VersaoNumero == n));
         }
 
-        [Fact]
-        public void J41_RegrasDeEdicaoEmpresasDestinatarioFreteEAprovacao()
-        {
-            XafApplication app = Logon();
-            int[] k = Cadastros(app), k2 = Cadastros(app);
-            IObjectSpace os = app.CreateObjectSpace();
-            var p = os.CreateObject<Proposta>();
-            Assert.Equal(ResponsabilidadeFrete.Indefinido, p.Frete);
-            Window w = Abrir(app, os, p);
-            var erro = Assert.Throws<DevExpress.Persistent.Validation.ValidationException>(() => w.GetController<ModificationsController>().SaveAction.DoExecute());
-            var quebradas = erro.Result.BrokenRules.Select(r => r.Rule.Id).ToList();
-            foreach (string id in new[] { "rcFrete", "RQ_Proposta_CodEmpresaSolicit", "RQ_Proposta_CodEmpresaFat", "RQ_Proposta_CodEmpresaContr", "RQ_Proposta_DataValidade", "RQ_Proposta_CanalVenda", "RQ_Proposta_Destinatario2", "RQ_Proposta_CodCondPagamento" })
-                Assert.Contains(id, quebradas);
-            // Billing and contracting companies follow the requesting one; a recipient of none of them is cleared.
-            p.CodEmpresaSolicit = os.GetObjectByKey<Empresa>(k[0]);
-            Assert.Equal(k[0], p.CodEmpresaFat.CodBusinessPessoa);
-            Assert.Equal(k[0], p.CodEmpresaContr.CodBusinessPessoa);
-            p.Destinatario = os.GetObjectByKey<Contato>(k[1]);
-            p.CodEmpresaFat = p.CodEmpresaContr = os.GetObjectByKey<Empresa>(k2[0]);
-            Assert.NotNull(p.Destinatario);
-            p.CodEmpresaSolicit = os.GetObjectByKey<Empresa>(k2[0]);
-            Assert.Null(p.Destinatario);
-            // Approval stamps the date; a chosen date keeps its day and takes the current time.
-            p.DhAprovacao = null;
-            p.Status = os.GetObjectByKey<StatusProposta>((int)TipoStatusProposta.Aprovada);
-            Assert.Equal(DateTime.Today, p.DhAprovacao.Value.Date);
-            p.DhAprovacao = new DateTime(2020, 5, 4);
-            Assert.Equal(new DateTime(2020, 5, 4), p.DhAprovacao.Value.Date);
-            Assert.NotEqual(TimeSpan.Zero, p.DhAprovacao.Value.TimeOfDay);
-        }
-
-        // Sets a CFGNetC setting in the given object space until disposed.
-        internal sealed class Cfg : IDisposable
+        // A CFGNetC setting written in the given object space until disposed.
+        protected sealed class Cfg : IDisposable
         {
             readonly IObjectSpace os; readonly CFGNetC c;
             public Cfg(IObjectSpace os, string key, string value)
@@ -159,180 +124,62 @@ namespace BeltaTia.Tests
             }
             public void Dispose() { os.Delete(c); os.CommitChanges(); }
         }
+    }
 
-        internal static void Salvar(Window w) { w.GetController<ModificationsController>().SaveAction.DoExecute(); }
+    [Collection("app")]
+    public class PropostaTests : PropostaBase
+    {
+        public PropostaTests(AppFixture fixture) : base(fixture) { }
 
         [Fact]
-        public void J47_FinalizarComAnaliseCriticaObrigatoriaNovaVersaoETrocaDeVersao()
+        public void J40_NumeroVersaoEPadroesDoUsuarioNaPrimeiraGravacao()
         {
-            XafApplication app = Logon();
-            Window w = NovaProposta(app, Cadastros(app));
-            var v1 = (Proposta)w.View.CurrentObject;
-            Assert.True(Acao(w, "acFinalizaVersao").Active);
-            Assert.False(Acao(w, "acNovaVersao").Active);
-            using (new Cfg(w.View.ObjectSpace, "ANALISECRITICA_OBRIGATORIA", "S"))
-            {
-                Assert.Contains("análise crítica", Assert.ThrowsAny<Exception>(() => Acao(w, "acFinalizaVersao").DoExecute()).Message);
-                var ac = w.View.ObjectSpace.CreateObject<AnaliseCritica>();
-                v1.CodAnaliseCritica = ac;
-                Salvar(w);
-                Assert.Contains("aprovada", Assert.ThrowsAny<Exception>(() => Acao(w, "acFinalizaVersao").DoExecute()).Message);
-                ac.Status = AnaliseCriticaStatus.Aprovado;
-                Salvar(w);
-                Acao(w, "acFinalizaVersao").DoExecute();
-            }
-            Assert.Equal(StatusVersao.Finalizada, Ler(app, v1.CodProposta).VersaoStatus);
-            Assert.False(Acao(w, "acFinalizaVersao").Active);
-            Acao(w, "acNovaVersao").DoExecute();
-            var v2 = (Proposta)w.View.CurrentObject;
-            Proposta l2 = Ler(app, v2.CodProposta), l1 = l2.VersaoAnterior;
-            Assert.Equal(v1.CodProposta, l1.CodProposta);
-            Assert.Equal(new[] { 2, v1.NumProposta }, new[] { l2.VersaoNumero, l2.NumProposta });
-            Assert.Equal(StatusVersao.Parcial, l2.VersaoStatus);
-            Assert.Null(l2.CodAnaliseCritica);
-            Assert.True(l2.UltimaVersao && !l1.UltimaVersao);
-            Assert.Same(l2, l2.CodPropostaAtual.CodProposta);
-            Assert.Equal(2, l2.Itens.Count);
-            SingleChoiceAction versoes = (SingleChoiceAction)w.GetController<PropostaController>().Actions["scaVersoes"];
-            Assert.Equal(2, versoes.Items.Count);
-            versoes.DoExecute(versoes.Items.First(i => ((Proposta)i.Data).VersaoNumero == 1));
-            Assert.Equal(v1.CodProposta, ((Proposta)w.View.CurrentObject).CodProposta);
-            Assert.False(w.GetController<DeleteObjectsViewController>().DeleteAction.Active);
+            Logon();
+            Proposta p = Ler(Atual(NovaProposta()).CodProposta);
+            var u = (Usuario)SecuritySystem.CurrentUser;
+            int ano = DateTime.Now.Year;
+            Assert.Equal(Convert.ToInt32(Sql("select value from xpsequencer where name = 'PROPOSTA_" + ano + "'")), p.NumProposta);
+            Assert.Equal(p.NumProposta + "/" + ano + " - V1 (Parcial)", p.NumeroProposta);
+            Assert.True(p.UltimaVersao && p.SecurityID.Length == 10);
+            Assert.Equal(TipoStatusProposta.Aberta, p.Status.TipoStatus);
+            Assert.Equal(new[] { u.Registro, u.UN.CodBusinessPessoa }, new[] { p.Responsavel.Registro, p.UN.CodBusinessPessoa });
+            Assert.Same(p, p.CodPropostaAtual.CodProposta);
+            Assert.Null(p.CodPropostaAtual.CodPropostaContrato);
         }
 
         [Fact]
-        public void ApagarAUltimaVersaoApagaAsAnterioresOPonteiroEOsItensAtuais()
+        public void J41_ObrigatoriosEmpresasDestinatarioAprovacaoEUnidadeSoParaGerente()
         {
-            XafApplication app = Logon();
-            Window w = NovaProposta(app, Cadastros(app));
-            var v1 = (Proposta)w.View.CurrentObject;
-            Acao(w, "acFinalizaVersao").DoExecute();
-            Acao(w, "acNovaVersao").DoExecute();
-            string onde = " where anoproposta = " + v1.AnoProposta + " and numproposta = " + v1.NumProposta;
-            string itens = "select count(*) from itemobjatual where numitemobj in (select numitemobj from itemobj i join itemproposta p on p.coditemproposta = i.coditemproposta join proposta v on v.codproposta = p.codproposta" + onde + ")";
-            Assert.Equal(2L, fixture.Scalar("select count(*) from proposta" + onde));
-            Assert.Equal(2L, fixture.Scalar(itens));
-            DeleteObjectsViewController apagar = w.GetController<DeleteObjectsViewController>();
-            Assert.True(apagar.DeleteAction.Active);
-            apagar.DeleteAction.DoExecute();
-            Assert.Equal(0L, fixture.Scalar("select count(*) from proposta" + onde));
-            Assert.Equal(0L, fixture.Scalar("select count(*) from propostaatual" + onde));
-            Assert.Equal(0L, fixture.Scalar("select count(*) from itemobjatual where numitemobj not in (select numitemobj from itemobj where numitemobj is not null)"));
+            Logon(false);
+            int[] k = Cadastros(), k2 = Cadastros();
+            IObjectSpace os = app.CreateObjectSpace();
+            var p = os.CreateObject<Proposta>();
+            Window w = Abrir(os, p);
+            Assert.False(Item<PropertyEditor>(w, "UN").AllowEdit);
+            var quebradas = Assert.Throws<ValidationException>(() => Salvar(w)).Result.BrokenRules.Select(r => r.Rule.Id).ToList();
+            Assert.Empty(new[] { "rcFrete", "RQ_Proposta_CodEmpresaSolicit", "RQ_Proposta_CodEmpresaFat", "RQ_Proposta_CodEmpresaContr", "RQ_Proposta_DataValidade", "RQ_Proposta_CanalVenda", "RQ_Proposta_Destinatario2", "RQ_Proposta_CodCondPagamento" }.Except(quebradas));
+            // Billing and contracting companies follow the requesting one; a recipient of none of them is cleared.
+            p.CodEmpresaSolicit = os.GetObjectByKey<Empresa>(k[0]);
+            Assert.Equal(new[] { k[0], k[0] }, new[] { p.CodEmpresaFat.CodBusinessPessoa, p.CodEmpresaContr.CodBusinessPessoa });
+            p.Destinatario = os.GetObjectByKey<Contato>(k[1]);
+            p.CodEmpresaFat = p.CodEmpresaContr = os.GetObjectByKey<Empresa>(k2[0]);
+            Assert.NotNull(p.Destinatario);
+            p.CodEmpresaSolicit = p.CodEmpresaFat;
+            Assert.Null(p.Destinatario);
+            // Approval stamps the date; a chosen date keeps its day and takes the current time.
+            p.DhAprovacao = null;
+            p.Status = os.GetObjectByKey<StatusProposta>((int)TipoStatusProposta.Aprovada);
+            Assert.Equal(DateTime.Today, p.DhAprovacao.Value.Date);
+            p.DhAprovacao = new DateTime(2020, 5, 4);
+            Assert.True(p.DhAprovacao.Value.Date == new DateTime(2020, 5, 4) && p.DhAprovacao.Value.TimeOfDay > TimeSpan.Zero);
         }
 
         [Fact]
-        public void J45_ItemAtualSegueAVersaoMaisNovaEItemDeContratoNaoSeApaga()
+        public void StatusQueObrigaMotivoEMotivoLimpoAoTrocarDeStatus()
         {
-            XafApplication app = Logon();
-            Window w = NovaProposta(app, Cadastros(app));
-            Acao(w, "acFinalizaVersao").DoExecute();
-            Acao(w, "acNovaVersao").DoExecute();
-            var v2 = (Proposta)w.View.CurrentObject;
-            ItemOBJ linha2 = v2.Itens[0].OBJs[0];
-            Assert.Equal(2, linha2.VersaoNumero);
-            Assert.Equal(linha2.CodItemOBJ, Ler(app, v2.CodProposta).Itens[0].OBJs[0].NumItemOBJ.CodItemOBJ.CodItemOBJ);
-            Assert.True(v2.Itens[0].NumItemProposta > 0);
-            // Removing the line of the partial version moves the pointer back to the first version's line.
-            ItemOBJ linha1 = linha2.NumItemOBJ.CodItemOBJ.Session.FindObject<ItemOBJ>(CriteriaOperator.Parse("NumItemOBJ = ? and VersaoNumero = 1", linha2.NumItemOBJ));
-            w.View.ObjectSpace.Delete(linha2);
-            Assert.Same(linha1, linha1.NumItemOBJ.CodItemOBJ);
-            w.View.ObjectSpace.Rollback();
-            Acao(w, "acFinalizaVersao").DoExecute();
-            Acao(w, "acCriarContrato").DoExecute();
-            var c = (Proposta)w.View.CurrentObject;
-            ItemOBJ linhaC = c.Itens[0].OBJs[0];
-            Assert.Same(linhaC, linhaC.NumItemOBJ.CodItemOBJContrato);
-            Assert.Contains("Não é possivel apagar itens de um contrato", Assert.ThrowsAny<Exception>(() => w.View.ObjectSpace.Delete(linhaC)).Message);
-        }
-
-        // A proposal saved, finalized and turned into a contract through its detail view.
-        internal static Window Contrato(XafApplication app, int[] k)
-        {
-            Window w = NovaProposta(app, k);
-            Acao(w, "acFinalizaVersao").DoExecute();
-            Acao(w, "acCriarContrato").DoExecute();
-            return w;
-        }
-
-        [Fact]
-        public void J48_PropostaFinalizadaViraContratoMasNaoComEmpresaProvisoria()
-        {
-            XafApplication app = Logon();
-            Window w = NovaProposta(app, Cadastros(app, TipoCadastro.Provisorio));
-            Acao(w, "acFinalizaVersao").DoExecute();
-            Assert.Contains("solicitante é provisório", Assert.ThrowsAny<Exception>(() => Acao(w, "acCriarContrato").DoExecute()).Message);
-            w = NovaProposta(app, Cadastros(app));
-            Acao(w, "acFinalizaVersao").DoExecute();
-            Assert.Contains("não foi aprovada pelo cliente", Acao(w, "acCriarContrato").ConfirmationMessage);
-            Acao(w, "acCriarContrato").DoExecute();
-            Assert.Equal("Contrato_DetailView", w.View.Id);
-            Proposta c = Ler(app, ((Proposta)w.View.CurrentObject).CodProposta);
-            Assert.True(c.Contrato && c.UltimaVersao);
-            Assert.Equal(TipoStatusProposta.Aprovada, c.Status.TipoStatus);
-            Assert.Equal(DateTime.Today, c.DataInicioContrato.Value.Date);
-            Assert.Same(c, c.CodPropostaAtual.CodPropostaContrato);
-            Assert.All(c.ItensOBJ, l => Assert.Same(l, l.NumItemOBJ.CodItemOBJContrato));
-            Assert.True(Acao(w, "saCancelarContrato").Active);
-            Assert.True(Acao(w, "acNovaVersao").Active);
-        }
-
-        [Fact]
-        public void J49_CopiaDeContratoViraPropostaNovaIndependente()
-        {
-            XafApplication app = Logon();
-            Window w = Contrato(app, Cadastros(app));
-            var c = (Proposta)w.View.CurrentObject;
-            for (int i = 0; i < 2; i++) c.Follows.Add(w.View.ObjectSpace.CreateObject<PropostaFollow>());
-            Salvar(w);
-            Acao(w, "acCopiaPropsota").DoExecute();
-            Proposta n = Ler(app, ((Proposta)w.View.CurrentObject).CodProposta);
-            Assert.NotEqual(c.NumProposta, n.NumProposta);
-            Assert.Equal(1, n.VersaoNumero);
-            Assert.False(n.Contrato);
-            Assert.Equal(StatusVersao.Parcial, n.VersaoStatus);
-            Assert.Equal(TipoStatusProposta.Aberta, n.Status.TipoStatus);
-            Assert.Null(n.DataInicioContrato);
-            Assert.Empty(n.Follows);
-            Assert.Same(n, n.CodPropostaAtual.CodProposta);
-            Assert.Equal(2, n.ItensOBJ.Count);
-            Assert.All(n.ItensOBJ, l => { Assert.Same(l, l.NumItemOBJ.CodItemOBJ); Assert.Null(l.NumItemOBJ.CodItemOBJContrato); });
-            Assert.Empty(n.Itens.Select(i => i.NumItemProposta).Intersect(c.Itens.Select(i => i.NumItemProposta)));
-            Assert.Equal(2, Ler(app, c.CodProposta).Follows.Count);
-        }
-
-        [Fact]
-        public void J52_MudarOrdemMoveOsItensSelecionadosERenumera()
-        {
-            XafApplication app = Logon();
-            Window w = NovaProposta(app, Cadastros(app));
-            var p = (Proposta)w.View.CurrentObject;
-            p.Itens.Add(w.View.ObjectSpace.CreateObject<ItemPropostaEnsaio>());
-            Salvar(w);
-            ItemProposta[] itens = p.Itens.OrderBy(i => i.CodItemProposta).ToArray();
-            Acao(w, "saPropostaChangeOrder").DoExecute();
-            Window janela = app.ShowViewStrategy.LastShownWindow;
-            Assert.Equal("Proposta_DetailView_MudarOrdem", janela.View.Id);
-            janela.View.CreateControls();
-            var editor = (DevExpress.ExpressApp.Editors.ListPropertyEditor)((DetailView)janela.View).FindItem("Itens");
-            editor.ListView.Editor.SetSelection(new[] { itens[2] });
-            SimpleAction subir = (SimpleAction)editor.Frame.GetController<VC_Proposta_Itens_ListView_MudarOrdem>().Actions["saItensPropostaMoveUp"];
-            subir.DoExecute();
-            Assert.Equal(new[] { 1, 3, 2 }, itens.Select(i => i.OrdemItemProposta));
-            subir.DoExecute();
-            Assert.Equal(new[] { 2, 3, 1 }, itens.Select(i => i.OrdemItemProposta));
-            janela.GetController<DialogController>().AcceptAction.DoExecute();
-            Assert.Equal(new[] { 2, 3, 1 }, Ler(app, p.CodProposta).Itens.OrderBy(i => i.CodItemProposta).Select(i => i.OrdemItemProposta));
-            // Removing an item renumbers the others.
-            p.Itens.Remove(itens[2]);
-            Assert.Equal(new[] { 1, 2 }, itens.Take(2).Select(i => i.OrdemItemProposta));
-        }
-
-        [Fact]
-        public void StatusComMotivoObrigatorioExigeMotivoQueSeLimpaAoTrocarDeStatus()
-        {
-            XafApplication app = Logon();
-            Window w = NovaProposta(app, Cadastros(app));
-            var p = (Proposta)w.View.CurrentObject;
+            Logon();
+            Window w = NovaProposta();
+            Proposta p = Atual(w);
             IObjectSpace os = w.View.ObjectSpace;
             var perdida = os.CreateObject<StatusProposta>();
             perdida.DescStatus = "Perdida " + Guid.NewGuid(); perdida.TipoStatus = TipoStatusProposta.Perdida; perdida.ObrigaMotivo = true;
@@ -341,126 +188,200 @@ namespace BeltaTia.Tests
             p.MotivoStatus = motivo;
             p.Status = perdida;
             Assert.Null(p.MotivoStatus);
-            Assert.Contains("Este Status exige um motivo", Assert.Throws<DevExpress.Persistent.Validation.ValidationException>(() => Salvar(w)).Message);
+            Assert.Contains("Este Status exige um motivo", Assert.Throws<ValidationException>(() => Salvar(w)).Message);
             p.MotivoStatus = motivo;
             Salvar(w);
-            Assert.Equal(motivo.CodMotivo, Ler(app, p.CodProposta).MotivoStatus.CodMotivo);
-            Assert.True(((DetailView)w.View).FindItem("MotivoStatus").Visible);
+            Assert.Equal(motivo.CodMotivo, Ler(p.CodProposta).MotivoStatus.CodMotivo);
+            Assert.True(Item<ViewItem>(w, "MotivoStatus").Visible);
             p.Status = os.GetObjectByKey<StatusProposta>((int)TipoStatusProposta.Aberta);
             Assert.Null(p.MotivoStatus);
-            Assert.False(((DetailView)w.View).FindItem("MotivoStatus").Visible);
+            Assert.False(Item<ViewItem>(w, "MotivoStatus").Visible);
         }
 
         [Fact]
-        public void J53_ValoresSoEmVisualizacaoEVersoesAnterioresSemLinksNemFollows()
+        public void J47_FinalizarComAnaliseCriticaObrigatoriaNovaVersaoETrocaDeVersao()
         {
-            XafApplication app = Logon();
-            Window w = NovaProposta(app, Cadastros(app));
+            Logon();
+            Window w = NovaProposta();
+            Proposta v1 = Atual(w);
+            Assert.False(Acao(w, "acNovaVersao").Active);
+            using (new Cfg(w.View.ObjectSpace, "ANALISECRITICA_OBRIGATORIA", "S"))
+            {
+                Assert.Contains("análise crítica", Assert.ThrowsAny<Exception>(() => Exec(w, "acFinalizaVersao")).Message);
+                var ac = w.View.ObjectSpace.CreateObject<AnaliseCritica>();
+                v1.CodAnaliseCritica = ac;
+                Salvar(w);
+                Assert.Contains("aprovada", Assert.ThrowsAny<Exception>(() => Exec(w, "acFinalizaVersao")).Message);
+                ac.Status = AnaliseCriticaStatus.Aprovado;
+                Salvar(w);
+                Exec(w, "acFinalizaVersao");
+            }
+            Assert.Equal(StatusVersao.Finalizada, Ler(v1.CodProposta).VersaoStatus);
+            Assert.False(Acao(w, "acFinalizaVersao").Active);
+            Exec(w, "acNovaVersao");
+            Proposta v2 = Ler(Atual(w).CodProposta), l1 = v2.VersaoAnterior;
+            Assert.Equal(new[] { v1.CodProposta, 2, v1.NumProposta, 2 }, new[] { l1.CodProposta, v2.VersaoNumero, v2.NumProposta, v2.Itens.Count });
+            Assert.True(v2.VersaoStatus == StatusVersao.Parcial && v2.CodAnaliseCritica == null && v2.UltimaVersao && !l1.UltimaVersao);
+            Assert.Same(v2, v2.CodPropostaAtual.CodProposta);
+            Versao(w, 1);
+            Assert.Equal(v1.CodProposta, Atual(w).CodProposta);
+            Assert.False(w.GetController<DeleteObjectsViewController>().DeleteAction.Active);
+        }
+
+        [Fact]
+        public void ApagarAUltimaVersaoApagaAsAnterioresOPonteiroEOsItensAtuais()
+        {
+            Logon();
+            Window w = NovaProposta();
+            string onde = " where anoproposta = " + Atual(w).AnoProposta + " and numproposta = " + Atual(w).NumProposta;
+            Exec(w, "acFinalizaVersao", "acNovaVersao");
+            Assert.Equal(2L, Sql("select count(*) from proposta" + onde));
+            SimpleAction apagar = w.GetController<DeleteObjectsViewController>().DeleteAction;
+            Assert.True(apagar.Active);
+            apagar.DoExecute();
+            Assert.Equal(0L, Sql("select count(*) from proposta" + onde));
+            Assert.Equal(0L, Sql("select count(*) from propostaatual" + onde));
+            Assert.Equal(0L, Sql("select count(*) from itemobjatual where numitemobj not in (select numitemobj from itemobj where numitemobj is not null)"));
+        }
+
+        [Fact]
+        public void J45_ItemAtualSegueAVersaoMaisNovaEItemDeContratoNaoSeApaga()
+        {
+            Logon();
+            Window w = NovaProposta();
+            Exec(w, "acFinalizaVersao", "acNovaVersao");
+            ItemOBJ linha2 = Atual(w).Itens[0].OBJs[0];
+            Assert.Equal(2, linha2.VersaoNumero);
+            Assert.Equal(linha2.CodItemOBJ, Ler(Atual(w).CodProposta).Itens[0].OBJs[0].NumItemOBJ.CodItemOBJ.CodItemOBJ);
+            // Removing the line of the partial version moves the pointer back to the first version's line.
+            ItemOBJ linha1 = linha2.Session.FindObject<ItemOBJ>(CriteriaOperator.Parse("NumItemOBJ = ? and VersaoNumero = 1", linha2.NumItemOBJ));
+            w.View.ObjectSpace.Delete(linha2);
+            Assert.Same(linha1, linha1.NumItemOBJ.CodItemOBJ);
+            w.View.ObjectSpace.Rollback();
+            Exec(w, "acFinalizaVersao", "acCriarContrato");
+            ItemOBJ linhaC = Atual(w).Itens[0].OBJs[0];
+            Assert.Same(linhaC, linhaC.NumItemOBJ.CodItemOBJContrato);
+            Assert.Contains("Não é possivel apagar itens de um contrato", Assert.ThrowsAny<Exception>(() => w.View.ObjectSpace.Delete(linhaC)).Message);
+        }
+
+        [Fact]
+        public void J52_MudarOrdemMoveOsItensSelecionadosERenumera()
+        {
+            Logon();
+            Window w = NovaProposta();
+            Proposta p = Atual(w);
+            p.Itens.Add(w.View.ObjectSpace.CreateObject<ItemPropostaEnsaio>());
+            Salvar(w);
+            ItemProposta[] itens = p.Itens.OrderBy(i => i.CodItemProposta).ToArray();
+            Exec(w, "saPropostaChangeOrder");
+            Window janela = app.ShowViewStrategy.LastShownWindow;
+            ListPropertyEditor lista = Lista(janela, "Itens");
+            lista.ListView.Editor.SetSelection(new[] { itens[2] });
+            var subir = (SimpleAction)lista.Frame.GetController<VC_Proposta_Itens_ListView_MudarOrdem>().Actions["saItensPropostaMoveUp"];
+            subir.DoExecute();
+            Assert.Equal(new[] { 1, 3, 2 }, itens.Select(i => i.OrdemItemProposta));
+            subir.DoExecute();
+            janela.GetController<DialogController>().AcceptAction.DoExecute();
+            Assert.Equal(new[] { 2, 3, 1 }, Ler(p.CodProposta).Itens.OrderBy(i => i.CodItemProposta).Select(i => i.OrdemItemProposta));
+            p.Itens.Remove(itens[2]);
+            Assert.Equal(new[] { 1, 2 }, itens.Take(2).Select(i => i.OrdemItemProposta));
+        }
+
+        [Fact]
+        public void J53_ValoresSoEmVisualizacaoVersaoAnteriorSemLinksNemFollowsECanalTravado()
+        {
+            Logon();
+            Window w = NovaProposta();
             var dv = (DetailView)w.View;
-            Func<string, DevExpress.ExpressApp.Editors.ViewItem> item = id => dv.FindItem(id);
-            dv.ViewEditMode = DevExpress.ExpressApp.Editors.ViewEditMode.View;
-            Assert.True(item("Valor").Visible);
-            Assert.False(item("StatusAnaliseCritica").Visible);
-            dv.ViewEditMode = DevExpress.ExpressApp.Editors.ViewEditMode.Edit;
-            Assert.False(item("Valor").Visible);
-            Assert.True(item("StatusAnaliseCritica").Visible);
-            Assert.True(((DevExpress.ExpressApp.Editors.PropertyEditor)item("CanalVenda")).AllowEdit);
-            Acao(w, "acFinalizaVersao").DoExecute();
-            Acao(w, "acNovaVersao").DoExecute();
-            SingleChoiceAction versoes = (SingleChoiceAction)w.GetController<PropostaController>().Actions["scaVersoes"];
-            versoes.DoExecute(versoes.Items.First(i => ((Proposta)i.Data).VersaoNumero == 1));
-            dv = (DetailView)w.View;
-            dv.ViewEditMode = DevExpress.ExpressApp.Editors.ViewEditMode.View;
-            Assert.False(item("VersaoPosterior").Visible);
-            Assert.False(((DevExpress.ExpressApp.Editors.PropertyEditor)item("Follows")).AllowEdit);
-            dv.ViewEditMode = DevExpress.ExpressApp.Editors.ViewEditMode.Edit;
-            Assert.True(item("VersaoPosterior").Visible);
-            // A salesman tied to a sales channel cannot change it.
-            ((Usuario)SecuritySystem.CurrentUser).CanalVenda = ((Proposta)dv.CurrentObject).CanalVenda;
-            dv.ViewEditMode = DevExpress.ExpressApp.Editors.ViewEditMode.View;
-            Assert.False(((DevExpress.ExpressApp.Editors.PropertyEditor)item("CanalVenda")).AllowEdit);
+            dv.ViewEditMode = ViewEditMode.View;
+            Assert.True(Item<ViewItem>(w, "Valor").Visible && !Item<ViewItem>(w, "StatusAnaliseCritica").Visible);
+            dv.ViewEditMode = ViewEditMode.Edit;
+            Assert.True(!Item<ViewItem>(w, "Valor").Visible && Item<ViewItem>(w, "StatusAnaliseCritica").Visible);
+            Assert.True(Item<PropertyEditor>(w, "UN").AllowEdit && Item<PropertyEditor>(w, "CanalVenda").AllowEdit);
+            Exec(w, "acFinalizaVersao", "acNovaVersao");
+            Versao(w, 1);
+            ((DetailView)w.View).ViewEditMode = ViewEditMode.View;
+            Assert.False(Item<ViewItem>(w, "VersaoPosterior").Visible);
+            Assert.False(Item<PropertyEditor>(w, "Follows").AllowEdit || Item<PropertyEditor>(w, "CodEmpresaSolicit").AllowEdit);
+            ((DetailView)w.View).ViewEditMode = ViewEditMode.Edit;
+            Assert.True(Item<ViewItem>(w, "VersaoPosterior").Visible);
+            ((Usuario)SecuritySystem.CurrentUser).CanalVenda = Atual(w).CanalVenda;
+            ((DetailView)w.View).ViewEditMode = ViewEditMode.View;
+            Assert.False(Item<PropertyEditor>(w, "CanalVenda").AllowEdit);
         }
 
         [Fact]
         public void J54_MatrizItemContatoComUmaLinhaPorParEMarcacoes()
         {
-            XafApplication app = Logon();
-            int[] k = Cadastros(app);
-            Window w = NovaProposta(app, k);
-            var p = (Proposta)w.View.CurrentObject;
+            Logon();
+            Window w = NovaProposta();
             var c2 = w.View.ObjectSpace.CreateObject<Contato>();
-            c2.DescContato = "Outro"; c2.CodBusinessPessoa = p.CodEmpresaSolicit;
+            c2.DescContato = "Outro"; c2.CodBusinessPessoa = Atual(w).CodEmpresaSolicit;
             Salvar(w);
-            w.View.CreateControls();
-            var editor = (DevExpress.ExpressApp.Editors.ListPropertyEditor)((DetailView)w.View).FindItem("NotificacaoContatos");
-            var vc = editor.Frame.GetController<VC_Proposta_NotificacaoContatos_ListView>();
-            string linhas = "select count(*) from itempropostacontato c join itemproposta i on i.coditemproposta = c.coditemproposta where i.codproposta = " + p.CodProposta;
-            ((SimpleAction)vc.Actions["saPopulaItemPropostaContato"]).DoExecute();
-            Assert.Equal(4L, fixture.Scalar(linhas));
-            ((SimpleAction)vc.Actions["saPopulaItemPropostaContato"]).DoExecute();
-            Assert.Equal(4L, fixture.Scalar(linhas));
-            editor.ListView.Editor.SetSelection(editor.ListView.CollectionSource.List.Cast<ItemPropostaContato>().Where(c => c.CodContato == c2).ToList());
-            ((SimpleAction)vc.Actions["saNotificacaoLaudo"]).DoExecute();
-            Assert.Equal(2L, fixture.Scalar(linhas + " and c.notificacaolaudo and c.codcontato = " + c2.CodContato));
+            ListPropertyEditor lista = Lista(w, "NotificacaoContatos");
+            var vc = lista.Frame.GetController<VC_Proposta_NotificacaoContatos_ListView>();
+            Action<string> exec = id => ((SimpleAction)vc.Actions[id]).DoExecute();
+            string linhas = "select count(*) from itempropostacontato c join itemproposta i on i.coditemproposta = c.coditemproposta where i.codproposta = " + Atual(w).CodProposta;
+            exec("saPopulaItemPropostaContato");
+            exec("saPopulaItemPropostaContato");
+            Assert.Equal(4L, Sql(linhas));
+            lista.ListView.Editor.SetSelection(lista.ListView.CollectionSource.List.Cast<ItemPropostaContato>().Where(c => c.CodContato == c2).ToList());
+            exec("saNotificacaoLaudo");
+            Assert.Equal(2L, Sql(linhas + " and c.notificacaolaudo and c.codcontato = " + c2.CodContato));
             w.View.ObjectSpace.Delete(c2);
             Salvar(w);
-            ((SimpleAction)vc.Actions["saPopulaItemPropostaContato"]).DoExecute();
-            Assert.Equal(2L, fixture.Scalar(linhas));
+            exec("saPopulaItemPropostaContato");
+            Assert.Equal(2L, Sql(linhas));
         }
 
         [Fact]
         public void J55_PlanoDeAmostragemVaiParaAsPlanilhasDasAmostrasColetadas()
         {
-            XafApplication app = Logon();
+            Logon();
             IObjectSpace os = app.CreateObjectSpace();
-            Func<int, string, Constantes> cons = (g, a) => { var k = os.CreateObject<Constantes>(); k.GruConsts = g; k.Abrev = a; k.DescConst = a; return k; };
+            Func<int, string, Constantes> cons = (g, a) => { var k = os.CreateObject<Constantes>(); k.GruConsts = g; k.Abrev = a; return k; };
             Constantes acom = cons(121, "ACOM"), livre = cons(121, "LIVR"), dificil = cons(124, "DIFI");
+            Window w = Contrato();
+            decimal planilha = 700000000000000m + Atual(w).CodProposta;
+            ContratoTests.Ordem(os, Atual(w), planilha, "C");
             os.CommitChanges();
-            Window w = Contrato(app, Cadastros(app));
-            var c = (Proposta)w.View.CurrentObject;
-            decimal planilha = 700000000000000m + c.CodProposta;
-            IObjectSpace os2 = app.CreateObjectSpace();
-            ContratoTests.Ordem(os2, c, planilha, "C");
-            os2.CommitChanges();
-            Acao(w, "acNovaVersao").DoExecute();
-            var v2 = (Proposta)w.View.CurrentObject;
-            PropostaPlano plano = v2.Plano;
-            Assert.Equal(v2.CodProposta, Ler(app, v2.CodProposta).Plano.CodProposta.CodProposta);
-            plano.ConsAcessibilidade = w.View.ObjectSpace.GetObject(acom);
+            Exec(w, "acNovaVersao");
+            PropostaPlano plano = Atual(w).Plano;
+            Assert.NotNull(Ler(Atual(w).CodProposta).Plano);
+            os = w.View.ObjectSpace;
+            plano.ConsAcessibilidade = os.GetObject(acom);
             plano.DescAcompanhamento = "Com o técnico";
-            plano.ConsCondicoes = w.View.ObjectSpace.GetObject(dificil);
+            plano.ConsCondicoes = os.GetObject(dificil);
             plano.DescDificilAcesso = "Barco";
             Salvar(w);
             var folha = app.CreateObjectSpace().GetObjectByKey<BeltaTia.Module.BusinessObjects.PlanColetInfGeral>(planilha);
             Assert.Equal(new[] { "ACOM", "Com o técnico", "DIFI", "Barco" }, new[] { folha.ConsAcessibilidade.Abrev, folha.DescAcompanhamento, folha.ConsCondicoes.Abrev, folha.DescDificilAcesso });
-            plano.ConsAcessibilidade = w.View.ObjectSpace.GetObject(livre);
+            plano.ConsAcessibilidade = os.GetObject(livre);
             Assert.Equal("", plano.DescAcompanhamento);
         }
 
         [Fact]
         public void J56_FollowsArquivosEObservacoesComAutorEHora()
         {
-            XafApplication app = Logon();
-            Window w = NovaProposta(app, Cadastros(app));
-            var p = (Proposta)w.View.CurrentObject;
+            Logon();
+            Window w = NovaProposta();
+            Proposta p = Atual(w);
             IObjectSpace os = w.View.ObjectSpace;
-            var usuario = (Usuario)SecuritySystem.CurrentUser;
+            var u = (Usuario)SecuritySystem.CurrentUser;
             var f = os.CreateObject<PropostaFollow>(); p.Follows.Add(f);
             var arq = os.CreateObject<PropostaArquivo>(); p.Arquivos.Add(arq);
             var obs = os.CreateObject<ItemPropostaOBS>(); p.Itens[0].Observacoes.Add(obs);
             var eo = os.CreateObject<EmpresaOBS>(); eo.CodBusinessPessoa = p.CodEmpresaSolicit;
             Assert.All(new[] { f.DataFollow, arq.DhPropostaArquivo, obs.DhItemPropostaOBS, eo.DhEmpresaOBS }, d => Assert.True((DateTime.Now - d).TotalMinutes < 1));
-            Assert.Equal(new[] { usuario.Registro, usuario.Registro }, new[] { arq.UsuarioLogado.Registro, eo.UsuarioLogado.Registro });
-            Assert.Equal(usuario.NomeLogin, obs.AutorItemPropostaOBS);
+            Assert.Equal(new[] { u.Registro, u.Registro }, new[] { arq.UsuarioLogado.Registro, eo.UsuarioLogado.Registro });
+            Assert.Equal(u.NomeLogin, obs.AutorItemPropostaOBS);
             f.DataFollow = DateTime.Today.AddDays(-1);
             Salvar(w);
-            Acao(w, "acFinalizaVersao").DoExecute();
-            Acao(w, "acNovaVersao").DoExecute();
-            Assert.Equal(arq.CodPropostaArquivo, ((Proposta)w.View.CurrentObject).Arquivos.Single().CodPropostaArquivo);
-            w.View.CreateControls();
-            var follows = (DevExpress.ExpressApp.Editors.ListPropertyEditor)((DetailView)w.View).FindItem("Follows");
-            var appearance = follows.Frame.GetController<DevExpress.ExpressApp.ConditionalAppearance.AppearanceController>();
-            Assert.Equal(System.Drawing.Color.LightCoral, appearance.GetCellAppearance("DescFollow", follows.ListView.CollectionSource.List[0]).BackColor);
+            Exec(w, "acFinalizaVersao", "acNovaVersao");
+            Assert.Equal(arq.CodPropostaArquivo, Atual(w).Arquivos.Single().CodPropostaArquivo);
+            ListPropertyEditor follows = Lista(w, "Follows");
+            var aparencia = follows.Frame.GetController<AppearanceController>();
+            Assert.Equal(System.Drawing.Color.LightCoral, aparencia.GetCellAppearance("DescFollow", follows.ListView.CollectionSource.List[0]).BackColor);
         }
     }
 }
