@@ -45,6 +45,8 @@ namespace BeltaTia.Tests
             Custo(custo, 40);
             Assert.Equal(80, custo.ValorUnitarioDesconto);
             Assert.Equal(25, Math.Round(custo.MargemPosDesconto.Value, 6));
+            custo.Imposto = 10;
+            Assert.Equal(16.666667m, Math.Round(custo.MargemPosDesconto.Value, 6));
             Assert.Null(fixo.MargemPosDesconto);
         }
 
@@ -97,7 +99,8 @@ namespace BeltaTia.Tests
             Assert.Same(l2, adiciona(a2));
             Assert.Equal(2, l2.Qtd);
             var lp = (ItemOBJPacote)adiciona(pac);
-            Assert.Equal(new[] { 40m, 30m }, lp.TodosObjetos.Where(o => o.Incluido).Select(o => o.Preco).OrderByDescending(x => x));
+            var membros = lp.TodosObjetos.Where(o => o.Incluido).OrderByDescending(o => o.Preco).ToList();
+            Assert.Equal(new object[] { 40m, 30m, true, false }, new object[] { membros[0].Preco, membros[1].Preco, membros[0].Acreditado, membros[1].Acreditado });
             item.Prazo = 0;
             item.SetPrazoReal();
             Assert.Equal(7, item.Prazo);
