@@ -413,6 +413,12 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
                     CloneIXPSimpleObjectHelper wHelper = new CloneIXPSimpleObjectHelper(wSessao, uow);
 
                     Proposta wNewProposta = wHelper.Clone<Proposta>(lUltimaVersao);
+                    // The clone carries the version numbers of its source: the new version and each
+                    // of its lines are the next ones.
+                    wNewProposta.VersaoNumero = lUltimaVersao.VersaoNumero + 1;
+                    foreach (ItemProposta itemProposta in wNewProposta.Itens)
+                        foreach (ItemOBJ itemObj in itemProposta.OBJs)
+                            itemObj.VersaoNumero++;
                     wNewProposta.VersaoStatus = StatusVersao.Parcial;
                     wNewProposta.UltimaVersao = true;
                     wNewProposta.Contrato = false;//sempre sai false....
@@ -788,7 +794,7 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
                         // AnoProposta, so numbers run separately within each year.
                         wNewProposta.NumProposta = XpoSequencer.GetNextValue(uow.DataLayer, "PROPOSTA_" + wNewProposta.AnoProposta.ToString());
                         //Remove os follows da proposta.
-                        for (int i = 0; i < wNewProposta.Follows.Count; i++)
+                        for (int i = wNewProposta.Follows.Count - 1; i >= 0; i--)
                         {
                             wNewProposta.Follows[i].Delete();
                         }
