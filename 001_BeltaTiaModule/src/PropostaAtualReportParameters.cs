@@ -72,8 +72,9 @@ namespace BeltaTia.Module
             Validar();
             CriteriaOperator lcRetorno = null;
 
-            //Aplica o filtro de período, que é obrigatório para a execução do relatório
-            lcRetorno = CriteriaOperator.Parse("CodProposta.DataCriacao Between(?, ?)", DataCriacao_Inicial, DataCriacao_Final);
+            //Aplica o filtro de período, quando informado (Validar aceita a proposta ou a vigência no lugar dele)
+            if (DataCriacao_Inicial != null && DataCriacao_Final != null)
+                lcRetorno = CriteriaOperator.Parse("CodProposta.DataCriacao Between(?, ?)", DataCriacao_Inicial, DataCriacao_Final);
 
             if (CodEmpresaSolicitante != null)
             {
@@ -177,8 +178,9 @@ namespace BeltaTia.Module
             if(DataType == typeof(ItemOBJAtual))
             {
 
-                //Aplica o filtro de período, que é obrigatório para a execução do relatório
-                lcRetorno = CriteriaOperator.Parse("CodItemOBJ.CodItemProposta.CodProposta.DataCriacao Between(?, ?)", DataCriacao_Inicial, DataCriacao_Final);
+                //Aplica o filtro de período, quando informado
+                if (DataCriacao_Inicial != null && DataCriacao_Final != null)
+                    lcRetorno = CriteriaOperator.Parse("CodItemOBJ.CodItemProposta.CodProposta.DataCriacao Between(?, ?)", DataCriacao_Inicial, DataCriacao_Final);
 
                 if (CodEmpresaSolicitante != null)
                 {
@@ -548,16 +550,17 @@ namespace BeltaTia.Module
         }
 
         /// <summary>
-        /// Validar runs first for the same reason as in the base class. The product subquery still
-        /// links items to the outer row through ^.CodProposta.
+        /// Validar runs first for the same reason as in the base class. The product subquery links
+        /// the contract's items to the outer row through ^.CodPropostaContrato.
         /// </summary>
         public override CriteriaOperator GetCriteria()
         {
             Validar();
             CriteriaOperator lcRetorno = null;
 
-            //Aplica o filtro de período, que é obrigatório para a execução do relatório
-            lcRetorno = CriteriaOperator.Parse("CodPropostaContrato.DataCriacao Between(?, ?)", DataCriacao_Inicial, DataCriacao_Final);
+            //Aplica o filtro de período, quando informado (Validar aceita a proposta ou a vigência no lugar dele)
+            if (DataCriacao_Inicial != null && DataCriacao_Final != null)
+                lcRetorno = CriteriaOperator.Parse("CodPropostaContrato.DataCriacao Between(?, ?)", DataCriacao_Inicial, DataCriacao_Final);
 
             if (CodEmpresaSolicitante != null)
             {
@@ -610,7 +613,7 @@ namespace BeltaTia.Module
 
                     lsAuxLoop += I.CodObjComercial;
                 }
-                lcRetorno = CriteriaOperator.And(lcRetorno, CriteriaOperator.Parse(string.Format("[<ItemOBJ>][CodItemProposta.CodProposta = ^.CodProposta and CodOBJComercial.CodObjComercial in({0})]", lsAuxLoop)));
+                lcRetorno = CriteriaOperator.And(lcRetorno, CriteriaOperator.Parse(string.Format("[<ItemOBJ>][CodItemProposta.CodProposta = ^.CodPropostaContrato and CodOBJComercial.CodObjComercial in({0})]", lsAuxLoop)));
             }
 
             return lcRetorno;
@@ -627,8 +630,9 @@ namespace BeltaTia.Module
 
             if (DataType == typeof(ItemOBJAtual))
             {
-                //Aplica o filtro de período, que é obrigatório para a execução do relatório
-                lcRetorno = CriteriaOperator.Parse("CodItemOBJContrato.CodItemProposta.CodProposta.DataCriacao Between(?, ?)", DataCriacao_Inicial, DataCriacao_Final);
+                //Aplica o filtro de período, quando informado
+                if (DataCriacao_Inicial != null && DataCriacao_Final != null)
+                    lcRetorno = CriteriaOperator.Parse("CodItemOBJContrato.CodItemProposta.CodProposta.DataCriacao Between(?, ?)", DataCriacao_Inicial, DataCriacao_Final);
 
                 if (CodEmpresaSolicitante != null)
                 {

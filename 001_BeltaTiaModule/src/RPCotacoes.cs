@@ -32,7 +32,7 @@ namespace BeltaTia.Module {
                 // Keeps the period ordered: an empty or earlier end date is pulled up to the new
                 // start. This runs before the start is cut to midnight, so the end receives the
                 // raw value and its own setter then moves it to 23:59:59.
-                if(!_DataCriacao_Final.HasValue || _DataCriacao_Final < _DataCriacao_Inicial)
+                if(_DataCriacao_Inicial.HasValue && (!_DataCriacao_Final.HasValue || _DataCriacao_Final < _DataCriacao_Inicial))
                     DataCriacao_Final = DataCriacao_Inicial;
                 // Truncation comes after the end-date sync; moving it earlier would not change the
                 // end, which normalises itself, but the start must still end up at 00:00.
@@ -47,9 +47,8 @@ namespace BeltaTia.Module {
             set {
                 _DataCriacao_Final = value;
                 // Mirror of the start setter: an empty or later start is pulled down to the new
-                // end. The recursion stops because the start setter only writes back when the end
-                // is missing or earlier, and neither holds by then.
-                if(!_DataCriacao_Inicial.HasValue || _DataCriacao_Final < _DataCriacao_Inicial)
+                // end. Clearing a date writes nothing back, so clearing both ends stops here.
+                if(_DataCriacao_Final.HasValue && (!_DataCriacao_Inicial.HasValue || _DataCriacao_Final < _DataCriacao_Inicial))
                     DataCriacao_Inicial = DataCriacao_Final;
                 // Stretches the end to 23:59:59 so that Between includes the whole last day; for
                 // example, choosing 10 March gives 10 March 00:00:00 to 10 March 23:59:59.
