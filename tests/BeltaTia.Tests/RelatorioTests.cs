@@ -13,15 +13,13 @@ using DevExpress.ExpressApp.SystemModule;
 using DevExpress.XtraReports.Parameters;
 using DevExpress.XtraReports.UI;
 using Xunit;
-using static BeltaTia.Tests.PropostaTests;
 
 namespace BeltaTia.Tests
 {
     [Collection("app")]
-    public class RelatorioTests
+    public class RelatorioTests : PropostaBase
     {
-        readonly AppFixture fixture;
-        public RelatorioTests(AppFixture fixture) { this.fixture = fixture; }
+        public RelatorioTests(AppFixture fixture) : base(fixture) { }
         static int dia = (int)(DateTime.Now.Ticks / 10000000 % 100000);
         // The first day of a period that no other row has.
         static DateTime Periodo() { dia += 10; return new DateTime(2100, 1, 1).AddDays(dia); }
@@ -107,8 +105,8 @@ namespace BeltaTia.Tests
         [Fact]
         public void J83_CotacoesPorPeriodoEEmpresaEscolhidaNoSeletor()
         {
-            XafApplication app = Logon(fixture, true);
-            int[] k = Cadastros(app), k2 = Cadastros(app);
+            Logon(true);
+            int[] k = Cadastros(), k2 = Cadastros();
             DateTime d = Periodo();
             IObjectSpace os = app.CreateObjectSpace();
             Proposta dentro = Prop(os, d.AddHours(10), k), outra = Prop(os, d.AddDays(1).AddHours(23), k2), fora = Prop(os, d.AddDays(2), k);
@@ -135,8 +133,8 @@ namespace BeltaTia.Tests
         [Fact]
         public void J84_PropostasDoPeriodoComOProdutoEscolhidoNoSeletor()
         {
-            XafApplication app = Logon(fixture, true);
-            int[] k = Cadastros(app);
+            Logon(true);
+            int[] k = Cadastros();
             DateTime d = Periodo();
             IObjectSpace os = app.CreateObjectSpace();
             Proposta com = Prop(os, d.AddHours(9), k, k[4]), sem = Prop(os, d.AddHours(9), k, k[5]);
@@ -161,8 +159,8 @@ namespace BeltaTia.Tests
         [Fact]
         public void J85_OrdensDeServicoDoPeriodoPorContratante()
         {
-            XafApplication app = Logon(fixture, true);
-            int[] k = Cadastros(app), k2 = Cadastros(app);
+            Logon(true);
+            int[] k = Cadastros(), k2 = Cadastros();
             DateTime d = Periodo();
             IObjectSpace os = app.CreateObjectSpace();
             Usuario eu = os.GetObject((Usuario)SecuritySystem.CurrentUser);
@@ -183,8 +181,8 @@ namespace BeltaTia.Tests
         [Fact]
         public void J86_ProdutosEscolhidosSemAsPastas()
         {
-            XafApplication app = fixture.Application;
-            int[] k = Cadastros(app);
+            app = fixture.Application;
+            int[] k = Cadastros();
             IObjectSpace os = app.CreateObjectSpace();
             var pasta = os.CreateObject<OBJComercialPasta>(); pasta.DescPasta = "Pasta " + k[4];
             BeltatiaRelat rel = Relatorio(os, typeof(OBJComercial), typeof(RPProdutos));
@@ -202,8 +200,8 @@ namespace BeltaTia.Tests
         [Fact]
         public void J87_ScriptCopiaBandaDeOutroRelatorioEPassaParametrosAoSubrelatorio()
         {
-            XafApplication app = fixture.Application;
-            int[] k = Cadastros(app);
+            app = fixture.Application;
+            int[] k = Cadastros();
             IObjectSpace os = app.CreateObjectSpace();
             var fonte = new XafReport();
             fonte.Bands.Add(new PageHeaderBand { Name = "Cabecalho" });
@@ -240,8 +238,8 @@ namespace BeltaTia.Tests
         [Fact]
         public void CotacoesCadaFiltroTiraSoAPropostaQueOFalhaNosTresTiposDeDado()
         {
-            XafApplication app = Logon(fixture, true);
-            int[] k = Cadastros(app), k2 = Cadastros(app);
+            Logon(true);
+            int[] k = Cadastros(), k2 = Cadastros();
             DateTime d = Periodo();
             IObjectSpace os = app.CreateObjectSpace();
             var aprovada = os.GetObjectByKey<StatusProposta>((int)TipoStatusProposta.Aprovada);
@@ -285,8 +283,8 @@ namespace BeltaTia.Tests
         [Fact]
         public void PropostasEContratosCadaFiltroTiraSoAVarianteQueOFalhaEUmaAncoraBasta()
         {
-            XafApplication app = Logon(fixture, true);
-            int[] k = Cadastros(app), k2 = Cadastros(app);
+            Logon(true);
+            int[] k = Cadastros(), k2 = Cadastros();
             DateTime d = Periodo();
             IObjectSpace os = app.CreateObjectSpace();
             var aprovada = os.GetObjectByKey<StatusProposta>((int)TipoStatusProposta.Aprovada);
@@ -330,8 +328,8 @@ namespace BeltaTia.Tests
         [Fact]
         public void OrdensCadaFiltroTiraSoAOrdemQueOFalhaEUmaAncoraBasta()
         {
-            XafApplication app = Logon(fixture, true);
-            int[] k = Cadastros(app), k2 = Cadastros(app);
+            Logon(true);
+            int[] k = Cadastros(), k2 = Cadastros();
             DateTime d = Periodo();
             IObjectSpace os = app.CreateObjectSpace();
             Empresa e1 = os.GetObjectByKey<Empresa>(k[0]), e2 = os.GetObjectByKey<Empresa>(k2[0]);
