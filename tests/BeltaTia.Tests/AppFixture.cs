@@ -34,12 +34,24 @@ namespace BeltaTia.Tests
             foreach (string file in Directory.GetFiles(Path.Combine(RepositoryRoot, "stubs", "lims-db"), "*.sql").OrderBy(f => f))
                 Execute(DatabaseConnection, File.ReadAllText(file));
             Application = CreateApplication();
+            // The mail server stand-in, with the program's mail settings (CFGNetC rows) pointing at it.
+            Mail = new SmtpSink.Sink(Path.Combine(Path.GetTempPath(), databaseName + "_mail"));
+            IObjectSpace os = Application.CreateObjectSpace();
+            string[] mail = { "UNILIVE_SMTP", "127.0.0.1", "UNILIVE_PORT", Mail.Port.ToString(), "UNILIVE_USARSSL", "N", "UNILIVE_FROM", "beltatia@localhost" };
+            for (int i = 0; i < mail.Length; i += 2)
+            {
+                var setting = os.CreateObject<BeltaTia.Module.CFGNetC>();
+                setting.PARAMNETC = mail[i]; setting.VALORNETC = mail[i + 1];
+            }
+            os.CommitChanges();
         }
 
         public string ConnectionString { get; private set; }
         public string DatabaseConnection { get; private set; }
         /// <summary>The application started once on the fresh database.</summary>
         public BeltaTiaWindowsFormsApplication Application { get; private set; }
+        /// <summary>The SMTP sink: each message sent lands as a .eml file in Mail.Folder.</summary>
+        public SmtpSink.Sink Mail { get; private set; }
 
         public static string RepositoryRoot
         {
@@ -82,6 +94,8 @@ namespace BeltaTia.Tests
 
         public void Dispose()
         {
+            Mail.Dispose();
+            Directory.Delete(Mail.Folder, true);
             NpgsqlConnection.ClearAllPools();
             Execute(serverConnection, "drop database if exists " + databaseName + " with (force)");
         }

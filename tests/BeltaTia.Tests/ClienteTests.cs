@@ -151,8 +151,10 @@ namespace BeltaTia.Tests
             Action<string> cfg = valor =>
             {
                 foreach (string p in new[] { "BELTATIA_CADASTROSDOUNIMASTER", "INTEGRACAO_BELTATIA" })
-                    (os.GetObjectByKey<CFGNetC>(p) ?? os.CreateObject<CFGNetC>()).PARAMNETC = p;
-                foreach (CFGNetC c in os.GetObjects<CFGNetC>()) c.VALORNETC = valor;
+                {
+                    CFGNetC c = os.GetObjectByKey<CFGNetC>(p) ?? os.CreateObject<CFGNetC>();
+                    c.PARAMNETC = p; c.VALORNETC = valor;
+                }
                 os.CommitChanges();
             };
             cfg("S");
