@@ -112,9 +112,17 @@ namespace DevExpress.Xpo
         {
             return new PostgreSqlConnectionProvider(connectionString, autoCreateOption);
         }
+        // One data layer (one connection) per database in the process, whatever the number of applications started.
+        static readonly Dictionary<string, IDataLayer> dataLayers = new Dictionary<string, IDataLayer>();
         public static IDataLayer GetDataLayer(string connectionString, AutoCreateOption autoCreateOption)
         {
-            return new SimpleDataLayer(Dictionary, GetConnectionProvider(connectionString, autoCreateOption));
+            lock (dataLayers)
+            {
+                IDataLayer layer;
+                if (!dataLayers.TryGetValue(connectionString, out layer))
+                    dataLayers[connectionString] = layer = new SimpleDataLayer(Dictionary, GetConnectionProvider(connectionString, autoCreateOption));
+                return layer;
+            }
         }
         public static IDataLayer GetDataLayer(string connectionString, XPDictionary dictionary, AutoCreateOption autoCreateOption)
         {

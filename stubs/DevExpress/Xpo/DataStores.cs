@@ -231,7 +231,8 @@ namespace DevExpress.Xpo.DB
 
         internal override object NextKey(TableDef t)
         {
-            using (var cmd = Command("select nextval(@p0)", SequenceName(t)))
+            // Past every key already stored, also those written with an explicit key or by the LIMS procedures.
+            using (var cmd = Command("select setval(@p0, greatest(nextval(@p0), coalesce((select max(" + Q(t.KeyColumn.Name) + ") from " + Q(t.Name) + "), 0) + 1))", SequenceName(t)))
                 return Convert.ChangeType(cmd.ExecuteScalar(), t.KeyColumn.Type);
         }
 
