@@ -654,7 +654,7 @@ namespace DevExpress.Xpo
         public ICollection GetObjectsToDelete() { return GetObjectsToDelete(false); }
         public virtual ICollection GetObjectsToDelete(bool includeParent) { return toDelete.ToList(); }
 
-        public void DropIdentityMap()
+        public virtual void DropIdentityMap()
         {
             identity.Clear();
             foreach (var set in byRoot.Values)
@@ -737,6 +737,13 @@ namespace DevExpress.Xpo
                 if (m.ReferenceType != null) v = map(v as XPBaseObject);
                 m.SetValue(to, v);
             }
+        }
+
+        // The copies of the parent's objects are dropped too, so they are taken again with the parent's current values.
+        public override void DropIdentityMap()
+        {
+            base.DropIdentityMap();
+            foreach (var n in toParent.Keys.Where(n => !((XPBaseObject)n).isNew).ToList()) { toNested.Remove(toParent[n]); toParent.Remove(n); }
         }
 
         internal override List<XPBaseObject> LoadObjects(XPClassInfo ci, CriteriaOperator criteria) { return Parent.QueryObjects(ci, criteria).Select(FromParent).ToList(); }

@@ -20,6 +20,7 @@ namespace DevExpress.ExpressApp
             Application = application;
             ObjectSpace = objectSpace;
             IsRoot = isRoot;
+            if (isRoot && objectSpace != null && objectSpace.Owner == null) objectSpace.Owner = this;
             AllowNew = new BoolList(true);
             AllowEdit = new BoolList(true);
             AllowDelete = new BoolList(true);

@@ -305,7 +305,6 @@ namespace DevExpress.ExpressApp.Xpo
             base.CommitChanges();
             ParentObjectSpace.SetModified(null);
         }
-        public override bool Refresh() { Rollback(); return true; }
     }
 
     public class XPObjectSpaceProvider : IObjectSpaceProvider
