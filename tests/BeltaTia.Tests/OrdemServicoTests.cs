@@ -8,32 +8,30 @@ using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.SystemModule;
 using DevExpress.ExpressApp.Web.Templates;
 using Xunit;
-using static BeltaTia.Tests.PropostaTests;
 
 namespace BeltaTia.Tests
 {
     [Collection("app")]
-    public class OrdemServicoTests
+    public class OrdemServicoTests : PropostaBase
     {
-        readonly AppFixture fixture;
-        public OrdemServicoTests(AppFixture fixture) { this.fixture = fixture; }
+        public OrdemServicoTests(AppFixture fixture) : base(fixture) { }
         static XafApplication logado;
         static decimal amostra = DateTime.Now.Year * 100000000000m + 50000000000m + DateTime.Now.Ticks % 1000000 * 10;
         static string NumAmostra { get { return amostra % 100000000 + "/" + DateTime.Now.Year; } }
 
         // One start with a salesman logged on serves all these tests.
-        XafApplication App { get { return logado ?? (logado = Logon(fixture, true)); } }
+        XafApplication App { get { if (logado == null) { Logon(true); logado = app; } return app = logado; } }
 
         // A contract of two lines of 10 units: 0 a generic product, 1 a package.
         Window Contrato10()
         {
             XafApplication app = App;
-            int[] k = Cadastros(app);
+            int[] k = Cadastros();
             IObjectSpace os = app.CreateObjectSpace();
             var p = os.CreateObject<OBJComercialPacote>(); p.Nome = "Pacote " + Guid.NewGuid().ToString("N"); p.PrecoFixo = 80;
             os.CommitChanges();
             k[5] = p.CodObjComercial;
-            return Contrato(app, k);
+            return Contrato(k);
         }
 
         static Frame Lista(Window w, string item) { return ((ListPropertyEditor)((DetailView)w.View).FindItem(item)).Frame; }
@@ -157,7 +155,7 @@ namespace BeltaTia.Tests
             os.GetObject(((Proposta)c.View.CurrentObject).CodEmpresaFat).ClienteInadimplente = true;
             os.CommitChanges();
             c.View.ObjectSpace.Refresh();
-            using (new Cfg(logado, "BELTATIA_VALIDARINADIMPLENTES", "S"))
+            using (new Cfg(logado.CreateObjectSpace(), "BELTATIA_VALIDARINADIMPLENTES", "S"))
             {
                 Frame f = Lista(c, "ItensOBJ");
                 Sel<ParametrizedAction>(f, "paCriarOS", Linhas(f)[1]).DoExecute(1);
@@ -204,7 +202,7 @@ namespace BeltaTia.Tests
             Assert.Equal("Quantidade inválida", Assert.ThrowsAny<Exception>(() => os.CommitChanges()).Message);
             os.Rollback();
             Assert.Equal("Existem amostras geradas: ação não permitida.", Assert.ThrowsAny<Exception>(() => os.Delete(l)).Message);
-            Assert.False(Abrir(logado, os, o, "OrdemServico_DetailView").GetController<DeleteObjectsViewController>().DeleteAction.Enabled);
+            Assert.False(Abrir(os, o, "OrdemServico_DetailView").GetController<DeleteObjectsViewController>().DeleteAction.Enabled);
         }
 
         [Fact]
@@ -214,7 +212,7 @@ namespace BeltaTia.Tests
             IObjectSpace os = logado.CreateObjectSpace();
             OrdemServico o = Ordem(os, c, 0, 9);
             os.CommitChanges();
-            Frame f = Lista(Abrir(logado, os, o, "OrdemServico_DetailView"), "ItensOBJ");
+            Frame f = Lista(Abrir(os, o, "OrdemServico_DetailView"), "ItensOBJ");
             // "Adicionar Itens": both contract lines picked in the lookup, one unit each.
             Action adicionar = () =>
             {
@@ -238,7 +236,7 @@ namespace BeltaTia.Tests
             os.CommitChanges();
             Sel<ParametrizedAction>(f, "paAdicionarQTD", o.ItensOBJ[0]).DoExecute(1);
             Assert.Equal("Não é possível adicionar a itens de OS já faturados.", Mensagem());
-            var add = Sel<SimpleAction>(Lista(Abrir(logado, logado.CreateObjectSpace(), o, "OrdemServico_DetailView"), "ItensOBJ"), "saOrdemServico_AdicionarItens");
+            var add = Sel<SimpleAction>(Lista(Abrir(logado.CreateObjectSpace(), o, "OrdemServico_DetailView"), "ItensOBJ"), "saOrdemServico_AdicionarItens");
             Assert.False(add.Enabled);
         }
 
@@ -249,13 +247,13 @@ namespace BeltaTia.Tests
             IObjectSpace os = logado.CreateObjectSpace();
             OrdemServico o = Ordem(os, c, 0, 3), p = Ordem(os, c, 1, 2);
             os.CommitChanges();
-            var faturar = Sel<SimpleAction>(Lista(Abrir(logado, os, o, "OrdemServico_DetailView"), "ItensOBJ"), "saFaturarItensOS", o.ItensOBJ[0]);
+            var faturar = Sel<SimpleAction>(Lista(Abrir(os, o, "OrdemServico_DetailView"), "ItensOBJ"), "saFaturarItensOS", o.ItensOBJ[0]);
             Assert.True(faturar.Available);
             faturar.DoExecute();
             Func<string> estado = () => string.Join(",", logado.CreateObjectSpace().GetObject(o).ItensOBJ[0].OsItemOBJExecs.OrderBy(e => e.NumOperacao)
                 .Select(e => (e.Executado ? "E" : "") + (e.Faturado ? "F" + e.DhFaturado.Date.Subtract(DateTime.Today).Days : "-")));
             Assert.Equal("F0,F0,F0", estado());
-            Frame f = Lista(Abrir(logado, os, o.ItensOBJ[0], "OrdemServicoItemOBJ_DetailView"), "OsItemOBJExecs");
+            Frame f = Lista(Abrir(os, o.ItensOBJ[0], "OrdemServicoItemOBJ_DetailView"), "OsItemOBJExecs");
             var e3 = o.ItensOBJ[0].OsItemOBJExecs.OrderBy(e => e.NumOperacao).ToArray();
             Sel<SimpleAction>(f, "saNaoFaturaSelecionados", e3[1], e3[2]).DoExecute();
             var executar = Sel<SimpleAction>(f, "saExecutaGenerico", e3[0], e3[1]);
@@ -263,7 +261,7 @@ namespace BeltaTia.Tests
             executar.DoExecute();
             Sel<SimpleAction>(f, "saFaturaSelecionados", e3[2]).DoExecute();
             Assert.Equal("EF0,E-,F0", estado());
-            Frame fp = Lista(Abrir(logado, os, p.ItensOBJ[0], "OrdemServicoItemOBJ_DetailView"), "OsItemOBJExecs");
+            Frame fp = Lista(Abrir(os, p.ItensOBJ[0], "OrdemServicoItemOBJ_DetailView"), "OsItemOBJExecs");
             Assert.False(Sel<SimpleAction>(fp, "saExecutaGenerico", p.ItensOBJ[0].OsItemOBJExecs[0]).Available);
         }
 

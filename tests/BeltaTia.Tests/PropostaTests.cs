@@ -64,10 +64,10 @@ namespace BeltaTia.Tests
             return new[] { e.CodBusinessPessoa, c.CodContato, cp.CodCondPagamento, fp.CodFormaPagamento, g1.CodObjComercial, g2.CodObjComercial, cv.CodBusinessPessoa };
         }
 
-        protected Window Abrir(IObjectSpace os, object obj)
+        protected Window Abrir(IObjectSpace os, object obj, string viewId = "Proposta_DetailView")
         {
             Window w = app.CreateWindow(TemplateContext.View, null, false);
-            w.SetView(app.CreateDetailView(os, "Proposta_DetailView", true, obj));
+            w.SetView(app.CreateDetailView(os, viewId, true, obj));
             return w;
         }
 
