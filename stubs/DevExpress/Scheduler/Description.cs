@@ -46,7 +46,7 @@ namespace DevExpress.XtraScheduler.Localization
         Description_First, Description_Second, Description_Third, Description_Fourth, Description_Last
     }
 
-    // English texts of the description; the project translates the built text word by word.
+    // English texts of the description, in the words the project's word-by-word translation knows where it has them.
     public static class SchedulerLocalizer
     {
         static readonly Dictionary<SchedulerStringId, string> strings = new Dictionary<SchedulerStringId, string>
@@ -57,8 +57,8 @@ namespace DevExpress.XtraScheduler.Localization
             { SchedulerStringId.Description_EveryNDays, "every {0} days" },
             { SchedulerStringId.Description_EveryWeekday, "every weekday" },
             { SchedulerStringId.Description_EveryWeekend, "every weekend" },
-            { SchedulerStringId.Description_EveryWeekOn, "every week on {0}" },
-            { SchedulerStringId.Description_EveryNWeeksOn, "every {0} weeks on {1}" },
+            { SchedulerStringId.Description_EveryWeekOn, "every week {0}" },
+            { SchedulerStringId.Description_EveryNWeeksOn, "every {0} week {1}" },
             { SchedulerStringId.Description_DayOfEveryMonth, "day {0} of every month" },
             { SchedulerStringId.Description_DayOfEveryNMonths, "day {0} of every {1} months" },
             { SchedulerStringId.Description_WeekDayOfEveryMonth, "the {0} {1} of every month" },
@@ -86,7 +86,7 @@ namespace DevExpress.XtraScheduler.Localization
 
 namespace DevExpress.XtraScheduler.Native
 {
-    // "<pattern> <time> <range>", e.g. "every 2 weeks on Monday and Wednesday from 08:00 to 09:30 from 04/03/2024 to 30/04/2024";
+    // "<pattern> <time> <range>", e.g. "every 2 week Monday and Wednesday from 08:00 to 09:30 from 04/03/2024 to 30/04/2024";
     // times are shown in the helper's time zone, week days and months by their English names.
     public class RecurrenceDescriptionBuilder
     {

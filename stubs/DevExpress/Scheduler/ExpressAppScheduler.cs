@@ -59,14 +59,19 @@ namespace DevExpress.ExpressApp.Scheduler
             base.SetSelection(objects);
         }
 
-        // What the view does when the user picks appointments (an occurrence selects its series' object).
+        // What the view does when the user picks appointments (an occurrence selects its series' object; the first one is focused).
         public void SelectAppointments(IEnumerable<Appointment> appointments)
         {
             List<Appointment> list = appointments.ToList();
             selectedAppointments.Clear();
             foreach (Appointment a in list) selectedAppointments.Add(a);
             selectingAppointments = true;
-            try { SetSelection(list.Select(a => a.Row ?? (a.RecurrencePattern != null ? a.RecurrencePattern.Row : null)).Where(r => r != null).Distinct().ToList()); }
+            try
+            {
+                List<object> rows = list.Select(a => a.Row ?? (a.RecurrencePattern != null ? a.RecurrencePattern.Row : null)).Where(r => r != null).Distinct().ToList();
+                if (rows.Count > 0) FocusedObject = rows[0];
+                SetSelection(rows);
+            }
             finally { selectingAppointments = false; }
         }
     }

@@ -20,6 +20,8 @@ using DevExpress.ExpressApp.Win.SystemModule;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraTreeList;
+using DevExpress.ExpressApp.Scheduler.Win;
+using DevExpress.XtraScheduler;
 using ListView = DevExpress.ExpressApp.ListView;
 using View = DevExpress.ExpressApp.View;
 
@@ -38,6 +40,7 @@ namespace DevExpress.ExpressApp.Win
             var lv = view as ListView;
             if (lv != null && lv.Editor is GridListEditor) return new GridRenderer(app, frame, lv);
             if (lv != null && lv.Editor is TreeListEditor) return new TreeRenderer(app, lv);
+            if (lv != null && lv.Editor is SchedulerListEditor) return new SchedulerRenderer(app, lv);
             if (view is DetailView) return new DetailRenderer(app, frame, (DetailView)view);
             return new LabelRenderer(view.Caption);
         }
@@ -294,6 +297,39 @@ namespace DevExpress.ExpressApp.Win
             treeList.DataChanged -= TreeList_DataChanged;
             treeList.FocusedNodeChanged -= TreeList_FocusedNodeChanged;
         }
+    }
+
+    // ListView + SchedulerListEditor: the appointments from this month on for three months ("date  text"); picking one selects it, double-click opens it.
+    class SchedulerRenderer : IViewRenderer
+    {
+        readonly SchedulerListEditor editor;
+        readonly ListBox list = new ListBox { IntegralHeight = false };
+        readonly DateTime from = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+        object shown;
+        int count = -1;
+
+        public SchedulerRenderer(WinApplication app, ListView view)
+        {
+            editor = (SchedulerListEditor)view.Editor;
+            list.DisplayMember = "Value";
+            list.SelectedIndexChanged += (s, e) => { if (list.SelectedItem != null) editor.SelectAppointments(new[] { ((KeyValuePair<Appointment, string>)list.SelectedItem).Key }); };
+            list.DoubleClick += (s, e) => WinUI.RunAction(app, () => editor.OnProcessSelectedItem());
+            Sync();
+        }
+        public Control Control { get { return list; } }
+        public void Sync()
+        {
+            if (editor.List == shown && editor.List.Count == count) return;
+            shown = editor.List;
+            count = editor.List.Count;
+            SchedulerControl scheduler = editor.SchedulerControl;
+            list.BeginUpdate();
+            list.Items.Clear();
+            foreach (Appointment a in scheduler.Storage.GetAppointments(from, from.AddMonths(3)))
+                list.Items.Add(new KeyValuePair<Appointment, string>(a, a.Start.ToString("d") + "  " + scheduler.GetAppointmentText(a)));
+            list.EndUpdate();
+        }
+        public void Dispose() { }
     }
 
     // DetailView: one row per item (caption + editor), static texts as labels, list properties as nested frames.

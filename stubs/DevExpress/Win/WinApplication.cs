@@ -5,6 +5,7 @@ using System.Linq;
 using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.Model;
+using DevExpress.ExpressApp.Scheduler.Win;
 using DevExpress.ExpressApp.TreeListEditors.Win;
 using DevExpress.ExpressApp.Win.Editors;
 using DevExpress.Persistent.Base.General;
@@ -30,7 +31,12 @@ namespace DevExpress.ExpressApp.Win
             bool tree = string.IsNullOrEmpty(editorType)
                 ? objectType != null && typeof(ITreeNode).IsAssignableFrom(objectType) && Modules.Any(m => m is TreeListEditorsWindowsFormsModule)
                 : editorType == typeof(TreeListEditor).FullName || editorType == typeof(TreeListEditor).Name;
-            return tree ? (ListEditor)new TreeListEditor(modelListView) : new GridListEditor(modelListView);
+            if (tree) return new TreeListEditor(modelListView);
+            // Events (IEvent) are shown in a scheduler once the Win scheduler module is loaded.
+            bool scheduler = string.IsNullOrEmpty(editorType)
+                ? objectType != null && typeof(IEvent).IsAssignableFrom(objectType) && Modules.Any(m => m is SchedulerWindowsFormsModule)
+                : editorType == typeof(SchedulerListEditor).FullName || editorType == typeof(SchedulerListEditor).Name;
+            return scheduler ? (ListEditor)new SchedulerListEditor(modelListView) : new GridListEditor(modelListView);
         }
         public override ViewItem CreateDetailViewEditor(IModelViewItem itemModel, Type objectType)
         {

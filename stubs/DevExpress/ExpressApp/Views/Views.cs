@@ -20,6 +20,8 @@ namespace DevExpress.ExpressApp
             Application = application;
             ObjectSpace = objectSpace;
             IsRoot = isRoot;
+            // A root view owns its object space (nested views share their owner's).
+            if (isRoot && objectSpace != null && objectSpace.Owner == null) objectSpace.Owner = this;
             AllowNew = new BoolList(true);
             AllowEdit = new BoolList(true);
             AllowDelete = new BoolList(true);
