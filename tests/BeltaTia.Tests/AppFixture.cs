@@ -34,6 +34,7 @@ namespace BeltaTia.Tests
             foreach (string file in Directory.GetFiles(Path.Combine(RepositoryRoot, "stubs", "lims-db"), "*.sql").OrderBy(f => f))
                 Execute(DatabaseConnection, File.ReadAllText(file));
             Application = CreateApplication();
+            GC.KeepAlive(AppSettings.StartSystem);
             // The mail server stand-in, with the program's mail settings (CFGNetC rows) pointing at it.
             Mail = new SmtpSink.Sink(Path.Combine(Path.GetTempPath(), databaseName + "_mail"));
             IObjectSpace os = Application.CreateObjectSpace();
@@ -122,11 +123,16 @@ namespace BeltaTia.Tests
 
         // Mono rebuilds ConfigurationManager.AppSettings from the loaded configuration on each read, so
         // the change goes into that configuration; on .NET Framework the cached collection is changed.
+        const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+        static readonly FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", hidden);
+        // The configuration the test run started with: a System.Web page replaces it for the whole process,
+        // so Dispose puts it back.
+        internal static readonly object StartSystem = configSystem == null ? null : configSystem.GetValue(null);
+
         static void Set(string key, string value)
         {
-            const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
-            object system = typeof(ConfigurationManager).GetField("configSystem", hidden).GetValue(null);
-            FieldInfo loaded = system.GetType().GetField("cfg", hidden);
+            object system = StartSystem;
+            FieldInfo loaded = system == null ? null : system.GetType().GetField("cfg", hidden);
             if (loaded != null)
             {
                 KeyValueConfigurationCollection settings = ((Configuration)loaded.GetValue(system)).AppSettings.Settings;
@@ -143,6 +149,7 @@ namespace BeltaTia.Tests
 
         public void Dispose()
         {
+            if (StartSystem != null) configSystem.SetValue(null, StartSystem);
             foreach (var entry in previous) Set(entry.Key, entry.Value);
         }
     }

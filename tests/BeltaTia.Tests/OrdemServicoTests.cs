@@ -333,6 +333,7 @@ namespace BeltaTia.Tests
             Assert.Equal("[DhExecucao] Between(#2001-01-10#, #2001-02-09 23:59:59#)", filtro(abrir(new DateTime(2001, 1, 10))));
             Window win = Mostrar(logado.CreateListView(logado.CreateObjectSpace(), typeof(OrdemServico), true));
             Assert.False(((ListView)win.View).CollectionSource.Criteria.ContainsKey("FiltroPeriodo"));
+            new AppSettings().Dispose();
         }
 
         [Fact]

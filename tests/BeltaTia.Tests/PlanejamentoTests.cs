@@ -13,26 +13,23 @@ using DevExpress.ExpressApp.Xpo;
 using DevExpress.XtraScheduler;
 using DevExpress.XtraScheduler.Xml;
 using Xunit;
-using static BeltaTia.Tests.PropostaTests;
 
 namespace BeltaTia.Tests
 {
     [Collection("app")]
-    public class PlanejamentoTests
+    public class PlanejamentoTests : PropostaBase
     {
-        readonly AppFixture fixture;
         static XafApplication aberta;
         static readonly DateTime d = DateTime.Today.AddDays(1).AddHours(8);
         // Each test: a new contract in progress and a new responsible user; the tests share one start with a salesman logged on.
-        readonly XafApplication app;
         readonly IObjectSpace os;
         readonly Usuario u;
         readonly Proposta c;
-        public PlanejamentoTests(AppFixture fixture)
+        public PlanejamentoTests(AppFixture fixture) : base(fixture)
         {
-            this.fixture = fixture;
-            app = aberta ?? (aberta = Logon(fixture, true));
-            c = (Proposta)Contrato(app, Cadastros(app)).View.CurrentObject;
+            if (aberta == null) { Logon(true); aberta = app; }
+            app = aberta;
+            c = (Proposta)Contrato(Cadastros()).View.CurrentObject;
             os = app.CreateObjectSpace();
             os.GetObject(c).StatusContrato = StatusContrato.Andamento;
             u = Responsavel(os);
@@ -89,7 +86,7 @@ namespace BeltaTia.Tests
         ListPropertyEditor Aninhada(string item)
         {
             IObjectSpace os = app.CreateObjectSpace();
-            Window w = Abrir(app, os, os.GetObject(c), "Contrato_DetailView");
+            Window w = Abrir(os, os.GetObject(c), "Contrato_DetailView");
             w.View.CreateControls();
             return (ListPropertyEditor)((DetailView)w.View).FindItem(item);
         }
@@ -105,7 +102,7 @@ namespace BeltaTia.Tests
         List<UIEventosConflitos> Conflitos(EventoPlanejamento e, IObjectSpace es = null)
         {
             es = es ?? app.CreateObjectSpace();
-            Window w = Abrir(app, es, es.GetObject(e), "EventoPlanejamento_DetailView");
+            Window w = Abrir(es, es.GetObject(e), "EventoPlanejamento_DetailView");
             Acao(w, "saVerificarConflitosRecEdit").DoExecute();
             var v = app.ShowViewStrategy.LastShownWindow.View;
             return v.Id == "UIEventosConflitos_ListView" ? Linhas<UIEventosConflitos>().ToList() : null;
@@ -119,7 +116,7 @@ namespace BeltaTia.Tests
             IObjectSpace os2 = app.CreateObjectSpace();
             var novo = os2.CreateObject<EventoPlanejamento>();
             novo.CodPropostaAtual = os2.GetObject(c.CodPropostaAtual);
-            Window w = Abrir(app, os2, novo, "EventoPlanejamento_DetailView");
+            Window w = Abrir(os2, novo, "EventoPlanejamento_DetailView");
             Assert.Contains(Assert.Throws<DevExpress.Persistent.Validation.ValidationException>(() => Salvar(w)).Result.BrokenRules, r => r.Rule.Id == "rqResponsavelOS");
             var parte = os2.CreateObject<EventoPlanejamento>();
             parte.CodPropostaAtual = novo.CodPropostaAtual;
@@ -146,7 +143,7 @@ namespace BeltaTia.Tests
             EventoPlanejamento avulso = Evento(d.AddDays(14).AddMinutes(30));
             os.CommitChanges();
             Assert.Equal(d.AddDays(14), Conflitos(avulso).Single().StartOn);
-            Assert.Equal(ViewEditMode.View, ((DetailView)Abrir(app, os, avulso, "EventoPlanejamento_DetailView_Conflitos").View).ViewEditMode);
+            Assert.Equal(ViewEditMode.View, ((DetailView)Abrir(os, avulso, "EventoPlanejamento_DetailView_Conflitos").View).ViewEditMode);
         }
 
         [Fact]
@@ -244,11 +241,11 @@ namespace BeltaTia.Tests
         {
             EventoPlanejamento e = Evento(d);
             Func<Frame, bool> barra = f => ((FrameTemplate)f.Template).ToolbarVisible;
-            Window w = Abrir(app, os, e.CodEventoPlanejamentoOBJ, "EventoPlanejamentoOBJ_DetailView");
+            Window w = Abrir(os, e.CodEventoPlanejamentoOBJ, "EventoPlanejamentoOBJ_DetailView");
             w.View.CreateControls();
             Assert.False(barra(w));
             Assert.False(barra(((ListPropertyEditor)((DetailView)w.View).FindItem("ItensOBJ")).Frame));
-            w = Abrir(app, os, e, "EventoPlanejamento_DetailView");
+            w = Abrir(os, e, "EventoPlanejamento_DetailView");
             w.View.CreateControls();
             Assert.True(barra(w));
             Assert.False(barra(((ListPropertyEditor)((DetailView)w.View).FindItem("CodOrdemServico.ItensOBJ")).Frame));
@@ -312,7 +309,7 @@ namespace BeltaTia.Tests
             using (new AppSettings("IntegracaoUnilims", "S"))
                 Acao(w, "acCriarOS").DoExecute();
             Assert.Equal("A OS só pode ser criada para um contrato em andamento ou liberado.", Mensagem());
-            using (new Cfg(app, "BELTATIA_VALIDARINADIMPLENTES", "S"))
+            using (new Cfg(app.CreateObjectSpace(), "BELTATIA_VALIDARINADIMPLENTES", "S"))
                 Acao(Aninhada("CodPropostaAtual.Eventos").Frame, "saCriarOSLote").DoExecute();
             Assert.Equal("O cliente está inadimplente: ação não permitida.", Mensagem());
             Acao(Aninhada("CodPropostaAtual.Eventos").Frame, "saCriarOSLote").DoExecute();
