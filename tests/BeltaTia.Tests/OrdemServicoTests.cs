@@ -34,7 +34,7 @@ namespace BeltaTia.Tests
             return Contrato(k);
         }
 
-        static Frame Lista(Window w, string item) { return ((ListPropertyEditor)((DetailView)w.View).FindItem(item)).Frame; }
+        static new Frame Lista(Window w, string item) { return ((ListPropertyEditor)((DetailView)w.View).FindItem(item)).Frame; }
         static object[] Linhas(Frame f) { return ((ListView)f.View).CollectionSource.List.Cast<ItemOBJ>().OrderBy(i => i.CodItemProposta.OrdemItemProposta).ToArray(); }
         static T Sel<T>(Frame f, string id, params object[] selecao) where T : ActionBase
         {
