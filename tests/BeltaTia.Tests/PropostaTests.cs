@@ -351,7 +351,10 @@ namespace BeltaTia.Tests
             os = w.View.ObjectSpace;
             plano.ConsAcessibilidade = os.GetObject(acom);
             plano.DescAcompanhamento = "Com o técnico";
+            ViewItem desc = ((DetailView)w.View).FindItem("Plano.DescDificilAcesso");
+            Assert.False(desc.Visible);
             plano.ConsCondicoes = os.GetObject(dificil);
+            Assert.True(desc.Visible);
             plano.DescDificilAcesso = "Barco";
             Salvar(w);
             var folha = app.CreateObjectSpace().GetObjectByKey<BeltaTia.Module.BusinessObjects.PlanColetInfGeral>(planilha);

@@ -134,7 +134,8 @@ namespace DevExpress.ExpressApp.ConditionalAppearance
 
         void ObjectSpace_ObjectChanged(object sender, ObjectChangedEventArgs e)
         {
-            if (e.Object == null || ContextObjects().Contains(e.Object)) Refresh();
+            // A detail view's items may show members of other objects (paths such as "Plano.ConsCondicoes").
+            if (e.Object == null || View is DetailView || ContextObjects().Contains(e.Object)) Refresh();
         }
 
         IEnumerable<ActionBase> FrameActions()

@@ -218,7 +218,15 @@ namespace DevExpress.ExpressApp.DC
             get
             {
                 DefaultPropertyAttribute dp = FindAttribute<DefaultPropertyAttribute>();
-                return dp == null ? null : FindMember(dp.Name);
+                if (dp != null) return FindMember(dp.Name);
+                // Without the attribute: the first property named after, else containing, one of these words, in this order.
+                foreach (string word in new[] { "Name", "Title", "Subject", "Caption", "Description", "Benennung", "Nombre", "Nome" })
+                {
+                    MemberInfo m = MemberList.FirstOrDefault(x => string.Equals(x.Name, word, StringComparison.OrdinalIgnoreCase))
+                        ?? MemberList.FirstOrDefault(x => x.Name.IndexOf(word, StringComparison.OrdinalIgnoreCase) >= 0);
+                    if (m != null) return m;
+                }
+                return null;
             }
         }
         public T FindAttribute<T>() where T : Attribute { return FindAttribute<T>(true); }

@@ -228,6 +228,8 @@ namespace DevExpress.ExpressApp.Model.Core
                     if (existing != null) existing.Remove();
                     continue;
                 }
+                // A class the differences name that no module exports joins the model with its views.
+                if (existing == null && node is ModelBOModel) existing = ((ModelBOModel)node).GetClass(DevExpress.ExpressApp.DC.ReflectionUtils.FindType(key)) as ModelNode;
                 if (existing == null)
                 {
                     existing = node.CreateChild(type, name, key);

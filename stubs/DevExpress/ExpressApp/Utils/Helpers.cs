@@ -71,7 +71,10 @@ namespace DevExpress.ExpressApp.Utils
             if (value is string) return (string)value;
             if (value is Enum) return new EnumDescriptor(value.GetType()).GetCaption(value);
             ITypeInfo ti = XafTypesInfo.Instance.FindTypeInfo(value.GetType());
-            IMemberInfo dm = ti.DefaultMember;
+            // The model class's default property (the type's default member unless the model sets one), else the key.
+            IModelClass c = ApplicationModel == null ? null : ApplicationModel.BOModel[ti.FullName];
+            IMemberInfo dm = c == null ? ti.DefaultMember : ti.FindMember(c.DefaultProperty ?? "");
+            if (dm == null) dm = ti.KeyMember;
             if (dm != null)
             {
                 object v = dm.GetValue(value);
