@@ -116,8 +116,13 @@ namespace BeltaTia.Tests
             Window w = Executar(app, rel);
             var rp = (RPCotacoes)w.View.CurrentObject;
             Assert.Equal("Período não informado.", Assert.ThrowsAny<Exception>(() => Aceitar(w)).Message);
-            rp.DataCriacao_Inicial = d.AddHours(15);
-            rp.DataCriacao_Final = d.AddDays(1);
+            // Entered in the dialog's editors: a start after the end moves the end, and the end's editor shows it.
+            var inicial = (PropertyEditor)((DetailView)w.View).FindItem("DataCriacao_Inicial");
+            var final = (PropertyEditor)((DetailView)w.View).FindItem("DataCriacao_Final");
+            inicial.SetControlValue(d.AddDays(3));
+            Assert.Equal(d.AddDays(3).AddHours(23).AddMinutes(59).AddSeconds(59), final.ControlValue);
+            inicial.SetControlValue(d.AddHours(15));
+            final.SetControlValue(d.AddDays(1));
             Acao<VC_RPCotacoes_DetailView>(w, "saPickEmpresaContratante");
             Window pick = app.ShowViewStrategy.LastShownWindow;
             Assert.Equal("Selecionar clientes", pick.View.Caption);
@@ -193,7 +198,13 @@ namespace BeltaTia.Tests
             Assert.DoesNotContain(todos.Cast<OBJComercial>(), o => o.Tipo == "PASTA");
             Window w = Executar(app, rel);
             var rp = (RPProdutos)w.View.CurrentObject;
-            foreach (int cod in new[] { pasta.CodObjComercial, k[4] }) rp.Produtos.Add(w.View.ObjectSpace.GetObjectByKey<OBJComercial>(cod));
+            // The products are linked to the dialog's list from a lookup.
+            LinkUnlinkController link = ((DetailView)w.View).GetItems<ListPropertyEditor>().Single(e => e.PropertyName == "Produtos").Frame.GetController<LinkUnlinkController>();
+            Assert.True(link.LinkAction.Active);
+            Window lookup = link.LinkAction.ShowPopupWindow();
+            var lv = (ListView)lookup.View;
+            lv.Editor.SetSelection(lv.CollectionSource.List.Cast<OBJComercial>().Where(o => o.CodObjComercial == pasta.CodObjComercial || o.CodObjComercial == k[4]).ToList());
+            lookup.GetController<DialogController>().AcceptAction.DoExecute();
             Assert.Equal(new[] { k[4] }, Aceitar(w).Cast<OBJComercial>().Select(o => o.CodObjComercial));
         }
 

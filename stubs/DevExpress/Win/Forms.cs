@@ -67,6 +67,25 @@ namespace DevExpress.ExpressApp.Win
             catch (Exception e) { app.HandleException(e); }
         }
 
+        // A report's preview: the stand-in has no renderer, so the window lists the report's rows in the columns of the data type's list view.
+        public static void ShowPreview(WinApplication app, DevExpress.ExpressApp.Reports.XafReport report)
+        {
+            var form = new Form { Text = report.Name + " - " + app.Title, Size = new Size(900, 500), StartPosition = FormStartPosition.CenterScreen };
+            var grid = new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, RowHeadersVisible = false, BackgroundColor = SystemColors.Window };
+            IModelClass c = report.DataType == null ? null : app.Model.BOModel.GetClass(report.DataType);
+            List<IModelColumn> columns = c == null || c.DefaultListView == null ? new List<IModelColumn>()
+                : c.DefaultListView.Columns.Where(col => col.Index >= 0).OrderBy(col => col.Index).ToList();
+            if (columns.Count == 0) grid.Columns.Add("Row", report.Name);
+            foreach (IModelColumn col in columns) grid.Columns.Add(col.Id, col.Caption);
+            Func<object, string> text = DevExpress.ExpressApp.Utils.CaptionHelper.GetDisplayText;
+            foreach (object row in report.Rows ?? new object[0])
+                grid.Rows.Add(columns.Count == 0 ? new object[] { text(row) }
+                    : columns.Select(col => { var m = c.TypeInfo.FindMember(col.PropertyName); return (object)(m == null ? "" : text(m.GetValue(row))); }).ToArray());
+            form.Controls.Add(grid);
+            // Owned by the main window: the dialog that asked for the report closes right after.
+            form.Show(WindowForm.Open.Where(w => w.Key.IsMain).Select(w => w.Value).FirstOrDefault());
+        }
+
         public static bool Confirm(WinApplication app, string message)
         {
             return MessageBox.Show(Owner, message, app.Title, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
@@ -258,7 +277,7 @@ namespace DevExpress.ExpressApp.Win
             this.app = app;
             this.frame = frame;
             this.isMain = isMain;
-            toolbar = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
+            toolbar = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden, LayoutStyle = ToolStripLayoutStyle.Flow };
             host = new Panel { Dock = DockStyle.Fill };
             Controls.Add(host);
             Controls.Add(toolbar);
@@ -285,19 +304,16 @@ namespace DevExpress.ExpressApp.Win
             OnIdle(this, EventArgs.Empty);
         }
 
-        // Popup windows show only these categories (their OK/Cancel are buttons); the logon window shows none.
-        static readonly string[] PopupCategories = { "PopupActions", "ObjectsCreation", "Filters", "Search", "FullTextSearch", "Diagnostic" };
+        // Every window shows the active actions of its controllers (a dialog's OK/Cancel are buttons); the logon window shows none.
         List<ActionBase> ToolbarActions()
         {
             var window = frame as Window;
             if (window != null && window.Context == TemplateContext.LogonWindow) return new List<ActionBase>();
-            bool popup = window != null && window.IsModal;
             var dialog = frame.GetController<DialogController>();
             var nav = frame.GetController<ShowNavigationItemController>();
             IEnumerable<ActionBase> all = frame.Template == null ? Enumerable.Empty<ActionBase>() : frame.Template.GetContainers().SelectMany(c => c.Actions);
             return all.Concat(frame.Controllers.SelectMany(c => c.Actions)).Distinct()
-                .Where(a => a.Active.ResultValue && (dialog == null || (a != dialog.AcceptAction && a != dialog.CancelAction)) && !(isMain && nav != null && a == nav.ShowNavigationItemAction)
-                    && (!popup || PopupCategories.Contains(a.Category)))
+                .Where(a => a.Active.ResultValue && (dialog == null || (a != dialog.AcceptAction && a != dialog.CancelAction)) && !(isMain && nav != null && a == nav.ShowNavigationItemAction))
                 .ToList();
         }
         static string Signature(ActionBase a)

@@ -418,7 +418,7 @@ namespace DevExpress.ExpressApp.Win
         readonly DateTimePicker date;
         readonly TextBox text;
         readonly bool lookup;
-        bool updating, pending;
+        bool updating, pending, dateChecked;
 
         public EditorBinding(WinApplication app, Frame frame, PropertyEditor editor)
         {
@@ -451,7 +451,10 @@ namespace DevExpress.ExpressApp.Win
             {
                 Control = date = new DateTimePicker { Format = DateTimePickerFormat.Custom, ShowCheckBox = true, Width = 200 };
                 date.CustomFormat = CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern;
-                date.ValueChanged += (s, e) => Commit(date.Checked ? (object)date.Value : type != underlying ? null : (object)DateTime.MinValue);
+                date.ValueChanged += (s, e) => CommitDate();
+                // Ticking the check box alone raises no ValueChanged under Mono: the click or key that changed it writes the date.
+                date.MouseUp += (s, e) => { if (date.Checked != dateChecked) CommitDate(); };
+                date.KeyUp += (s, e) => { if (date.Checked != dateChecked) CommitDate(); };
             }
             else
             {
@@ -493,7 +496,7 @@ namespace DevExpress.ExpressApp.Win
                 {
                     bool has = value is DateTime && (DateTime)value >= date.MinDate && (DateTime)value <= date.MaxDate;
                     if (has) date.Value = (DateTime)value;
-                    date.Checked = has;
+                    date.Checked = dateChecked = has;
                 }
                 else
                 {
@@ -531,6 +534,11 @@ namespace DevExpress.ExpressApp.Win
             Read();
         }
 
+        void CommitDate()
+        {
+            dateChecked = date.Checked;
+            Commit(date.Checked ? (object)date.Value : type != underlying ? null : (object)DateTime.MinValue);
+        }
         void Commit(object value)
         {
             if (updating) return;
@@ -538,6 +546,8 @@ namespace DevExpress.ExpressApp.Win
             try { editor.SetControlValue(value); editor.WriteValue(); }
             catch (Exception e) { app.HandleException(e); }
             finally { updating = false; }
+            // The object may have changed the value it took (a date cut to midnight); a text box keeps what is typed.
+            if (text == null) Read();
         }
 
         public void Flush()

@@ -53,9 +53,11 @@ namespace DevExpress.ExpressApp.Win
         {
             Setup();
             IsUIStarted = true;
+            Reports.ReportServiceController.PreviewShown += ReportServiceController_PreviewShown;
             try { WinUI.Run(this); }
-            finally { IsUIStarted = false; }
+            finally { IsUIStarted = false; Reports.ReportServiceController.PreviewShown -= ReportServiceController_PreviewShown; }
         }
+        void ReportServiceController_PreviewShown(object sender, Reports.ReportPreviewEventArgs e) { WinUI.ShowPreview(this, e.Report); }
 
         public virtual void HandleException(Exception e)
         {

@@ -258,9 +258,9 @@ namespace DevExpress.ExpressApp.SystemModule
         protected override void OnActivated()
         {
             base.OnActivated();
-            bool association = Source != null && Source.MemberInfo.IsAssociation;
-            LinkAction.Active.SetItemValue("IsAssociation", association);
-            UnlinkAction.Active.SetItemValue("IsAssociation", association);
+            // Nested lists of an association or of a plain collection (such as a parameters object's list).
+            LinkAction.Active.SetItemValue("IsNested", Source != null);
+            UnlinkAction.Active.SetItemValue("IsNested", Source != null);
             bool aggregated = Source != null && Source.MemberInfo.IsAggregated;
             LinkAction.Active.SetItemValue("NotAggregated", !aggregated);
             UnlinkAction.Active.SetItemValue("NotAggregated", !aggregated);
