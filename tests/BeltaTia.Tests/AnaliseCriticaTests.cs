@@ -139,8 +139,17 @@ namespace BeltaTia.Tests
             Assert.Equal(1, ((AnaliseCritica)w2.View.CurrentObject).VersaoNumero);
             versoes.DoExecute(versoes.Items[0]);
 
-            // Deleting the newest version gives the current proposal the previous one back.
-            w2.GetController<DeleteObjectsViewController>().DeleteAction.DoExecute();
+            // Deleting the newest version gives the current proposal the previous one back. Deleted from its form opened
+            // off the review list in the main window, the list shows again without it.
+            Window main = app.ShowViewStrategy.ShowStartupWindow();
+            IObjectSpace listaOs = app.CreateObjectSpace();
+            ListView lista = app.CreateListView(listaOs, typeof(AnaliseCritica), true);
+            main.SetView(lista);
+            lista.CurrentObject = listaOs.GetObject(a2);
+            main.GetController<ListViewProcessCurrentObjectController>().ProcessCurrentObjectAction.DoExecute();
+            main.GetController<DeleteObjectsViewController>().DeleteAction.DoExecute();
+            Assert.Same(lista, main.View);
+            Assert.DoesNotContain(a2.CodAnaliseCritica, lista.CollectionSource.List.Cast<AnaliseCritica>().Select(a => a.CodAnaliseCritica));
             os = app.CreateObjectSpace();
             Assert.True(os.GetObject(a1).UltimaVersao);
             Assert.Equal(a1.CodAnaliseCritica, os.GetObject(v2).CodPropostaAtual.CodAnaliseCritica.CodAnaliseCritica);

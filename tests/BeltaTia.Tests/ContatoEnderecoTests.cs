@@ -101,6 +101,15 @@ namespace BeltaTia.Tests
             string cidade = "Cidade " + Guid.NewGuid().ToString("N").Substring(0, 8);
             os.CreateObject<Cep_Localidades>().Descricao = cidade;
             os.CommitChanges();
+            // On the company form, "Endereco" opens the address form of a new address and keeps it on OK.
+            IObjectSpace formOs = app.CreateObjectSpace();
+            var empresa = formOs.CreateObject<Empresa>();
+            DetailView form = app.CreateDetailView(formOs, empresa);
+            ((DevExpress.ExpressApp.Win.Editors.ObjectPropertyEditor)form.FindItem("Endereco")).ShowObject(ClienteTests.Mostra(app, form));
+            Window popup = app.ShowViewStrategy.LastShownWindow;
+            var novo = (DXAF_Endereco)popup.View.CurrentObject;
+            popup.GetController<DialogController>().AcceptAction.DoExecute();
+            Assert.Same(novo, empresa.Endereco);
             DXAF_Endereco end;
             Func<string, ActionBase> acao;
             Window w = Edita(app, os, out end, out acao);

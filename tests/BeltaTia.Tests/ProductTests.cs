@@ -194,6 +194,13 @@ namespace BeltaTia.Tests
             Assert.Contains("valor mínimo", Assert.Throws<ValidationException>(() => os.CommitChanges()).Message);
             pk.ValorMinimo = 150;
             os.CommitChanges();
+            // Opened from the "OBJ Comercial" list, the package shows in the detail view of its own class.
+            IObjectSpace listOs;
+            ListView all = List<OBJComercial>(out listOs);
+            Window w = Show(all);
+            all.CurrentObject = listOs.GetObject(pk);
+            w.GetController<ListViewProcessCurrentObjectController>().ProcessCurrentObjectAction.DoExecute();
+            Assert.Equal("OBJComercialPacote_DetailView", w.View.Id);
             var twin = os.CreateObject<OBJComercialPacote>(); twin.Nome = pk.Nome;
             Assert.Throws<ValidationException>(() => os.CommitChanges());
         }

@@ -283,8 +283,12 @@ namespace BeltaTia.Tests
             subir.DoExecute();
             janela.GetController<DialogController>().AcceptAction.DoExecute();
             Assert.Equal(new[] { 2, 3, 1 }, Ler(p.CodProposta).Itens.OrderBy(i => i.CodItemProposta).Select(i => i.OrdemItemProposta));
-            p.Itens.Remove(itens[2]);
-            Assert.Equal(new[] { 1, 2 }, itens.Take(2).Select(i => i.OrdemItemProposta));
+            // Deleted from the "Itens" list, the item leaves the list and the others are numbered again.
+            ListPropertyEditor proprios = Lista(w, "Itens");
+            proprios.ListView.Editor.SetSelection(new[] { itens[0] });
+            proprios.Frame.GetController<DeleteObjectsViewController>().DeleteAction.DoExecute();
+            Assert.DoesNotContain(itens[0], proprios.ListView.CollectionSource.List.Cast<ItemProposta>());
+            Assert.Equal(new[] { 1, 2 }, itens.Skip(1).Select(i => i.OrdemItemProposta).OrderBy(o => o));
         }
 
         [Fact]

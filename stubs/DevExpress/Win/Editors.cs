@@ -87,6 +87,27 @@ namespace DevExpress.ExpressApp.Win.Editors
             if (ValueRead != null) ValueRead(this, EventArgs.Empty);
         }
     }
+
+    // A member with [EditorAlias("ObjectProperty")] or ("DetailProperty"): the referenced object is edited in its own detail view
+    // on the same object space (a new object when the member is empty); accepting keeps it in the member.
+    public class ObjectPropertyEditor : WinPropertyEditor
+    {
+        public ObjectPropertyEditor(Type objectType, IModelMemberViewItem model) : base(objectType, model) { }
+        public void ShowObject(Frame sourceFrame)
+        {
+            if (View == null || CurrentObject == null) return;
+            XafApplication app = View.Application;
+            IObjectSpace os = View.ObjectSpace;
+            object current = PropertyValue, obj = current ?? os.CreateObject(MemberInfo.MemberType);
+            var svp = new ShowViewParameters(app.CreateDetailView(os, obj, false)) { TargetWindow = TargetWindow.NewModalWindow, Context = TemplateContext.PopupWindow };
+            var dialog = app.CreateController<DevExpress.ExpressApp.SystemModule.DialogController>();
+            dialog.SaveOnAccept = false;
+            dialog.Accepting += (s, e) => { if (obj != current) { SetControlValue(obj); WriteValue(); } ReadValue(); };
+            if (current == null) dialog.Cancelling += (s, e) => os.Delete(obj);
+            svp.Controllers.Add(dialog);
+            app.ShowViewStrategy.ShowView(svp, new ShowViewSource(sourceFrame, null));
+        }
+    }
 }
 
 namespace DevExpress.ExpressApp.TreeListEditors.Win

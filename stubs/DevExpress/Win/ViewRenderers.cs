@@ -416,7 +416,7 @@ namespace DevExpress.ExpressApp.Win
         readonly CheckBox check;
         readonly ComboBox combo;
         readonly DateTimePicker date;
-        readonly TextBox text;
+        readonly TextBox text, objectText;
         readonly bool lookup;
         bool updating, pending, dateChecked;
 
@@ -431,7 +431,17 @@ namespace DevExpress.ExpressApp.Win
             lookup = typeInfo != null && !typeof(IEnumerable).IsAssignableFrom(underlying) && (typeInfo.IsPersistent || typeInfo.IsDomainComponent);
             editable = member != null && !member.IsReadOnly && (lookup || underlying.IsPrimitive || underlying.IsEnum || underlying == typeof(string) || underlying == typeof(decimal)
                 || underlying == typeof(DateTime) || underlying == typeof(Guid) || underlying == typeof(TimeSpan));
-            if (underlying == typeof(bool))
+            var objectEditor = editor as ObjectPropertyEditor;
+            if (objectEditor != null)
+            {
+                objectText = new TextBox { ReadOnly = true, Dock = DockStyle.Fill };
+                var open = new Button { Text = "...", Dock = DockStyle.Right, Width = 32 };
+                open.Click += (s, e) => WinUI.RunAction(app, () => { objectEditor.ShowObject(frame); Read(); });
+                Control = new Panel { Width = 300, Height = open.PreferredSize.Height };
+                Control.Controls.Add(objectText);
+                Control.Controls.Add(open);
+            }
+            else if (underlying == typeof(bool))
             {
                 Control = check = new CheckBox { AutoSize = true };
                 check.CheckedChanged += (s, e) => Commit(check.Checked);
@@ -492,6 +502,7 @@ namespace DevExpress.ExpressApp.Win
                     if (lookup && value != null && !combo.Items.Cast<Item>().Any(i => Equals(i.Value, value))) combo.Items.Add(new Item(value, CaptionHelper.GetDisplayText(value)));
                     combo.SelectedItem = combo.Items.Cast<Item>().FirstOrDefault(i => Equals(i.Value, value));
                 }
+                else if (objectText != null) objectText.Text = CaptionHelper.GetDisplayText(value);
                 else if (date != null)
                 {
                     bool has = value is DateTime && (DateTime)value >= date.MinDate && (DateTime)value <= date.MaxDate;

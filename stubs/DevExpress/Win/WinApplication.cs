@@ -41,7 +41,10 @@ namespace DevExpress.ExpressApp.Win
         public override ViewItem CreateDetailViewEditor(IModelViewItem itemModel, Type objectType)
         {
             ViewItem item = base.CreateDetailViewEditor(itemModel, objectType);
-            return item != null && item.GetType() == typeof(PropertyEditor) ? new WinPropertyEditor(objectType, (IModelMemberViewItem)itemModel) : item;
+            if (item == null || item.GetType() != typeof(PropertyEditor)) return item;
+            var member = (IModelMemberViewItem)itemModel;
+            return member.PropertyEditorType == "ObjectProperty" || member.PropertyEditorType == "DetailProperty"
+                ? new ObjectPropertyEditor(objectType, member) : new WinPropertyEditor(objectType, member);
         }
         public override bool AskConfirmation(ActionBase action, string message)
         {

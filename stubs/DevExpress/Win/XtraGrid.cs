@@ -207,7 +207,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         public void RefreshData() { order = null; OnDataChanged(); }
         public int RowCount { get { return Order.Count; } }
         public bool IsValidRowHandle(int rowHandle) { return rowHandle >= 0 && rowHandle < Order.Count; }
-        public object GetRow(int rowHandle) { return IsValidRowHandle(rowHandle) ? dataSource[order[rowHandle]] : null; }
+        // A row whose object has left the data source since the order was taken gives nothing.
+        public object GetRow(int rowHandle) { return IsValidRowHandle(rowHandle) && order[rowHandle] < dataSource.Count ? dataSource[order[rowHandle]] : null; }
         public int GetDataSourceRowIndex(int rowHandle) { return IsValidRowHandle(rowHandle) ? order[rowHandle] : -1; }
         public int GetRowHandle(int dataSourceIndex) { int h = Order.IndexOf(dataSourceIndex); return h < 0 ? InvalidRowHandle : h; }
         public int FindRow(object row) { int i = dataSource.IndexOf(row); return i < 0 ? InvalidRowHandle : GetRowHandle(i); }

@@ -212,10 +212,21 @@ namespace DevExpress.ExpressApp
                 if (!newView.IsControlCreated) newView.CreateControls();
             }
         }
+        // The main window keeps the views it showed before: closing a view opened over another shows that one again,
+        // a list read afresh.
+        readonly Stack<View> previous = new Stack<View>();
+        internal void ShowOver(View view) { if (View != null && view != View) previous.Push(View); SetView(view, false); }
+        internal void ClearPrevious() { while (previous.Count > 0) { View v = previous.Pop(); if (!v.IsDisposed) v.Dispose(); } }
         void View_Closed(object sender, EventArgs e)
         {
-            if (IsMain) SetView(null); else Close();
+            if (!IsMain) { Close(); return; }
+            View back = null;
+            while (previous.Count > 0 && (back == null || back.IsDisposed)) back = previous.Pop();
+            if (back != null && back.IsDisposed) back = null;
+            SetView(back);
+            if (back is ListView) { if (back.IsRoot && !back.ObjectSpace.IsModified) back.ObjectSpace.Refresh(); else back.Refresh(); }
         }
+        public override void Dispose() { ClearPrevious(); base.Dispose(); }
         public bool Close()
         {
             if (closed) return true;

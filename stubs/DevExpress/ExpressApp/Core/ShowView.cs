@@ -67,7 +67,11 @@ namespace DevExpress.ExpressApp
                     Frame frame = source ?? (Frame)Application.MainWindow;
                     if (frame == null) frame = ShowStartupWindow();
                     frame.RegisterControllers(parameters.Controllers);
-                    frame.SetView(view);
+                    // In the main window a view opened from the shown one comes back to it when closed; navigation starts afresh.
+                    var main = frame as Window;
+                    bool navigation = showViewSource != null && showViewSource.SourceAction != null && showViewSource.SourceAction.Controller is ShowNavigationItemController;
+                    if (main != null && main.IsMain && !navigation) main.ShowOver(view);
+                    else { if (main != null && main.IsMain) main.ClearPrevious(); frame.SetView(view); }
                     OnViewShown(frame);
                     return;
                 }

@@ -138,10 +138,12 @@ namespace DevExpress.ExpressApp.SystemModule
         {
             var objects = e.SelectedObjects.Cast<object>().ToList();
             var lv = View as ListView;
+            // The object is deleted first (its OnDeleting still sees its owner); an owner's collection loses it through the deletion,
+            // a plain collection is left to the list.
             foreach (object o in objects)
             {
-                if (lv != null && (!View.IsRoot || !lv.ObjectTypeInfo.IsPersistent)) lv.CollectionSource.Remove(o);
                 View.ObjectSpace.Delete(o);
+                if (lv != null && (!View.IsRoot || !lv.ObjectTypeInfo.IsPersistent) && lv.CollectionSource.List.Contains(o)) lv.CollectionSource.Remove(o);
             }
             if (View.IsRoot) View.ObjectSpace.CommitChanges();
             if (View is DetailView && View.IsRoot) View.Close();
@@ -318,6 +320,8 @@ namespace DevExpress.ExpressApp.SystemModule
             object current = View.CurrentObject;
             if (current == null) return;
             IModelDetailView model = View.Model.DetailView;
+            // An object of a descendant class opens in the detail view of its own class.
+            if (model != null && model.ModelClass != null && model.ModelClass.TypeInfo != null && model.ModelClass.TypeInfo.Type != current.GetType()) model = null;
             IObjectSpace os = View.IsRoot ? Application.CreateObjectSpace() : View.ObjectSpace;
             DetailView created = model == null ? Application.CreateDetailView(os, current, View.IsRoot) : Application.CreateDetailView(os, model, View.IsRoot, current);
             ShowViewParameters svp = e.ShowViewParameters;

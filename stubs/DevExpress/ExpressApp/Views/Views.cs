@@ -220,10 +220,8 @@ namespace DevExpress.ExpressApp
         void ObjectSpace_ObjectChanged(object sender, ObjectChangedEventArgs e)
         {
             if (e.Object == null || e.Object != currentObject) return;
-            // A change posted at once ([ImmediatePostData]) may have moved other members: every editor reads again.
-            bool all = e.PropertyName == null || items.OfType<PropertyEditor>().Any(pe => pe.PropertyName == e.PropertyName && pe.ImmediatePostData);
-            foreach (PropertyEditor pe in items.OfType<PropertyEditor>())
-                if (all || pe.PropertyName == e.PropertyName || pe.PropertyName.StartsWith(e.PropertyName + ".")) pe.ReadValue();
+            // A change (an immediate post, an action's code) may have moved other members too: every editor reads again.
+            foreach (PropertyEditor pe in items.OfType<PropertyEditor>()) pe.ReadValue();
         }
         // After an object space refresh the current object is taken again by its key.
         void ObjectSpace_Reloaded(object sender, EventArgs e)
