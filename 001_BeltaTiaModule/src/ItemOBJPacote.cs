@@ -55,7 +55,7 @@ namespace BeltaTia.Module
 
             try
             {
-                // Live pricing applies only while the proposal is EmElaboracao and
+                // Live pricing applies only while the proposal version is Parcial and
                 // BELTATIA_DESCONTOPACOTEPORPESO is "S". Otherwise the else branch reprices from
                 // the stored ValorUnitario and DescontoConsiderado.
                 if (CodItemProposta.CodProposta.VersaoStatus == StatusVersao.Parcial && CFGNetC.ObterValor(Session, "BELTATIA_DESCONTOPACOTEPORPESO") == "S")

@@ -26,7 +26,7 @@ namespace BeltaTia.Module
         public string SiglaUF
         {
             get { return _SiglaUF; }
-            set { SetPropertyValue<string>("SiglaUF", ref _SiglaUF, value); }
+            set { SetPropertyValue<string>("SIGLAUF", ref _SiglaUF, value); }
         }
 
         private string _UF;
@@ -40,35 +40,35 @@ namespace BeltaTia.Module
         public string Localidade
         {
             get { return _Localidade; }
-            set { SetPropertyValue<string>("Localidade", ref _Localidade, value); }
+            set { SetPropertyValue<string>("LOCALIDADE", ref _Localidade, value); }
         }
 
         private string _Bairro;
         public string Bairro
         {
             get { return _Bairro; }
-            set { SetPropertyValue<string>("Bairro", ref _Bairro, value); }
+            set { SetPropertyValue<string>("BAIRRO", ref _Bairro, value); }
         }
 
         private string _TipoLogradouro;
         public string TipoLogradouro
         {
             get { return _TipoLogradouro; }
-            set { SetPropertyValue<string>("TipoLogradouro", ref _TipoLogradouro, value); }
+            set { SetPropertyValue<string>("TIPOLOGRADOURO", ref _TipoLogradouro, value); }
         }
 
         private string _AbrevTipoLogradouro;
         public string AbrevTipoLogradouro
         {
             get { return _AbrevTipoLogradouro; }
-            set { SetPropertyValue<string>("AbrevTipoLogradouro", ref _AbrevTipoLogradouro, value); }
+            set { SetPropertyValue<string>("ABREVTIPOLOGRADOURO", ref _AbrevTipoLogradouro, value); }
         }
 
         private string _Logradouro;
         public string Logradouro
         {
             get { return _Logradouro; }
-            set { SetPropertyValue<string>("Logradouro", ref _Logradouro, value); }
+            set { SetPropertyValue<string>("LOGRADOURO", ref _Logradouro, value); }
         }
 
         private string _CEP;

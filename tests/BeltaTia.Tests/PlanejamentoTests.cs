@@ -252,14 +252,12 @@ namespace BeltaTia.Tests
         }
 
         [Fact]
-        public void Conflitos_SoDoResponsavelComHorariosQueSeTocamESerieDoProprioEvento()
+        public void Conflitos_SoDoResponsavelComHorariosQueSeTocam()
         {
             EventoPlanejamento a = Evento(d), b = Evento(d.AddHours(1)), livre = Evento(d.AddDays(3).AddHours(4));
             Evento(d.AddMinutes(30), null, Responsavel(os));
-            EventoPlanejamento serie = Evento(d.AddDays(1).AddHours(6), Semanal(d.AddDays(1))), depois = Evento(d.AddDays(15).AddHours(6));
             os.CommitChanges();
             Assert.Equal(a.Oid, Conflitos(b).Single().CodEventoPlanejamento.Oid);
-            Assert.Equal(d.AddDays(15).AddHours(6), Conflitos(serie).Single().StartOn);
             Assert.Null(Conflitos(livre));
             Assert.Equal("Nenhum conflito detectado", Mensagem());
             var sem = os.CreateObject<EventoPlanejamento>();

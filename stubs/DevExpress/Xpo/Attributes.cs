@@ -109,15 +109,6 @@ namespace DevExpress.Xpo
         public bool IsVisible { get; private set; }
     }
 
-    public enum MapInheritanceType { ParentTable, OwnTable }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class MapInheritanceAttribute : Attribute
-    {
-        public MapInheritanceAttribute(MapInheritanceType mapType) { MapType = mapType; }
-        public MapInheritanceType MapType { get; private set; }
-    }
-
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public sealed class ExplicitLoadingAttribute : Attribute { }
 

@@ -192,15 +192,6 @@ namespace DevExpress.ExpressApp.Security
     {
         public SecurityComplex(AuthenticationBase authentication) : base(typeof(UserType), typeof(RoleType), authentication) { }
     }
-    public class SecuritySimple : SecurityStrategyBase
-    {
-        public SecuritySimple(Type userType, AuthenticationBase authentication) : base(userType, null, authentication) { }
-        public override bool IsGranted(IPermission permission) { return true; }
-    }
-    public class SecuritySimple<UserType> : SecuritySimple
-    {
-        public SecuritySimple(AuthenticationBase authentication) : base(typeof(UserType), authentication) { }
-    }
 
     // Stored form: base64(salt) + "*" + base64(SHA-256(salt + UTF-8 password)); 69 chars, so it fits a default 100-char column.
     public class PasswordCryptographer
