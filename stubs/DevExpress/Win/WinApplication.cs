@@ -86,8 +86,7 @@ namespace DevExpress.ExpressApp.Win
             if (sourceList != null && os != null && os != sourceList.ObjectSpace)
                 os.Committed += (s, e) =>
                 {
-                    if (sourceList.IsDisposed) return;
-                    if (sourceList.IsRoot && !sourceList.ObjectSpace.IsModified) sourceList.ObjectSpace.Refresh(); else sourceList.Refresh();
+                    if (!sourceList.IsDisposed) sourceList.ShowCommittedChanges();
                 };
             base.ShowWindow(window, isModal, sourceFrame);
             if (Application.IsUIStarted) WinUI.ShowWindow(Application, window, isModal);

@@ -224,7 +224,7 @@ namespace DevExpress.ExpressApp
             while (previous.Count > 0 && (back == null || back.IsDisposed)) back = previous.Pop();
             if (back != null && back.IsDisposed) back = null;
             SetView(back);
-            if (back is ListView) { if (back.IsRoot && !back.ObjectSpace.IsModified) back.ObjectSpace.Refresh(); else back.Refresh(); }
+            if (back is ListView) ((ListView)back).ShowCommittedChanges();
         }
         public override void Dispose() { ClearPrevious(); base.Dispose(); }
         public bool Close()

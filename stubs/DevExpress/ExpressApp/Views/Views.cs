@@ -150,6 +150,8 @@ namespace DevExpress.ExpressApp
             CollectionSource.Reload();
             Editor.Refresh();
         }
+        // Shows what another object space committed: a root list without pending changes reads its object space again.
+        internal void ShowCommittedChanges() { if (IsRoot && !ObjectSpace.IsModified) ObjectSpace.Refresh(); else Refresh(); }
         protected override void DisposeCore()
         {
             CollectionSource.CollectionChanged -= CollectionSource_CollectionChanged;
