@@ -118,6 +118,7 @@ namespace BeltaTia.Module
             OrdemServico os = null;
 
             obj.Itens = ItensOBJ;
+            obj.Analises = analises;
             obj.CodMatriz = Matriz;
             obj.CodProposta = Proposta;
             obj.QtdeAmostras = qtd;

@@ -129,7 +129,16 @@ namespace BeltaTia.Tests
         [Fact]
         public void J65_PlanejarOSDosItensEFiltroPorItem()
         {
-            Window c = Contrato10();
+            IObjectSpace os = App.CreateObjectSpace();
+            int[] k = Cadastros();
+            OBJComercialAnalise[] a = new[] { "Chumbo", "Cadmio" }.Select(n =>
+            {
+                var an = os.CreateObject<ANALISE>(); an.DESCANALI = n + " " + Guid.NewGuid().ToString("N");
+                var p = os.CreateObject<OBJComercialAnalise>(); p.Analise = an; return p;
+            }).ToArray();
+            os.CommitChanges();
+            k[4] = a[0].CodObjComercial; k[5] = a[1].CodObjComercial;
+            Window c = Contrato(k);
             Frame f = Lista(c, "ItensOBJ");
             Assert.Equal(new[] { "" }.Concat(Linhas(f).Select(i => "CodItemProposta.CodItemProposta = " + ((ItemOBJ)i).CodItemProposta.CodItemProposta)),
                 f.GetController<FilterController>().SetFilterAction.Items.Select(i => i.Data));
@@ -140,6 +149,7 @@ namespace BeltaTia.Tests
             EventoPlanejamento ev = logado.CreateObjectSpace().GetObject(((Proposta)c.View.CurrentObject).CodPropostaAtual).Eventos.Single();
             Assert.Equal(3, ev.QtdeAmostras);
             Assert.Equal(2, ev.Itens.Count);
+            Assert.Equal(a.Select(x => x.Analise.DESCANALI).OrderBy(d => d), ev.Analises.Select(x => x.Analise.DESCANALI).OrderBy(d => d));
         }
 
         [Fact]

@@ -53,11 +53,13 @@ namespace DevExpress.ExpressApp.Win
         {
             if (window.IsClosed) return;
             var form = new WindowForm(app, window);
-            if (!isModal) { form.Show(); return; }
+            // A new window is owned by the main window, so it stays in front when the dialog that opened it closes.
+            if (!isModal) { form.Show(window.IsMain ? null : MainForm); return; }
             Form owner = Owner;
             using (form) { if (owner != null) form.ShowDialog(owner); else form.ShowDialog(); }
         }
 
+        static Form MainForm { get { return WindowForm.Open.Where(w => w.Key.IsMain).Select(w => w.Value).FirstOrDefault(); } }
         static Form Owner { get { return Form.ActiveForm ?? WindowForm.Open.Values.LastOrDefault(f => f.Visible && !f.IsDisposed); } }
 
         // Editors write their pending text before any action runs; errors go to HandleException.
@@ -83,7 +85,7 @@ namespace DevExpress.ExpressApp.Win
                     : columns.Select(col => { var m = c.TypeInfo.FindMember(col.PropertyName); return (object)(m == null ? "" : text(m.GetValue(row))); }).ToArray());
             form.Controls.Add(grid);
             // Owned by the main window: the dialog that asked for the report closes right after.
-            form.Show(WindowForm.Open.Where(w => w.Key.IsMain).Select(w => w.Value).FirstOrDefault());
+            form.Show(MainForm);
         }
 
         public static bool Confirm(WinApplication app, string message)

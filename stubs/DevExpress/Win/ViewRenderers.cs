@@ -335,7 +335,9 @@ namespace DevExpress.ExpressApp.Win
     // DetailView: one row per item (caption + editor), static texts as labels, list properties as nested frames.
     class DetailRenderer : IViewRenderer
     {
-        readonly TableLayoutPanel layout = new TableLayoutPanel { AutoScroll = true, ColumnCount = 2, Padding = new Padding(8) };
+        // The table takes the height of its rows inside a scrolling panel, so every row can be scrolled to.
+        readonly Panel scroller = new Panel { AutoScroll = true };
+        readonly TableLayoutPanel layout = new TableLayoutPanel { AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Dock = DockStyle.Top, ColumnCount = 2, Padding = new Padding(8) };
         readonly List<Tuple<ViewItem, Control[]>> rows = new List<Tuple<ViewItem, Control[]>>();
         readonly List<EditorBinding> bindings = new List<EditorBinding>();
 
@@ -373,9 +375,10 @@ namespace DevExpress.ExpressApp.Win
             layout.RowCount++;
             layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
             layout.ResumeLayout();
+            scroller.Controls.Add(layout);
             Sync();
         }
-        public Control Control { get { return layout; } }
+        public Control Control { get { return scroller; } }
 
         void AddRow(ViewItem item, SizeType sizeType, params Control[] controls)
         {
