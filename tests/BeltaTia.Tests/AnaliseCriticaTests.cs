@@ -228,12 +228,20 @@ namespace BeltaTia.Tests
 
             // A send that fails rolls the review back and offers to conclude it anyway (a new view: the settings are read anew).
             Acao<SimpleAction>(w, "saRefazer").DoExecute();
-            aprova = Acao<SimpleAction>(Mostra(app, app.CreateObjectSpace(), a), "saAprovado");
+            Window form = Mostra(app, app.CreateObjectSpace(), a);
+            aprova = Acao<SimpleAction>(form, "saAprovado");
             var fechada = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             fechada.Start(); fechada.Stop();
             IObjectSpace os = app.CreateObjectSpace();
             Config(os, "UNILIVE_PORT", ((System.Net.IPEndPoint)fechada.LocalEndpoint).Port);
-            try { aprova.DoExecute(); }
+            try
+            {
+                // A reject answered No: the form shows the stored status.
+                Acao<SimpleAction>(form, "saReprovado").DoExecute();
+                app.ShowViewStrategy.LastShownWindow.GetController<DialogController>().CancelAction.DoExecute();
+                Assert.Equal(AnaliseCriticaStatus.Aguardando, ((PropertyEditor)((DetailView)form.View).FindItem("Status")).ControlValue);
+                aprova.DoExecute();
+            }
             finally { Config(os, "UNILIVE_PORT", fixture.Mail.Port); }
             Assert.Equal(AnaliseCriticaStatus.Aguardando, app.CreateObjectSpace().GetObject(a).Status);
             Window dialogo = app.ShowViewStrategy.LastShownWindow;

@@ -61,6 +61,9 @@ namespace BeltaTia.Tests
             Assert.DoesNotContain("Isento", Quebra(w));
             pessoa.Cadastro = TipoCadastro.Provisorio;
             Salva(w);
+            // Right after the first save the form shows the key the save gave.
+            Assert.NotEqual(0, pessoa.CodBusinessPessoa);
+            Assert.Equal(pessoa.CodBusinessPessoa, ((PropertyEditor)dv.FindItem("CodBusinessPessoa")).ControlValue);
             Assert.True(pessoa.StatusCadastro);
             Assert.Equal("A", app.CreateObjectSpace().GetObject(pessoa).ConsStatus.Abrev);
 

@@ -7,7 +7,9 @@ using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.Security;
 using DevExpress.ExpressApp.SystemModule;
+using DevExpress.ExpressApp.Win.Editors;
 using DevExpress.Persistent.Validation;
+using DevExpress.XtraGrid.Views.Grid;
 using Xunit;
 
 namespace BeltaTia.Tests
@@ -57,6 +59,11 @@ namespace BeltaTia.Tests
             ClienteTests.Salva(w);
             Assert.False(((PropertyEditor)dv.FindItem("DescContato")).AllowEdit);
             Assert.False(w.GetController<DeleteObjectsViewController>().DeleteAction.Enabled);
+            // In the contact list, the birthday left empty shows an empty cell.
+            ListView contatos = app.CreateListView(app.CreateObjectSpace(), typeof(Contato), true);
+            ClienteTests.Mostra(app, contatos);
+            GridView g = ((GridListEditor)contatos.Editor).GridView;
+            Assert.Equal("", g.GetRowCellDisplayText(Enumerable.Range(0, g.RowCount).Single(i => ((Contato)g.GetRow(i)).CodContato == contato.CodContato), g.Columns["Aniversario"]));
 
             IObjectSpace osProposta = app.CreateObjectSpace();
             Empresa solicitante = osProposta.CreateObject<Empresa>(), contratante = osProposta.CreateObject<Empresa>();
@@ -193,6 +200,20 @@ namespace BeltaTia.Tests
             os.CommitChanges();
             fixture.Scalar("insert into pessoa (codpessoa, email) values (" + usuario.Registro + ", 'lims@lab.br'); update usuario set codpessoa = registro where registro = " + usuario.Registro);
             Assert.Equal("guardado@lab.br", app.CreateObjectSpace().GetObject(usuario).Email);
+            // Saved and closed from the user list of the main window, whose cells were all read: the list shows stored users only.
+            app.Logon(new AuthenticationBeltatiaLogonParameters { UserName = "Administrador", Password = "admin" });
+            Window main = app.ShowViewStrategy.ShowStartupWindow();
+            IObjectSpace listaOs = app.CreateObjectSpace();
+            ListView lista = app.CreateListView(listaOs, typeof(Usuario), true);
+            main.SetView(lista);
+            GridView g = ((GridListEditor)lista.Editor).GridView;
+            Func<int[]> linhas = () => Enumerable.Range(0, g.RowCount).Select(i => { foreach (var c in g.Columns) g.GetRowCellDisplayText(i, c); return ((Usuario)g.GetRow(i)).Registro; }).ToArray();
+            linhas();
+            lista.CurrentObject = listaOs.GetObject(usuario);
+            main.GetController<ListViewProcessCurrentObjectController>().ProcessCurrentObjectAction.DoExecute();
+            main.GetController<ModificationsController>().SaveAndCloseAction.DoExecute();
+            Assert.Same(lista, main.View);
+            Assert.DoesNotContain(0, linhas());
             using (new AppSettings("IntegracaoUnilims", "S"))
             {
                 app.Logon(new AuthenticationBeltatiaLogonParameters { UserName = usuario.NomeLogin, Password = "outra" });

@@ -201,6 +201,18 @@ namespace BeltaTia.Tests
             all.CurrentObject = listOs.GetObject(pk);
             w.GetController<ListViewProcessCurrentObjectController>().ProcessCurrentObjectAction.DoExecute();
             Assert.Equal("OBJComercialPacote_DetailView", w.View.Id);
+            // On a new package's form, "Objetos" › New adds a member with no product yet; each gets its product and the package saves.
+            IObjectSpace formOs = app.CreateObjectSpace();
+            var novo = formOs.CreateObject<OBJComercialPacote>(); novo.Nome = U("Pacote");
+            Window form = Show(app.CreateDetailView(formOs, novo));
+            SingleChoiceAction membro = ((ListPropertyEditor)((DetailView)form.View).FindItem("Objetos")).Frame.GetController<NewObjectViewController>().NewObjectAction;
+            foreach (OBJComercial o in new OBJComercial[] { fixo, custo })
+            {
+                membro.DoExecute(membro.Items[0]);
+                ((PacoteOBJ)app.ShowViewStrategy.LastShownWindow.View.CurrentObject).CodObjComercial = formOs.GetObject(o);
+            }
+            ClienteTests.Salva(form);
+            Assert.Equal(2L, fixture.Scalar("select count(*) from pacoteobj where codobjcomercialpacote = " + novo.CodObjComercial));
             var twin = os.CreateObject<OBJComercialPacote>(); twin.Nome = pk.Nome;
             Assert.Throws<ValidationException>(() => os.CommitChanges());
         }

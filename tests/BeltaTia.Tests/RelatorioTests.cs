@@ -10,6 +10,8 @@ using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.Reports;
 using DevExpress.ExpressApp.Security;
 using DevExpress.ExpressApp.SystemModule;
+using DevExpress.ExpressApp.TreeListEditors.Win;
+using DevExpress.ExpressApp.Win.Editors;
 using DevExpress.XtraReports.Parameters;
 using DevExpress.XtraReports.UI;
 using Xunit;
@@ -56,10 +58,20 @@ namespace BeltaTia.Tests
 
         static void Acao<T>(Frame f, string id) where T : Controller { ((SimpleAction)f.GetController<T>().Actions[id]).DoExecute(); }
 
+        static ListPropertyEditor Lista(Window w, string lista) { return ((DetailView)w.View).GetItems<ListPropertyEditor>().Single(e => e.PropertyName == lista); }
+        // The keys of the rows a nested list's grid or tree shows, in key order.
+        static int[] Linhas(ListPropertyEditor l)
+        {
+            var grid = l.ListView.Editor as GridListEditor;
+            IEnumerable<object> linhas = grid != null ? Enumerable.Range(0, grid.GridView.RowCount).Select(grid.GridView.GetRow)
+                : ((TreeListEditor)l.ListView.Editor).TreeList.AllNodes().Select(n => n.Data);
+            return linhas.Select(o => o is Empresa ? ((Empresa)o).CodBusinessPessoa : ((OBJComercial)o).CodObjComercial).OrderBy(c => c).ToArray();
+        }
+
         // In a picker window: the nested list's Add opens the lookup, where the given objects are chosen.
         static ListPropertyEditor Escolher<T>(XafApplication app, Window pick, string lista, string adicionar, Func<object, bool> escolha) where T : Controller
         {
-            ListPropertyEditor l = ((DetailView)pick.View).GetItems<ListPropertyEditor>().Single(e => e.PropertyName == lista);
+            ListPropertyEditor l = Lista(pick, lista);
             Acao<T>(l.Frame, adicionar);
             Window lookup = app.ShowViewStrategy.LastShownWindow;
             var lv = (ListView)lookup.View;
@@ -127,9 +139,15 @@ namespace BeltaTia.Tests
             Window pick = app.ShowViewStrategy.LastShownWindow;
             Assert.Equal("Selecionar clientes", pick.View.Caption);
             var clientes = Escolher<PickClientesControllerSelecionar>(app, pick, "Clientes", "saAdicionarCliente", e => new[] { k[0], k2[0] }.Contains(((Empresa)e).CodBusinessPessoa));
+            // The picker's list and the dialog's list show additions and removals at once.
+            int[] ambas = new[] { k[0], k2[0] }.OrderBy(c => c).ToArray();
+            Assert.Equal(ambas, Linhas(clientes));
+            Assert.Equal(ambas, Linhas(Lista(w, "EmpresaContratante")));
             clientes.ListView.Editor.SetSelection(rp.EmpresaContratante.Where(e => e.CodBusinessPessoa == k2[0]).ToList());
             Acao<PickClientesControllerSelecionar>(clientes.Frame, "saRemoverSelecionado");
+            Assert.Equal(new[] { k[0] }, Linhas(clientes));
             pick.GetController<DialogController>().AcceptAction.DoExecute();
+            Assert.Equal(new[] { k[0] }, Linhas(Lista(w, "EmpresaContratante")));
             Assert.Equal(new[] { k[0] }, rp.EmpresaContratante.Select(e => e.CodBusinessPessoa));
             Assert.Equal(new[] { dentro.CodProposta }, Aceitar(w).Cast<PropostaAtual>().Select(a => a.CodProposta.CodProposta));
             Assert.Contains("\"" + dentro.CodEmpresaContr.DescBusinessPessoa + "\"", rp.ToString());
@@ -154,9 +172,12 @@ namespace BeltaTia.Tests
             Window pick = app.ShowViewStrategy.LastShownWindow;
             Assert.Equal("Selecionar produtos", pick.View.Caption);
             var produtos = Escolher<PickProdutosControllerSelecionar>(app, pick, "Produtos", "saAdicionar", o => new[] { k[4], k[5] }.Contains(((OBJComercial)o).CodObjComercial));
+            Assert.Equal(new[] { k[4], k[5] }.OrderBy(c => c), Linhas(Lista(w, "Produtos")));
             produtos.ListView.Editor.SetSelection(rp.Produtos.Where(o => o.CodObjComercial == k[5]).ToList());
             Acao<PickProdutosControllerSelecionar>(produtos.Frame, "saRemover");
+            Assert.Equal(new[] { k[4] }, Linhas(produtos));
             pick.GetController<DialogController>().AcceptAction.DoExecute();
+            Assert.Equal(new[] { k[4] }, Linhas(Lista(w, "Produtos")));
             Assert.Equal(new[] { k[4] }, rp.Produtos.Select(o => o.CodObjComercial));
             Assert.Equal(new[] { com.CodProposta }, Aceitar(w).Cast<PropostaAtual>().Select(a => a.CodProposta.CodProposta));
         }

@@ -66,6 +66,7 @@ namespace BeltaTia.Tests
                 return order;
             }).ToList();
             ListView view = app.CreateListView(os, typeof(OrdemServico), true);
+            orders.ForEach(view.CollectionSource.Add);
             Ui.Show(app, view);
             GridView grid = ((GridListEditor)view.Editor).GridView;
             grid.Columns["NumeroOrdemServico"].SortOrder = ColumnSortOrder.Ascending;

@@ -511,7 +511,12 @@ namespace DevExpress.ExpressApp.Win
                 }
                 else
                 {
-                    text.Text = value == null ? "" : Convert.ToString(value, CultureInfo.CurrentCulture);
+                    string s = value == null ? "" : Convert.ToString(value, CultureInfo.CurrentCulture);
+                    string[] lines = s.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                    // A value with line breaks shows every line.
+                    if (lines.Length > 1 && !text.Multiline) { text.Multiline = true; text.ScrollBars = ScrollBars.Vertical; text.AcceptsReturn = true; }
+                    if (lines.Length > 1) { text.Lines = lines; text.Height = Math.Max(text.Height, Math.Min(lines.Length, 12) * text.Font.Height + 8); }
+                    else text.Text = s;
                     text.BackColor = SystemColors.Window;
                 }
             }

@@ -290,6 +290,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         public string FormatValue(GridColumn column, object value)
         {
             string format = column.DisplayFormat;
+            // An empty date (DateTime.MinValue) shows as an empty cell.
+            if (value is DateTime && (DateTime)value == DateTime.MinValue) return "";
             if (value == null || string.IsNullOrEmpty(format)) return DisplayTextGetter(value);
             if (format.Contains("{")) return string.Format(CultureInfo.CurrentCulture, format, value);
             var f = value as IFormattable;

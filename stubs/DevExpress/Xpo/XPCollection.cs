@@ -93,7 +93,8 @@ namespace DevExpress.Xpo
             {
                 if (owner != null) items = Session.AssociatedObjects(owner, ownerMember).Cast<object>().ToList();
                 else if (source != null) items = new List<object>(source.View);
-                else items = Session.QueryObjects(ObjectClassInfo, criteria).Cast<object>().ToList();
+                // A query lists what is stored: objects new in this session are in it only when added to it.
+                else items = Session.QueryObjects(ObjectClassInfo, criteria).Where(o => !o.isNew).Cast<object>().ToList();
             }
             catch { loaded = false; throw; }
             view = null;

@@ -146,6 +146,8 @@ namespace DevExpress.ExpressApp.Editors
             return ListView.Control;
         }
         protected override void ReadValueCore() { if (CollectionSource != null) CollectionSource.MasterObject = CurrentObject; }
+        // The same master's collection may hold other items now: the list reads it again.
+        public override void Refresh() { if (CollectionSource != null && CollectionSource.MasterObject == CurrentObject) ListView.Refresh(); else base.Refresh(); }
         protected override void WriteValueCore() { }
         public override void Dispose()
         {

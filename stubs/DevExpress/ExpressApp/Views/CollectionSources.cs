@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using DevExpress.Data.Filtering;
 using DevExpress.Data.Filtering.Helpers;
@@ -115,6 +116,7 @@ namespace DevExpress.ExpressApp
     public class PropertyCollectionSource : CollectionSourceBase
     {
         object masterObject;
+        IBindingList followed;
         public PropertyCollectionSource(IObjectSpace objectSpace, Type masterObjectType, object masterObject, IMemberInfo memberInfo) : base(objectSpace)
         {
             MasterObjectType = masterObjectType;
@@ -130,6 +132,7 @@ namespace DevExpress.ExpressApp
         public override void Dispose()
         {
             if (ObjectSpace != null) ObjectSpace.ObjectChanged -= ObjectSpace_ObjectChanged;
+            Follow(null);
             base.Dispose();
         }
         public Type MasterObjectType { get; private set; }
@@ -150,8 +153,18 @@ namespace DevExpress.ExpressApp
         protected override object CreateCollection()
         {
             object value = masterObject == null ? null : MemberInfo.GetValue(masterObject);
+            Follow(value as IBindingList);
             return value ?? new List<object>();
         }
+        // A collection that announces its changes (a BindingList, an XPCollection) is shown again when its items change.
+        void Follow(IBindingList list)
+        {
+            if (followed == list) return;
+            if (followed != null) followed.ListChanged -= Followed_ListChanged;
+            followed = list;
+            if (followed != null) followed.ListChanged += Followed_ListChanged;
+        }
+        void Followed_ListChanged(object sender, ListChangedEventArgs e) { if (e.ListChangedType != ListChangedType.ItemChanged) ResetList(); }
         protected override IList CreateList(object coll) { return Filter((IEnumerable)coll); }
     }
 }

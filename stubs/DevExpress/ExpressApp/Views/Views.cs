@@ -183,6 +183,8 @@ namespace DevExpress.ExpressApp
             if (objectSpace != null)
             {
                 objectSpace.ObjectChanged += ObjectSpace_ObjectChanged;
+                objectSpace.Committed += ObjectSpace_CommittedOrRolledback;
+                objectSpace.Rolledback += ObjectSpace_CommittedOrRolledback;
                 objectSpace.Reloaded += ObjectSpace_Reloaded;
             }
             LoadModel();
@@ -222,9 +224,13 @@ namespace DevExpress.ExpressApp
         void ObjectSpace_ObjectChanged(object sender, ObjectChangedEventArgs e)
         {
             if (e.Object == null || e.Object != currentObject) return;
-            // A change (an immediate post, an action's code) may have moved other members too: every editor reads again.
-            foreach (PropertyEditor pe in items.OfType<PropertyEditor>()) pe.ReadValue();
+            // A change posted at once ([ImmediatePostData]) may have moved other members: every editor reads again.
+            bool all = e.PropertyName == null || items.OfType<PropertyEditor>().Any(pe => pe.PropertyName == e.PropertyName && pe.ImmediatePostData);
+            foreach (PropertyEditor pe in items.OfType<PropertyEditor>())
+                if (all || pe.PropertyName == e.PropertyName || pe.PropertyName.StartsWith(e.PropertyName + ".")) pe.ReadValue();
         }
+        // A commit (keys, values set while saving) or a rollback leaves the object with other values: every editor reads again.
+        void ObjectSpace_CommittedOrRolledback(object sender, EventArgs e) { Refresh(); }
         // After an object space refresh the current object is taken again by its key.
         void ObjectSpace_Reloaded(object sender, EventArgs e)
         {
@@ -246,6 +252,8 @@ namespace DevExpress.ExpressApp
             if (ObjectSpace != null)
             {
                 ObjectSpace.ObjectChanged -= ObjectSpace_ObjectChanged;
+                ObjectSpace.Committed -= ObjectSpace_CommittedOrRolledback;
+                ObjectSpace.Rolledback -= ObjectSpace_CommittedOrRolledback;
                 ObjectSpace.Reloaded -= ObjectSpace_Reloaded;
             }
             foreach (ViewItem i in items) i.Dispose();
