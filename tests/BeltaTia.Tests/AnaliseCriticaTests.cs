@@ -262,11 +262,6 @@ namespace BeltaTia.Tests
         {
             XafApplication app = Entra();
             IObjectSpace os = app.CreateObjectSpace();
-            if (os.GetObjectByKey<StatusProposta>((int)TipoStatusProposta.Aberta) == null)
-            {
-                var s = os.CreateObject<StatusProposta>();
-                s.CodStatus = (int)TipoStatusProposta.Aberta; s.TipoStatus = TipoStatusProposta.Aberta; s.DescStatus = "Aberta"; s.Sistema = true;
-            }
             Config(os, "BELTATIA_URLAPROVACAO", "https://portal.example/aprovar");
             var m = os.CreateObject<ModeloEmail>();
             m.Corpo = "<p>&lt;#NomeContato&gt;: <#NumProposta> até <#ValProposta> <#LinkAprovacao></p><#Usuario>, <#CargoUsuario>";

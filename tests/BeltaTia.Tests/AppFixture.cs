@@ -14,7 +14,8 @@ namespace BeltaTia.Tests
 {
     /// <summary>
     /// A fresh PostgreSQL database for the test run (on the server of App.config), with the LIMS
-    /// stand-in objects loaded, and the application started on it once.
+    /// stand-in objects loaded, the application started on it once and the program's own rows
+    /// (BeltaTia.Win/initial-data.sql) loaded after that start, as the README says.
     /// </summary>
     public sealed class AppFixture : IDisposable
     {
@@ -34,6 +35,7 @@ namespace BeltaTia.Tests
             foreach (string file in Directory.GetFiles(Path.Combine(RepositoryRoot, "stubs", "lims-db"), "*.sql").OrderBy(f => f))
                 Execute(DatabaseConnection, File.ReadAllText(file));
             Application = CreateApplication();
+            Execute(DatabaseConnection, File.ReadAllText(Path.Combine(RepositoryRoot, "BeltaTia.Win", "initial-data.sql")));
             GC.KeepAlive(AppSettings.StartSystem);
             // The mail server stand-in, with the program's mail settings (CFGNetC rows) pointing at it.
             Mail = new SmtpSink.Sink(Path.Combine(Path.GetTempPath(), databaseName + "_mail"));

@@ -35,12 +35,6 @@ namespace BeltaTia.Tests
         {
             XafApplication app = fixture.Application;
             IObjectSpace os = app.CreateObjectSpace();
-            foreach (string abrev in new[] { "A", "I" })
-                if (os.FindObject<Constantes>(CriteriaOperator.Parse("GruConsts = 44 and Abrev = ?", abrev)) == null)
-                {
-                    var c = os.CreateObject<Constantes>(); c.GruConsts = 44; c.Abrev = abrev; c.DescConst = abrev;
-                }
-            os.CommitChanges();
             var pessoa = os.CreateObject<Empresa>();
             pessoa.TpoPessoa = TipoPessoa.Fisica;
             pessoa.Cadastro = TipoCadastro.Definitivo;

@@ -76,7 +76,6 @@ namespace BeltaTia.Tests
 
         static Cep_UFs Uf(IObjectSpace os, string sigla)
         {
-            if (os.FindObject<Pais>(CriteriaOperator.Parse("AbrevPais = 'BR'")) == null) os.CreateObject<Pais>().AbrevPais = "BR";
             Cep_UFs uf = os.FindObject<Cep_UFs>(CriteriaOperator.Parse("Sigla = ?", sigla)) ?? os.CreateObject<Cep_UFs>();
             uf.Sigla = sigla; uf.Descricao = "Estado " + sigla;
             return uf;

@@ -81,8 +81,6 @@ namespace BeltaTia.Tests
         // A client with an address, a class, a component, and the organisation unit of new points.
         Empresa Cliente(XPObjectSpace os, string tag, out TCLASSE classe, out COMPDIST comp)
         {
-            Pais br = os.FindObject<Pais>(new BinaryOperator("AbrevPais", "BR"));
-            if (br == null) (br = os.CreateObject<Pais>()).AbrevPais = "BR";
             var uf = os.CreateObject<Cep_UFs>();
             uf.Sigla = tag;
             var municipio = os.CreateObject<Municipio>();

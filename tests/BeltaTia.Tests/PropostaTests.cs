@@ -20,20 +20,11 @@ namespace BeltaTia.Tests
         protected XafApplication app;
         protected PropostaBase(AppFixture fixture) { this.fixture = fixture; }
 
-        // The system statuses (key = TipoStatusProposta), then a new start with a new salesman logged on
-        // whose role grants everything (manager) or only proposals.
+        // A new start with a new salesman logged on whose role grants everything (manager) or only proposals.
         protected void Logon(bool gerente = true)
         {
-            IObjectSpace os = fixture.Application.CreateObjectSpace();
-            foreach (TipoStatusProposta t in new[] { TipoStatusProposta.Aberta, TipoStatusProposta.Aprovada })
-                if (os.GetObjectByKey<StatusProposta>((int)t) == null)
-                {
-                    var s = os.CreateObject<StatusProposta>();
-                    s.CodStatus = (int)t; s.TipoStatus = t; s.DescStatus = t.ToString(); s.Sistema = true;
-                }
-            os.CommitChanges();
             app = fixture.CreateApplication();
-            os = app.CreateObjectSpace();
+            IObjectSpace os = app.CreateObjectSpace();
             var u = os.CreateObject<Usuario>();
             u.NomeLogin = u.Nome = "vendedor" + Guid.NewGuid().ToString("N").Substring(0, 8);
             u.SetPassword("senha");
