@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BeltaTia.Module;
 using BeltaTia.Win;
 using DevExpress.Data.Filtering;
@@ -21,15 +22,25 @@ namespace BeltaTia.Tests
         readonly AppFixture fixture;
         public RoleExportTests(AppFixture fixture) { this.fixture = fixture; }
 
-        // Types the file name into the next file dialog and presses its Save/Open button, as a user would.
+        // Types the file name into the next file dialog and presses its Save/Open button, as a user would. The dialog opens in the
+        // folder it used last (kept in the user's settings) and refuses any name while that folder is gone, as after another
+        // checkout, so it first goes to the home folder through its places bar.
         static void Answer(string fileName)
         {
+            bool home = false;
             var timer = new WinForms.Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
                 if (WinForms.Application.OpenForms.Count == 0) return;
-                timer.Stop();
                 WinForms.Form dialog = WinForms.Application.OpenForms[WinForms.Application.OpenForms.Count - 1];
+                if (!home)
+                {
+                    home = true;
+                    WinForms.Control personal = dialog.Controls.Cast<WinForms.Control>().SelectMany(c => c.Controls.Cast<WinForms.Control>()).First(c => c.Text == "Personal");
+                    typeof(WinForms.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(personal, new object[] { EventArgs.Empty });
+                    return;
+                }
+                timer.Stop();
                 dialog.ActiveControl.Text = fileName;
                 ((WinForms.Button)dialog.AcceptButton).PerformClick();
             };
