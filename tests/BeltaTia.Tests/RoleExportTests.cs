@@ -27,20 +27,14 @@ namespace BeltaTia.Tests
         // checkout, so it first goes to the home folder through its places bar.
         static void Answer(string fileName)
         {
-            bool home = false;
             var timer = new WinForms.Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
                 if (WinForms.Application.OpenForms.Count == 0) return;
-                WinForms.Form dialog = WinForms.Application.OpenForms[WinForms.Application.OpenForms.Count - 1];
-                if (!home)
-                {
-                    home = true;
-                    WinForms.Control personal = dialog.Controls.Cast<WinForms.Control>().SelectMany(c => c.Controls.Cast<WinForms.Control>()).First(c => c.Text == "Personal");
-                    typeof(WinForms.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(personal, new object[] { EventArgs.Empty });
-                    return;
-                }
                 timer.Stop();
+                WinForms.Form dialog = WinForms.Application.OpenForms[WinForms.Application.OpenForms.Count - 1];
+                WinForms.Control personal = dialog.Controls.Cast<WinForms.Control>().SelectMany(c => c.Controls.Cast<WinForms.Control>()).First(c => c.Text == "Personal");
+                typeof(WinForms.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(personal, new object[] { EventArgs.Empty });
                 dialog.ActiveControl.Text = fileName;
                 ((WinForms.Button)dialog.AcceptButton).PerformClick();
             };
