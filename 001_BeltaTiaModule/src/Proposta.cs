@@ -649,6 +649,12 @@ namespace BeltaTia.Module {
                 }
             }
 
+            // Every save prices the lines and totals the proposal; a discount beyond the user's
+            // autonomy stops the save.
+            foreach (ItemProposta itemProposta in Itens)
+                foreach (ItemOBJ itemObj in itemProposta.OBJs)
+                    itemObj.RecalcularValorSubItem();
+            UpdateValorProposta();
         }
 
         PropostaAtual _CodPropostaAtual;

@@ -17,9 +17,16 @@ namespace BeltaTia.Module
     /// into criteria for proposal reports.
     /// </summary>
     [NonPersistent]
-    public class PropostaAtualReportParameters : ReportParametersObjectBase
+    public class PropostaAtualReportParameters : ReportParametersObjectBase, IProperyChanged
     {
 
+        /// <summary>
+        /// The product picker tells which property its list changed; the form reads it again.
+        /// </summary>
+        public void ChangedProperty(string propertyName)
+        {
+            ObjectSpace.SetModified(this, XafTypesInfo.Instance.FindTypeInfo(GetType()).FindMember(propertyName));
+        }
         
         #region Campos
 

@@ -177,6 +177,10 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
 
                 }
             }
+            // The proposal is saved with its form, also when only its lines changed, so that its
+            // OnSaving prices them.
+            if (CurrentObj != null && View is DetailView)
+                CurrentObj.Save();
         }
 
         void PropostaController_ViewEditModeChanged(object sender, EventArgs e)

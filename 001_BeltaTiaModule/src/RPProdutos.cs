@@ -22,8 +22,16 @@ namespace BeltaTia.Module
     /// whose Tipo is PASTA.
     /// </summary>
     [NonPersistent()]
-    public class RPProdutos : ReportParametersObjectBase
+    public class RPProdutos : ReportParametersObjectBase, IProperyChanged
     {
+        /// <summary>
+        /// The product picker tells which property its list changed; the form reads it again.
+        /// </summary>
+        public void ChangedProperty(string propertyName)
+        {
+            ObjectSpace.SetModified(this, XafTypesInfo.Instance.FindTypeInfo(GetType()).FindMember(propertyName));
+        }
+
         /// <summary>
         /// Created lazily, so Produtos is never null.
         /// </summary>

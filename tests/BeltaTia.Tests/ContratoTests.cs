@@ -71,7 +71,7 @@ namespace BeltaTia.Tests
             Assert.Empty(n.Follows);
             Assert.Equal(2, Ler(c.CodProposta).Follows.Count);
             Assert.Same(n, n.CodPropostaAtual.CodProposta);
-            Assert.Equal(2, n.ItensOBJ.Count);
+            Assert.Equal(new decimal?[] { 500, 1000, 1500 }, n.ItensOBJ.Select(l => l.Valor).OrderBy(v => v).Concat(new[] { n.Valor }));
             Assert.All(n.ItensOBJ, l => Assert.True(l.NumItemOBJ.CodItemOBJ == l && l.NumItemOBJ.CodItemOBJContrato == null));
             Assert.Empty(n.Itens.Select(i => i.NumItemProposta).Intersect(c.Itens.Select(i => i.NumItemProposta)));
         }

@@ -5,6 +5,7 @@ using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.SystemModule;
+using DevExpress.ExpressApp.Win.Editors;
 using DevExpress.Persistent.Validation;
 using Xunit;
 
@@ -52,6 +53,26 @@ namespace BeltaTia.Tests
                 Assert.Equal(shown, list.GetController<NewObjectViewController>().NewObjectAction.Active);
                 Assert.Equal(shown, list.GetController<DeleteObjectsViewController>().DeleteAction.Active);
             }
+
+            // A matrix's distribution component and class are made from its own lookups; constants offer no New.
+            os = app.CreateObjectSpace();
+            var matriz = os.CreateObject<Matriz>();
+            matriz.DescMatriz = tag;
+            window = Show(app, app.CreateDetailView(os, matriz));
+            foreach (string member in new[] { "CodCompDist", "CdClasse" })
+            {
+                var lookup = (WinPropertyEditor)((DetailView)window.View).FindItem(member);
+                lookup.LookupNewAction.DoExecute(lookup.LookupNewAction.Items[0]);
+                Window dialog = app.ShowViewStrategy.LastShownWindow;
+                var made = dialog.View.CurrentObject;
+                made.GetType().GetProperty(member == "CodCompDist" ? "DESCCOMPDIST" : "NMCLASSE").SetValue(made, "M" + tag);
+                dialog.GetController<DialogController>().AcceptAction.DoExecute();
+                Assert.Same(made, lookup.PropertyValue);
+            }
+            window.GetController<ModificationsController>().SaveAction.DoExecute();
+            Assert.Equal("M" + tag, app.CreateObjectSpace().FindObject<Matriz>(new BinaryOperator("DescMatriz", tag)).CdClasse.NMCLASSE);
+            var liquida = (WinPropertyEditor)((DetailView)Show(app, app.CreateDetailView(os, os.CreateObject<TipoAmostra>())).View).FindItem("ConsLiquida");
+            Assert.False(liquida.LookupNewAction.Active);
         }
 
         [Fact]

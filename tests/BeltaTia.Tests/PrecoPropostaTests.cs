@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using BeltaTia.Module;
 using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Actions;
+using DevExpress.ExpressApp.SystemModule;
 using DevExpress.ExpressApp.Xpo;
 using Xunit;
 
@@ -54,10 +56,11 @@ namespace BeltaTia.Tests
         public void J43_TotalMargemMediaEAutonomiaDeDescontoDoUsuario()
         {
             Logon();
-            Proposta p = Atual(NovaProposta());
+            Window w = NovaProposta();
+            Proposta p = Atual(w);
             Custo(p.Itens[0].OBJs[0], 40);
             Custo(p.Itens[1].OBJs[0], 50);
-            p.UpdateValorProposta();
+            Salvar(w);
             Assert.Equal(2200, Math.Round(p.Valor.Value, 6));
             Assert.Equal(45, Math.Round(p.Margem.Value, 6));
             Assert.Equal(p.Valor, Ler(p.CodProposta).Valor);
@@ -70,6 +73,12 @@ namespace BeltaTia.Tests
             p.Desconto = 20;
             Assert.Contains("Autonomia de desconto máximo excedido", Assert.ThrowsAny<Exception>(() => p.UpdateValorProposta()).Message);
             Assert.Equal(2090, Math.Round(Ler(p.CodProposta).Valor.Value, 6));
+            // Saving the form with only a line's discount changed checks the autonomy too.
+            p.Desconto = 5;
+            ItemOBJ linha = p.Itens[0].OBJs[0];
+            linha.AplicarDesconto = true; linha.Desconto = 20;
+            Assert.Contains("Autonomia de desconto máximo excedido", Assert.ThrowsAny<Exception>(() => Salvar(w)).Message);
+            Assert.Equal(0, Ler(p.CodProposta).Itens[0].OBJs[0].Desconto);
         }
 
         [Fact]
@@ -109,6 +118,12 @@ namespace BeltaTia.Tests
                 item.SetPrazoReal();
                 Assert.Equal(new[] { 12, 12 }, new[] { item.Prazo, item.PrazoReal });
             }
+            // A line made on the item's list takes its product's data when the product is picked on its form.
+            SingleChoiceAction novo = Lista(Abrir(Os(p), item, "ItemPropostaEnsaio_DetailView"), "OBJs").Frame.GetController<NewObjectViewController>().NewObjectAction;
+            novo.DoExecute(novo.Items.First(i => (Type)i.Data == typeof(ItemOBJAnalise)));
+            var l3 = (ItemOBJAnalise)app.ShowViewStrategy.LastShownWindow.View.CurrentObject;
+            l3.CodOBJComercial = Em(p, a1);
+            Assert.True(l3.CodItemProposta == item && l3.PrecoFixo == 150 && l3.Acreditado);
         }
 
         [Fact]

@@ -196,6 +196,9 @@ namespace BeltaTia.Tests
             Window w = NovaProposta();
             Proposta v1 = Atual(w);
             Assert.False(Acao(w, "acNovaVersao").Active);
+            ((IPreco)v1.Itens[0].OBJs[0]).PrecoFixo = 80;
+            Salvar(w);
+            Assert.Equal(1300, Ler(v1.CodProposta).Valor);
             using (new Cfg(w.View.ObjectSpace, "ANALISECRITICA_OBRIGATORIA", "S"))
             {
                 Assert.Contains("análise crítica", Assert.ThrowsAny<Exception>(() => Exec(w, "acFinalizaVersao")).Message);
@@ -213,6 +216,7 @@ namespace BeltaTia.Tests
             Proposta v2 = Ler(Atual(w).CodProposta), l1 = v2.VersaoAnterior;
             Assert.Equal(new[] { v1.CodProposta, 2, v1.NumProposta, 2 }, new[] { l1.CodProposta, v2.VersaoNumero, v2.NumProposta, v2.Itens.Count });
             Assert.True(v2.VersaoStatus == StatusVersao.Parcial && v2.CodAnaliseCritica == null && v2.UltimaVersao && !l1.UltimaVersao);
+            Assert.Equal(new decimal?[] { 500, 800, 1300 }, v2.ItensOBJ.Select(l => l.Valor).OrderBy(v => v).Concat(new[] { v2.Valor }));
             Assert.Same(v2, v2.CodPropostaAtual.CodProposta);
             Versao(w, 1);
             Assert.Equal(v1.CodProposta, Atual(w).CodProposta);

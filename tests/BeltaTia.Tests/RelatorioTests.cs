@@ -176,6 +176,7 @@ namespace BeltaTia.Tests
             produtos.ListView.Editor.SetSelection(rp.Produtos.Where(o => o.CodObjComercial == k[5]).ToList());
             Acao<PickProdutosControllerSelecionar>(produtos.Frame, "saRemover");
             Assert.Equal(new[] { k[4] }, Linhas(produtos));
+            Assert.Equal(rp.ProdutosLabel, ((PropertyEditor)((DetailView)w.View).FindItem("ProdutosLabel")).ControlValue);
             pick.GetController<DialogController>().AcceptAction.DoExecute();
             Assert.Equal(new[] { k[4] }, Linhas(Lista(w, "Produtos")));
             Assert.Equal(new[] { k[4] }, rp.Produtos.Select(o => o.CodObjComercial));

@@ -4,10 +4,12 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using DevExpress.Data;
+using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.ConditionalAppearance;
 using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.Model;
+using DevExpress.ExpressApp.SystemModule;
 using DevExpress.ExpressApp.Utils;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
@@ -79,12 +81,46 @@ namespace DevExpress.ExpressApp.Win.Editors
     // A property editor whose control value the Windows Forms renderer shows; ValueRead tells it the value was read from the object.
     public class WinPropertyEditor : PropertyEditor
     {
+        Frame lookupFrame;
         public WinPropertyEditor(Type objectType, IModelMemberViewItem model) : base(objectType, model) { }
         public event EventHandler ValueRead;
         protected override void ReadValueCore()
         {
             base.ReadValueCore();
             if (ValueRead != null) ValueRead(this, EventArgs.Empty);
+        }
+
+        // A lookup's New: the New action of a list view of the member's class, in a frame of its own with the appearance rules
+        // (which may target "New"). The object it makes on this view's object space is entered in its detail view in a modal
+        // window and picked on accept; cancelling drops it.
+        public SingleChoiceAction LookupNewAction
+        {
+            get
+            {
+                if (lookupFrame != null) return lookupFrame.GetController<NewObjectViewController>().NewObjectAction;
+                XafApplication app = View.Application;
+                lookupFrame = new Frame(app, TemplateContext.LookupWindow, app.CreateController<NewObjectViewController>(), app.CreateController<AppearanceController>());
+                lookupFrame.SetView(app.CreateListView(View.ObjectSpace, MemberInfo.MemberType, false));
+                SingleChoiceAction action = lookupFrame.GetController<NewObjectViewController>().NewObjectAction;
+                action.ExecuteCompleted += (s, e) =>
+                {
+                    ShowViewParameters svp = e.ShowViewParameters;
+                    object obj = svp.CreatedView.CurrentObject;
+                    svp.TargetWindow = TargetWindow.NewModalWindow;
+                    svp.Context = TemplateContext.PopupWindow;
+                    var dialog = app.CreateController<DialogController>();
+                    dialog.SaveOnAccept = false;
+                    dialog.Accepting += (s2, e2) => { SetControlValue(obj); WriteValue(); ReadValue(); };
+                    dialog.Cancelling += (s2, e2) => View.ObjectSpace.Delete(obj);
+                    svp.Controllers.Add(dialog);
+                };
+                return action;
+            }
+        }
+        public override void Dispose()
+        {
+            if (lookupFrame != null) lookupFrame.Dispose();
+            base.Dispose();
         }
     }
 

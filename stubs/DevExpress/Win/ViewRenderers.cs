@@ -9,6 +9,7 @@ using System.Linq;
 using System.Windows.Forms;
 using DevExpress.Data.Filtering;
 using DevExpress.Data.Filtering.Helpers;
+using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.ConditionalAppearance;
 using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp.Editors;
@@ -435,6 +436,7 @@ namespace DevExpress.ExpressApp.Win
             editable = member != null && !member.IsReadOnly && (lookup || underlying.IsPrimitive || underlying.IsEnum || underlying == typeof(string) || underlying == typeof(decimal)
                 || underlying == typeof(DateTime) || underlying == typeof(Guid) || underlying == typeof(TimeSpan));
             var objectEditor = editor as ObjectPropertyEditor;
+            var win = editor as WinPropertyEditor;
             if (objectEditor != null)
             {
                 objectText = new TextBox { ReadOnly = true, Dock = DockStyle.Fill };
@@ -458,6 +460,16 @@ namespace DevExpress.ExpressApp.Win
                 {
                     if (type != underlying) combo.Items.Add(new Item(null, ""));
                     foreach (object v in Enum.GetValues(underlying)) combo.Items.Add(new Item(v, CaptionHelper.GetDisplayText(v)));
+                }
+                // An editable lookup offers New for its class, beside the list.
+                if (lookup && editable && win != null && win.LookupNewAction.Active.ResultValue)
+                {
+                    var strip = new ToolStrip { Dock = DockStyle.Right, GripStyle = ToolStripGripStyle.Hidden, AutoSize = true };
+                    Toolbar.Fill(app, strip, new ActionBase[] { win.LookupNewAction });
+                    combo.Dock = DockStyle.Fill;
+                    Control = new Panel { Width = 380, Height = Math.Max(combo.PreferredHeight, strip.PreferredSize.Height) };
+                    Control.Controls.Add(combo);
+                    Control.Controls.Add(strip);
                 }
             }
             else if (underlying == typeof(DateTime))
@@ -483,7 +495,6 @@ namespace DevExpress.ExpressApp.Win
                 var open = frame.GetController<OpenObjectController>();
                 if (open != null) open.FocusedEditor = editor;
             };
-            var win = editor as WinPropertyEditor;
             if (win != null) win.ValueRead += Editor_ValueRead;
             live.Add(this);
             Read();

@@ -190,8 +190,9 @@ namespace DevExpress.Xpo
                 if (other != null) other.InternalAdd(owner);
                 return;
             }
-            InternalAdd(o);
+            // The element refers to its owner before the list announces it.
             if (!ReferenceEquals(back.GetValue(o), owner)) back.SetValue(o, owner);
+            InternalAdd(o);
         }
         internal bool BaseRemove(object o)
         {
