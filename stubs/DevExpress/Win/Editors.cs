@@ -102,20 +102,20 @@ namespace DevExpress.ExpressApp.Win.Editors
                 lookupFrame = new Frame(app, TemplateContext.LookupWindow, app.CreateController<NewObjectViewController>(), app.CreateController<AppearanceController>());
                 lookupFrame.SetView(app.CreateListView(View.ObjectSpace, MemberInfo.MemberType, false));
                 SingleChoiceAction action = lookupFrame.GetController<NewObjectViewController>().NewObjectAction;
-                action.ExecuteCompleted += (s, e) =>
-                {
-                    ShowViewParameters svp = e.ShowViewParameters;
-                    object obj = svp.CreatedView.CurrentObject;
-                    svp.TargetWindow = TargetWindow.NewModalWindow;
-                    svp.Context = TemplateContext.PopupWindow;
-                    var dialog = app.CreateController<DialogController>();
-                    dialog.SaveOnAccept = false;
-                    dialog.Accepting += (s2, e2) => { SetControlValue(obj); WriteValue(); ReadValue(); };
-                    dialog.Cancelling += (s2, e2) => View.ObjectSpace.Delete(obj);
-                    svp.Controllers.Add(dialog);
-                };
+                action.ExecuteCompleted += (s, e) => PickOnAccept(e.ShowViewParameters, e.ShowViewParameters.CreatedView.CurrentObject, true);
                 return action;
             }
+        }
+        // The object's detail view in a modal window: accepting keeps the object in the member, cancelling drops a new one.
+        protected void PickOnAccept(ShowViewParameters svp, object obj, bool isNew)
+        {
+            svp.TargetWindow = TargetWindow.NewModalWindow;
+            svp.Context = TemplateContext.PopupWindow;
+            var dialog = View.Application.CreateController<DialogController>();
+            dialog.SaveOnAccept = false;
+            dialog.Accepting += (s, e) => { if (obj != PropertyValue) { SetControlValue(obj); WriteValue(); } ReadValue(); };
+            if (isNew) dialog.Cancelling += (s, e) => View.ObjectSpace.Delete(obj);
+            svp.Controllers.Add(dialog);
         }
         public override void Dispose()
         {
@@ -135,12 +135,8 @@ namespace DevExpress.ExpressApp.Win.Editors
             XafApplication app = View.Application;
             IObjectSpace os = View.ObjectSpace;
             object current = PropertyValue, obj = current ?? os.CreateObject(MemberInfo.MemberType);
-            var svp = new ShowViewParameters(app.CreateDetailView(os, obj, false)) { TargetWindow = TargetWindow.NewModalWindow, Context = TemplateContext.PopupWindow };
-            var dialog = app.CreateController<DevExpress.ExpressApp.SystemModule.DialogController>();
-            dialog.SaveOnAccept = false;
-            dialog.Accepting += (s, e) => { if (obj != current) { SetControlValue(obj); WriteValue(); } ReadValue(); };
-            if (current == null) dialog.Cancelling += (s, e) => os.Delete(obj);
-            svp.Controllers.Add(dialog);
+            var svp = new ShowViewParameters(app.CreateDetailView(os, obj, false));
+            PickOnAccept(svp, obj, current == null);
             app.ShowViewStrategy.ShowView(svp, new ShowViewSource(sourceFrame, null));
         }
     }
