@@ -5,7 +5,8 @@ namespace BeltaTia.Module
 {
     /// <summary>
     /// A line takes its product's catalogue data (price mode, prices, limits, turnaround and a
-    /// package's sub-items) when the product is picked on its form.
+    /// package's sub-items) when the product is picked on its form; a test item then takes its
+    /// turnaround again (SetPrazoReal).
     /// </summary>
     public class VC_ItemOBJ_DetailView : ViewController
     {
@@ -24,7 +25,11 @@ namespace BeltaTia.Module
         void ObjectSpace_ObjectChanged(object sender, ObjectChangedEventArgs e)
         {
             if (e.Object == View.CurrentObject && e.PropertyName == "CodOBJComercial" && e.NewValue != null)
-                (e.Object as ItemOBJ).CopiaDadosOBJComercial();
+            {
+                ItemOBJ linha = (ItemOBJ)e.Object;
+                linha.CopiaDadosOBJComercial();
+                if (linha.CodItemProposta is ItemPropostaEnsaio) linha.CodItemProposta.SetPrazoReal();
+            }
         }
 
         protected override void OnDeactivated()

@@ -54,18 +54,25 @@ namespace BeltaTia.Tests
                 Assert.Equal(shown, list.GetController<DeleteObjectsViewController>().DeleteAction.Active);
             }
 
-            // A matrix's distribution component and class are made from its own lookups; constants offer no New.
+            // A matrix's distribution component, class and sample type are made from its own lookups (OK refuses what the rules refuse); constants offer no New.
             os = app.CreateObjectSpace();
             var matriz = os.CreateObject<Matriz>();
             matriz.DescMatriz = tag;
             window = Show(app, app.CreateDetailView(os, matriz));
-            foreach (string member in new[] { "CodCompDist", "CdClasse" })
+            foreach (string member in new[] { "CodCompDist", "CdClasse", "CodTipoAmostra" })
             {
                 var lookup = (WinPropertyEditor)((DetailView)window.View).FindItem(member);
                 lookup.LookupNewAction.DoExecute(lookup.LookupNewAction.Items[0]);
                 Window dialog = app.ShowViewStrategy.LastShownWindow;
                 var made = dialog.View.CurrentObject;
-                made.GetType().GetProperty(member == "CodCompDist" ? "DESCCOMPDIST" : "NMCLASSE").SetValue(made, "M" + tag);
+                var tipo = made as TipoAmostra;
+                if (tipo != null)
+                {
+                    Assert.Throws<ValidationException>(() => dialog.GetController<DialogController>().AcceptAction.DoExecute());
+                    Assert.False(dialog.IsClosed);
+                    tipo.ConsLiquida = os.FindObject<Constantes>(CriteriaOperator.Parse("GruConsts = 0"));
+                }
+                made.GetType().GetProperty(member == "CodCompDist" ? "DESCCOMPDIST" : member == "CdClasse" ? "NMCLASSE" : "DescTipoAmostra").SetValue(made, "M" + tag);
                 dialog.GetController<DialogController>().AcceptAction.DoExecute();
                 Assert.Same(made, lookup.PropertyValue);
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using BeltaTia.Module;
+using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.SystemModule;
@@ -94,7 +95,8 @@ namespace BeltaTia.Tests
             var pm = os.CreateObject<OBJAnaliPrecoMatriz>(); pm.Codobjcomercial = a1; pm.Codmatriz = m; pm.PrecoFixo = 150; pm.Acreditado = true;
             OBJComercialPacote pac = Pacote(os, 60, a1, a2);
             os.CommitChanges();
-            Proposta p = Atual(NovaProposta(k));
+            Window w = NovaProposta(k);
+            Proposta p = Atual(w);
             var item = (ItemPropostaEnsaio)p.Itens[0];
             Func<OBJComercial, ItemOBJ> adiciona = o => item.AdicionaProduto(Em(p, o));
             item.CodMatriz = Em(p, m);
@@ -122,8 +124,16 @@ namespace BeltaTia.Tests
             SingleChoiceAction novo = Lista(Abrir(Os(p), item, "ItemPropostaEnsaio_DetailView"), "OBJs").Frame.GetController<NewObjectViewController>().NewObjectAction;
             novo.DoExecute(novo.Items.First(i => (Type)i.Data == typeof(ItemOBJAnalise)));
             var l3 = (ItemOBJAnalise)app.ShowViewStrategy.LastShownWindow.View.CurrentObject;
-            l3.CodOBJComercial = Em(p, a1);
-            Assert.True(l3.CodItemProposta == item && l3.PrecoFixo == 150 && l3.Acreditado);
+            item.Prazo = item.PrazoReal = 0;
+            using (new Cfg(Os(p), "BELTATIA_PRAZOPORENSAIO", "S"))
+                l3.CodOBJComercial = Em(p, a1);
+            Assert.True(l3.CodItemProposta == item && l3.PrecoFixo == 150 && l3.Acreditado && item.Prazo == 12);
+            // Saved, refreshed with the line's window open, and saved again with a plan option changed.
+            Salvar(w);
+            w.GetController<RefreshController>().RefreshAction.DoExecute();
+            p.Plano.ConsEspecificacao = Os(p).FindObject<Constantes>(CriteriaOperator.Parse("GruConsts = 0"));
+            Salvar(w);
+            Assert.NotNull(Ler(p.CodProposta).Plano.ConsEspecificacao);
         }
 
         [Fact]

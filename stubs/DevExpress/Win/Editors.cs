@@ -11,6 +11,7 @@ using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.Model;
 using DevExpress.ExpressApp.SystemModule;
 using DevExpress.ExpressApp.Utils;
+using DevExpress.Persistent.Validation;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
@@ -92,7 +93,7 @@ namespace DevExpress.ExpressApp.Win.Editors
 
         // A lookup's New: the New action of a list view of the member's class, in a frame of its own with the appearance rules
         // (which may target "New"). The object it makes on this view's object space is entered in its detail view in a modal
-        // window and picked on accept; cancelling drops it.
+        // window and picked on accept once it keeps its Save rules; cancelling drops it.
         public SingleChoiceAction LookupNewAction
         {
             get
@@ -102,18 +103,23 @@ namespace DevExpress.ExpressApp.Win.Editors
                 lookupFrame = new Frame(app, TemplateContext.LookupWindow, app.CreateController<NewObjectViewController>(), app.CreateController<AppearanceController>());
                 lookupFrame.SetView(app.CreateListView(View.ObjectSpace, MemberInfo.MemberType, false));
                 SingleChoiceAction action = lookupFrame.GetController<NewObjectViewController>().NewObjectAction;
-                action.ExecuteCompleted += (s, e) => PickOnAccept(e.ShowViewParameters, e.ShowViewParameters.CreatedView.CurrentObject, true);
+                action.ExecuteCompleted += (s, e) => PickOnAccept(e.ShowViewParameters, e.ShowViewParameters.CreatedView.CurrentObject, true, true);
                 return action;
             }
         }
-        // The object's detail view in a modal window: accepting keeps the object in the member, cancelling drops a new one.
-        protected void PickOnAccept(ShowViewParameters svp, object obj, bool isNew)
+        // The object's detail view in a modal window: accepting keeps the object in the member (with checkRules, only once it
+        // keeps its Save rules: a broken one keeps the window open with its message), cancelling drops a new one.
+        protected void PickOnAccept(ShowViewParameters svp, object obj, bool isNew, bool checkRules = false)
         {
             svp.TargetWindow = TargetWindow.NewModalWindow;
             svp.Context = TemplateContext.PopupWindow;
             var dialog = View.Application.CreateController<DialogController>();
             dialog.SaveOnAccept = false;
-            dialog.Accepting += (s, e) => { if (obj != PropertyValue) { SetControlValue(obj); WriteValue(); } ReadValue(); };
+            dialog.Accepting += (s, e) =>
+            {
+                if (checkRules) Validator.RuleSet.Validate(View.ObjectSpace, obj, DefaultContexts.Save);
+                if (obj != PropertyValue) { SetControlValue(obj); WriteValue(); } ReadValue();
+            };
             if (isNew) dialog.Cancelling += (s, e) => View.ObjectSpace.Delete(obj);
             svp.Controllers.Add(dialog);
         }

@@ -243,6 +243,8 @@ namespace DevExpress.ExpressApp.Win
         {
             base.OnFormClosing(e);
             if (e.Cancel || closedByModel) return;
+            // Closed by its title bar: the editor being typed in writes its text first, as before an action.
+            EditorBinding.FlushAll();
             closingByForm = true;
             try { if (!window.Close()) e.Cancel = true; }
             finally { closingByForm = false; }

@@ -464,7 +464,7 @@ namespace DevExpress.Xpo
             foreach (var o in toReload) { ReloadObject(o); o.isModified = false; }
             foreach (var set in byRoot.Values.ToList())
                 foreach (var o in set.ToList())
-                    foreach (var c in o.collections.Values) if (c.IsLoaded) c.Reset();
+                    foreach (var c in o.collections.Values.ToList()) if (c.IsLoaded) c.Reset();
         }
 
         // Queued saves: OnSaving (which may queue more), then rows, then OnSaved, repeated while work remains.
@@ -633,16 +633,18 @@ namespace DevExpress.Xpo
             if (forceAggregatesReload) foreach (var c in o.collections.Values) c.Reset();
         }
 
-        internal virtual void ReloadObject(XPBaseObject o)
+        // False when the object's row is gone.
+        internal virtual bool ReloadObject(XPBaseObject o)
         {
             var layer = Layer;
-            if (layer == null || o.StoredKey == null) return;
+            if (layer == null || o.StoredKey == null) return true;
             var t = layer.Table(o.ClassInfo);
             var rows = layer.Store.Select(t, Where(t.KeyColumn.Name, o.StoredKey), null);
-            if (rows.Count == 0) return;
+            if (rows.Count == 0) return false;
             o.loading++; loadingDepth++;
             try { ApplyRow(o, o.ClassInfo, rows[0], layer.Store); }
             finally { o.loading--; loadingDepth--; }
+            return true;
         }
 
         public bool IsNewObject(object theObject) { var o = theObject as XPBaseObject; return o != null && o.isNew; }
@@ -655,11 +657,11 @@ namespace DevExpress.Xpo
         public ICollection GetObjectsToDelete() { return GetObjectsToDelete(false); }
         public virtual ICollection GetObjectsToDelete(bool includeParent) { return toDelete.ToList(); }
 
-        public virtual void DropIdentityMap()
+        // A refresh: every saved object held is read again from its row (one object per row stays); one whose row is gone is let go.
+        internal void ReloadHeldObjects()
         {
-            identity.Clear();
-            foreach (var set in byRoot.Values)
-                foreach (var o in set.ToList()) if (!o.isNew) set.Remove(o);
+            foreach (var set in byRoot.Values.ToList())
+                foreach (var o in set.ToList()) if (!o.isNew && !ReloadObject(o)) { Untrack(o); o.isInvalidated = true; }
         }
 
         public void UpdateSchema(params Type[] types)
@@ -740,13 +742,6 @@ namespace DevExpress.Xpo
             }
         }
 
-        // The copies of the parent's objects are dropped too, so they are taken again with the parent's current values.
-        public override void DropIdentityMap()
-        {
-            base.DropIdentityMap();
-            foreach (var n in toParent.Keys.Where(n => !((XPBaseObject)n).isNew).ToList()) { toNested.Remove(toParent[n]); toParent.Remove(n); }
-        }
-
         internal override List<XPBaseObject> LoadObjects(XPClassInfo ci, CriteriaOperator criteria) { return Parent.QueryObjects(ci, criteria).Select(FromParent).ToList(); }
         internal override XPBaseObject LoadObjectByKey(XPClassInfo ci, object key) { return FromParent(Parent.GetObjectByKey(ci, key) as XPBaseObject); }
         internal override void LoadReferencing(XPBaseObject owner, XPMemberInfo collection)
@@ -760,12 +755,13 @@ namespace DevExpress.Xpo
             if (!toParent.TryGetValue(owner, out p)) return Enumerable.Empty<XPBaseObject>();
             return p.GetCollectionCore(m).Cast<object>().ToList().Select(e => FromParent(e as XPBaseObject)).ToList();
         }
-        internal override void ReloadObject(XPBaseObject o)
+        internal override bool ReloadObject(XPBaseObject o)
         {
             XPBaseObject p;
-            if (!toParent.TryGetValue(o, out p)) return;
+            if (!toParent.TryGetValue(o, out p) || p.isDeleted || p.isInvalidated) return false;
             o.loading++;
             try { CopyValues(p, o, FromParent); } finally { o.loading--; }
+            return true;
         }
 
         internal override void WriteChanges(List<XPBaseObject> saving, List<XPBaseObject> deleting, List<LinkChange> linkSnap, List<XPBaseObject> assigned)

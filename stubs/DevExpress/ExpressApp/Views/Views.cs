@@ -231,7 +231,7 @@ namespace DevExpress.ExpressApp
         }
         // A commit (keys, values set while saving) or a rollback leaves the object with other values: every editor reads again.
         void ObjectSpace_CommittedOrRolledback(object sender, EventArgs e) { Refresh(); }
-        // After an object space refresh the current object is taken again by its key.
+        // After an object space refresh the current object is taken again by its key; read again, it counts as a new current object.
         void ObjectSpace_Reloaded(object sender, EventArgs e)
         {
             object obj = currentObject;
@@ -240,6 +240,7 @@ namespace DevExpress.ExpressApp
             object fresh = key == null ? null : ObjectSpace.GetObjectByKey(obj.GetType(), key);
             if (fresh != null && fresh != obj) CurrentObject = fresh;
             else Refresh();
+            if (fresh == obj) OnCurrentObjectChanged();
         }
         protected override object CreateControlsCore()
         {

@@ -198,14 +198,14 @@ namespace DevExpress.ExpressApp.Xpo
             if (Rolledback != null) Rolledback(this, EventArgs.Empty);
         }
 
-        // Drops pending changes and the identity map; views take fresh copies of their objects.
+        // Drops pending changes and reads the objects held again; views show their current values.
         public virtual bool Refresh()
         {
             var e = new CancelEventArgs();
             if (Refreshing != null) Refreshing(this, e);
             if (e.Cancel) return false;
             Session.RollbackTransaction();
-            Session.DropIdentityMap();
+            Session.ReloadHeldObjects();
             SetIsModified(false);
             if (Reloaded != null) Reloaded(this, EventArgs.Empty);
             return true;
