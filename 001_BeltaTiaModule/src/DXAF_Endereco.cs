@@ -468,6 +468,7 @@ namespace BeltaTia.Module
         {
             VCEP localCEP = Session.GetObjectByKey<VCEP>(pCEP.CodLogradouro);
 
+            CodBairro = null;
             SelecionaEstado(localCEP.SiglaUF);
             CriarBairro = true;
             CriarMunicipio = true;
@@ -621,7 +622,7 @@ namespace BeltaTia.Module
         /// <summary>
         /// Resolves CodEstado from a state abbreviation and creates the Estado under country "BR"
         /// when it is missing. This throws if that country is not registered. CodUF is looked up
-        /// only when it is still empty.
+        /// when it is empty or names another state.
         /// </summary>
         private void SelecionaEstado(string sSigla)
         {
@@ -631,7 +632,7 @@ namespace BeltaTia.Module
                 throw new Exception("País \"BR\" não cadastrado");
             }
 
-            if (CodUF == null)
+            if (CodUF == null || CodUF.Sigla != sSigla)
             {
                 CodUF = Session.FindObject<Cep_UFs>(new BinaryOperator("Sigla", sSigla));
             }

@@ -107,15 +107,6 @@ namespace BeltaTia.Tests
             string cidade = "Cidade " + Guid.NewGuid().ToString("N").Substring(0, 8);
             os.CreateObject<Cep_Localidades>().Descricao = cidade;
             os.CommitChanges();
-            // On the company form, "Endereco" opens the address form of a new address and keeps it on OK.
-            IObjectSpace formOs = app.CreateObjectSpace();
-            var empresa = formOs.CreateObject<Empresa>();
-            DetailView form = app.CreateDetailView(formOs, empresa);
-            ((DevExpress.ExpressApp.Win.Editors.ObjectPropertyEditor)form.FindItem("Endereco")).ShowObject(ClienteTests.Mostra(app, form));
-            Window popup = app.ShowViewStrategy.LastShownWindow;
-            var novo = (DXAF_Endereco)popup.View.CurrentObject;
-            popup.GetController<DialogController>().AcceptAction.DoExecute();
-            Assert.Same(novo, empresa.Endereco);
             DXAF_Endereco end;
             Func<string, ActionBase> acao;
             Window w = Edita(app, os, out end, out acao);
@@ -138,6 +129,18 @@ namespace BeltaTia.Tests
             Assert.Equal("R da Bahia", salvo.CodLogra.LograCompleto);
             Assert.Equal("Savassi " + cidade + " MG BR", string.Join(" ", salvo.CodBairro.DescBairro, salvo.CodBairro.CodMunicipio.DescMunicipio,
                 salvo.CodBairro.CodMunicipio.CodEstado.AbrevEstado, salvo.CodEstado.CodPais.AbrevPais));
+
+            // On the company form, "Endereco" opens the address form of a new address: OK refuses it empty and keeps it once filled.
+            IObjectSpace formOs = app.CreateObjectSpace();
+            var empresa = formOs.CreateObject<Empresa>();
+            DetailView form = app.CreateDetailView(formOs, empresa);
+            ((DevExpress.ExpressApp.Win.Editors.ObjectPropertyEditor)form.FindItem("Endereco")).ShowObject(ClienteTests.Mostra(app, form));
+            Window popup = app.ShowViewStrategy.LastShownWindow;
+            var novo = (DXAF_Endereco)popup.View.CurrentObject;
+            Assert.Throws<ValidationException>(() => popup.GetController<DialogController>().AcceptAction.DoExecute());
+            novo.PreencheCEP(salvo);
+            popup.GetController<DialogController>().AcceptAction.DoExecute();
+            Assert.Equal("R da Bahia", empresa.Endereco.CodLogra.LograCompleto);
 
             // The same city picked from the list and a new district: the city is found, not made again.
             w = Edita(app, os, out end, out acao);
@@ -171,7 +174,7 @@ namespace BeltaTia.Tests
             os.CommitChanges();
             DXAF_Endereco end;
             Func<string, ActionBase> acao;
-            Edita(app, os, out end, out acao);
+            Window w = Edita(app, os, out end, out acao);
             var busca = (ParametrizedAction)acao("saBuscarCEP_PopupAction");
             Assert.Equal("CEP inválido", Assert.Throws<Exception>(() => busca.DoExecute("0100-1000")).Message);
             Assert.Equal("CEP não encontrado", Assert.Throws<Exception>(() => busca.DoExecute("99999-999")).Message);
@@ -185,6 +188,15 @@ namespace BeltaTia.Tests
             app.ShowViewStrategy.LastShownWindow.GetController<DialogController>().AcceptAction.DoExecute();
             Assert.Equal("Quintino Bocaiúva", end.DescLogra);
             Assert.Equal("01002-000", end.Cep);
+
+            // On the saved address, a CEP of another city files its district under that city.
+            var outra = os.CreateObject<VCEP>();
+            outra.CodLogradouro = chave; outra.CEP = "13025001"; outra.Logradouro = "Guilherme da Silva";
+            outra.SiglaUF = "SP"; outra.Localidade = "Campinas"; outra.Bairro = "Cambuí"; outra.TipoLogradouro = "Rua"; outra.AbrevTipoLogradouro = "R";
+            ClienteTests.Salva(w);
+            busca.DoExecute("13025-001");
+            ClienteTests.Salva(w);
+            Assert.Equal("Cambuí Campinas", end.CodBairro.DescBairro + " " + end.CodBairro.CodMunicipio.DescMunicipio);
         }
 
         [Fact]

@@ -70,11 +70,11 @@ namespace BeltaTia.Tests
                 {
                     Assert.Throws<ValidationException>(() => dialog.GetController<DialogController>().AcceptAction.DoExecute());
                     Assert.False(dialog.IsClosed);
-                    tipo.ConsLiquida = os.FindObject<Constantes>(CriteriaOperator.Parse("GruConsts = 0"));
+                    tipo.ConsLiquida = dialog.View.ObjectSpace.FindObject<Constantes>(CriteriaOperator.Parse("GruConsts = 0"));
                 }
                 made.GetType().GetProperty(member == "CodCompDist" ? "DESCCOMPDIST" : member == "CdClasse" ? "NMCLASSE" : "DescTipoAmostra").SetValue(made, "M" + tag);
                 dialog.GetController<DialogController>().AcceptAction.DoExecute();
-                Assert.Same(made, lookup.PropertyValue);
+                Assert.Same(os.GetObject(made), lookup.PropertyValue);
             }
             window.GetController<ModificationsController>().SaveAction.DoExecute();
             Assert.Equal("M" + tag, app.CreateObjectSpace().FindObject<Matriz>(new BinaryOperator("DescMatriz", tag)).CdClasse.NMCLASSE);

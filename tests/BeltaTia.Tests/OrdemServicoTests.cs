@@ -193,6 +193,14 @@ namespace BeltaTia.Tests
             ((OrdemServico)w2.View.CurrentObject).ItensOBJ[0].Qtd = 3;
             Salvar(w2);
             Assert.Equal(o.NumOrdemServico + 1, ((OrdemServico)w2.View.CurrentObject).NumOrdemServico);
+            // A refresh lets an order refused for its balance go: the form shows a new order, which its rules refuse.
+            Window w3 = CriarOS(c, 0, 1);
+            Assert.Contains("Não existe saldo", Assert.ThrowsAny<Exception>(() => Salvar(w3)).Message);
+            w3.GetController<RefreshController>().RefreshAction.DoExecute();
+            var nova = (OrdemServico)w3.View.CurrentObject;
+            Assert.Empty(nova.ItensOBJ);
+            nova.ResponsavelOS = Eu(w3.View.ObjectSpace);
+            Assert.ThrowsAny<DevExpress.Persistent.Validation.ValidationException>(() => Salvar(w3));
         }
 
         [Fact]

@@ -91,25 +91,27 @@ namespace DevExpress.ExpressApp.Win.Editors
             if (ValueRead != null) ValueRead(this, EventArgs.Empty);
         }
 
-        // A lookup's New: the New action of a list view of the member's class, in a frame of its own with the appearance rules
-        // (which may target "New"). The object it makes on this view's object space is entered in its detail view in a modal
-        // window and picked on accept once it keeps its Save rules; cancelling drops it.
+        // A lookup's New: the New action of a list view of the member's class on a nested object space, in a frame of its own
+        // with the appearance rules (which may target "New"). What a New that was not accepted left there is dropped first.
         public SingleChoiceAction LookupNewAction
         {
             get
             {
                 if (lookupFrame != null) return lookupFrame.GetController<NewObjectViewController>().NewObjectAction;
                 XafApplication app = View.Application;
+                IObjectSpace nested = View.ObjectSpace.CreateNestedObjectSpace();
                 lookupFrame = new Frame(app, TemplateContext.LookupWindow, app.CreateController<NewObjectViewController>(), app.CreateController<AppearanceController>());
-                lookupFrame.SetView(app.CreateListView(View.ObjectSpace, MemberInfo.MemberType, false));
+                lookupFrame.SetView(app.CreateListView(nested, MemberInfo.MemberType, false));
                 SingleChoiceAction action = lookupFrame.GetController<NewObjectViewController>().NewObjectAction;
-                action.ExecuteCompleted += (s, e) => PickOnAccept(e.ShowViewParameters, e.ShowViewParameters.CreatedView.CurrentObject, true, true);
+                action.Executing += (s, e) => nested.Rollback();
+                action.ExecuteCompleted += (s, e) => PickOnAccept(e.ShowViewParameters, nested, e.ShowViewParameters.CreatedView.CurrentObject);
                 return action;
             }
         }
-        // The object's detail view in a modal window: accepting keeps the object in the member (with checkRules, only once it
-        // keeps its Save rules: a broken one keeps the window open with its message), cancelling drops a new one.
-        protected void PickOnAccept(ShowViewParameters svp, object obj, bool isNew, bool checkRules = false)
+        // The object's detail view, on a nested object space of this view's, in a modal window. Accepting commits that space once
+        // every object made or changed there keeps its Save rules (a broken one keeps the window open with its message) and keeps
+        // the object in the member; cancelling or closing the window leaves this view's object space as it was.
+        protected void PickOnAccept(ShowViewParameters svp, IObjectSpace nested, object obj)
         {
             svp.TargetWindow = TargetWindow.NewModalWindow;
             svp.Context = TemplateContext.PopupWindow;
@@ -117,10 +119,11 @@ namespace DevExpress.ExpressApp.Win.Editors
             dialog.SaveOnAccept = false;
             dialog.Accepting += (s, e) =>
             {
-                if (checkRules) Validator.RuleSet.Validate(View.ObjectSpace, obj, DefaultContexts.Save);
-                if (obj != PropertyValue) { SetControlValue(obj); WriteValue(); } ReadValue();
+                Validator.RuleSet.ValidateAll(nested, nested.GetObjectsToSave(false).Cast<object>().Where(o => !nested.IsDeletedObject(o)).ToList(), DefaultContexts.Save);
+                nested.CommitChanges();
+                object picked = View.ObjectSpace.GetObject(obj);
+                if (picked != PropertyValue) { SetControlValue(picked); WriteValue(); } ReadValue();
             };
-            if (isNew) dialog.Cancelling += (s, e) => View.ObjectSpace.Delete(obj);
             svp.Controllers.Add(dialog);
         }
         public override void Dispose()
@@ -131,7 +134,7 @@ namespace DevExpress.ExpressApp.Win.Editors
     }
 
     // A member with [EditorAlias("ObjectProperty")] or ("DetailProperty"): the referenced object is edited in its own detail view
-    // on the same object space (a new object when the member is empty); accepting keeps it in the member.
+    // on a nested object space (a new object when the member is empty); accepting keeps it in the member.
     public class ObjectPropertyEditor : WinPropertyEditor
     {
         public ObjectPropertyEditor(Type objectType, IModelMemberViewItem model) : base(objectType, model) { }
@@ -139,10 +142,10 @@ namespace DevExpress.ExpressApp.Win.Editors
         {
             if (View == null || CurrentObject == null) return;
             XafApplication app = View.Application;
-            IObjectSpace os = View.ObjectSpace;
-            object current = PropertyValue, obj = current ?? os.CreateObject(MemberInfo.MemberType);
+            IObjectSpace os = View.ObjectSpace.CreateNestedObjectSpace();
+            object obj = os.GetObject(PropertyValue) ?? os.CreateObject(MemberInfo.MemberType);
             var svp = new ShowViewParameters(app.CreateDetailView(os, obj, false));
-            PickOnAccept(svp, obj, current == null);
+            PickOnAccept(svp, os, obj);
             app.ShowViewStrategy.ShowView(svp, new ShowViewSource(sourceFrame, null));
         }
     }

@@ -163,7 +163,7 @@ namespace DevExpress.ExpressApp.SystemModule
             SaveAction.Execute += (s, e) => Save();
             SaveAndCloseAction.Execute += (s, e) => { Save(); View.Close(); };
             SaveAndNewAction.Execute += (s, e) => SaveAndNew(e);
-            CancelAction.Execute += (s, e) => View.ObjectSpace.Rollback();
+            CancelAction.Execute += (s, e) => { View.ObjectSpace.Rollback(); if (View is DetailView) ((DetailView)View).ShowNewIfDropped(); };
         }
         public SimpleAction SaveAction { get; private set; }
         public SimpleAction SaveAndCloseAction { get; private set; }
@@ -199,6 +199,7 @@ namespace DevExpress.ExpressApp.SystemModule
         protected virtual void Refresh()
         {
             if (View.IsRoot && View.ObjectSpace != null) View.ObjectSpace.Refresh();
+            if (View is DetailView) ((DetailView)View).ShowNewIfDropped();
             View.Refresh();
         }
     }
