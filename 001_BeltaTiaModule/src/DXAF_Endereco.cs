@@ -66,7 +66,8 @@ namespace BeltaTia.Module
         public Cep_UFs CodUF
         {
             // CodUF is not persistent. It is derived lazily from CodEstado by matching Sigla to
-            // AbrevEstado, and stays null when no Cep_UFs record has that abbreviation.
+            // AbrevEstado (again after CodEstado changes), and stays null when no Cep_UFs record
+            // has that abbreviation.
             get
             {
                 if (_CodUF == null && CodEstado != null)
@@ -248,7 +249,7 @@ namespace BeltaTia.Module
         public Estado CodEstado
         {
             get { return codEstado; }
-            set { SetPropertyValue<Estado>("CodEstado", ref codEstado, value);}
+            set { if (SetPropertyValue<Estado>("CodEstado", ref codEstado, value)) _CodUF = null; }
         }
 
         public string Cep

@@ -197,6 +197,21 @@ namespace BeltaTia.Tests
             busca.DoExecute("13025-001");
             ClienteTests.Salva(w);
             Assert.Equal("Cambuí Campinas", end.CodBairro.DescBairro + " " + end.CodBairro.CodMunicipio.DescMunicipio);
+
+            // The saved address read by a form, a CEP of another state picked on its nested copy (a company's "..."), saved: that state.
+            var bahia = os.CreateObject<VCEP>();
+            bahia.CodLogradouro = chave + 1; bahia.CEP = "40060001"; bahia.Logradouro = "Chile";
+            bahia.SiglaUF = "BA"; bahia.Localidade = "Salvador"; bahia.Bairro = "Centro"; bahia.TipoLogradouro = "Rua"; bahia.AbrevTipoLogradouro = "R";
+            Uf(os, "BA");
+            os.CommitChanges();
+            IObjectSpace form = app.CreateObjectSpace();
+            DXAF_Endereco salvo = form.GetObject(end);
+            Assert.Equal("SP", salvo.CodUF.Sigla);
+            IObjectSpace copia = form.CreateNestedObjectSpace();
+            copia.GetObject(salvo).PreencheCEP(copia.GetObject(bahia));
+            copia.CommitChanges();
+            form.CommitChanges();
+            Assert.Equal("Salvador BA", salvo.CodBairro.CodMunicipio.DescMunicipio + " " + salvo.CodEstado.AbrevEstado);
         }
 
         [Fact]

@@ -104,9 +104,26 @@ namespace DevExpress.ExpressApp.Win.Editors
                 lookupFrame.SetView(app.CreateListView(nested, MemberInfo.MemberType, false));
                 SingleChoiceAction action = lookupFrame.GetController<NewObjectViewController>().NewObjectAction;
                 action.Executing += (s, e) => nested.Rollback();
-                action.ExecuteCompleted += (s, e) => PickOnAccept(e.ShowViewParameters, nested, e.ShowViewParameters.CreatedView.CurrentObject);
+                action.ExecuteCompleted += (s, e) =>
+                {
+                    object obj = e.ShowViewParameters.CreatedView.CurrentObject;
+                    JoinDataSource(nested, obj);
+                    PickOnAccept(e.ShowViewParameters, nested, obj);
+                };
                 return action;
             }
+        }
+        // A New made where the lookup lists an association collection (DataSourceProperty, "A.B" read through A) joins that
+        // collection, as the object it was offered among.
+        void JoinDataSource(IObjectSpace nested, object obj)
+        {
+            string path = Model.DataSourceProperty;
+            if (string.IsNullOrEmpty(path) || CurrentObject == null) return;
+            int dot = path.LastIndexOf('.');
+            object owner = nested.GetObject(CurrentObject);
+            if (dot > 0) owner = XafTypesInfo.Instance.FindTypeInfo(owner.GetType()).FindMember(path.Substring(0, dot)).GetValue(owner);
+            IMemberInfo list = owner == null ? null : XafTypesInfo.Instance.FindTypeInfo(owner.GetType()).FindMember(path.Substring(dot + 1));
+            if (list != null && list.IsAssociation && list.IsList) ((System.Collections.IList)list.GetValue(owner)).Add(obj);
         }
         // The object's detail view, on a nested object space of this view's, in a modal window. Accepting commits that space once
         // every object made or changed there keeps its Save rules (a broken one keeps the window open with its message) and keeps

@@ -92,11 +92,26 @@ namespace DevExpress.ExpressApp.SystemModule
             NewObjectAction.Active.SetItemValue("HasItems", NewObjectAction.Items.Count > 0);
             NewObjectAction.Enabled.SetItemValue("AllowNew", View.AllowNew.ResultValue);
             View.AllowNew.ResultValueChanged += AllowNew_Changed;
+            // A root detail view outside a dialog (whose own code rolls its template back as it closes) is watched for
+            // rollbacks and refreshes that let its never-saved object go.
+            watched = View is DetailView && View.IsRoot && !(Frame is Window && ((Window)Frame).IsModal) ? View.ObjectSpace : null;
+            if (watched != null) { watched.Rolledback += ShowNewIfDropped; watched.Reloaded += ShowNewIfDropped; }
         }
         protected override void OnDeactivated()
         {
             View.AllowNew.ResultValueChanged -= AllowNew_Changed;
+            if (watched != null) { watched.Rolledback -= ShowNewIfDropped; watched.Reloaded -= ShowNewIfDropped; watched = null; }
             base.OnDeactivated();
+        }
+        IObjectSpace watched;
+        // The view then shows a new object of its class, made as New makes it (ObjectCreated included): what a Save stores.
+        void ShowNewIfDropped(object sender, EventArgs e)
+        {
+            var xo = View.CurrentObject as DevExpress.Xpo.XPBaseObject;
+            if (xo == null || !xo.IsInvalidated || xo.IsDeleted || !watched.IsNewObject(xo)) return;
+            object obj = watched.CreateObject(xo.GetType());
+            if (ObjectCreated != null) ObjectCreated(this, new ObjectCreatedEventArgs(obj, watched));
+            View.CurrentObject = obj;
         }
         void AllowNew_Changed(object sender, EventArgs e) { NewObjectAction.Enabled.SetItemValue("AllowNew", View.AllowNew.ResultValue); }
         // Root views: the object goes to a new object space; nested list views: into the master's space and collection.
@@ -163,7 +178,7 @@ namespace DevExpress.ExpressApp.SystemModule
             SaveAction.Execute += (s, e) => Save();
             SaveAndCloseAction.Execute += (s, e) => { Save(); View.Close(); };
             SaveAndNewAction.Execute += (s, e) => SaveAndNew(e);
-            CancelAction.Execute += (s, e) => { View.ObjectSpace.Rollback(); if (View is DetailView) ((DetailView)View).ShowNewIfDropped(); };
+            CancelAction.Execute += (s, e) => View.ObjectSpace.Rollback();
         }
         public SimpleAction SaveAction { get; private set; }
         public SimpleAction SaveAndCloseAction { get; private set; }
@@ -199,7 +214,6 @@ namespace DevExpress.ExpressApp.SystemModule
         protected virtual void Refresh()
         {
             if (View.IsRoot && View.ObjectSpace != null) View.ObjectSpace.Refresh();
-            if (View is DetailView) ((DetailView)View).ShowNewIfDropped();
             View.Refresh();
         }
     }

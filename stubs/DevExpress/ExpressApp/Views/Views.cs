@@ -231,13 +231,6 @@ namespace DevExpress.ExpressApp
         }
         // A commit (keys, values set while saving) or a rollback leaves the object with other values: every editor reads again.
         void ObjectSpace_CommittedOrRolledback(object sender, EventArgs e) { Refresh(); }
-        // After Cancel or Refresh, a root view whose new object the rollback let go shows a new object of its class, as New
-        // opens it: what a Save stores.
-        internal void ShowNewIfDropped()
-        {
-            var xo = currentObject as DevExpress.Xpo.XPBaseObject;
-            if (IsRoot && xo != null && xo.IsInvalidated && !xo.IsDeleted && ObjectSpace.IsNewObject(xo)) CurrentObject = ObjectSpace.CreateObject(xo.GetType());
-        }
         // After an object space refresh the current object is taken again by its key; read again, it counts as a new current object.
         void ObjectSpace_Reloaded(object sender, EventArgs e)
         {
