@@ -266,7 +266,7 @@ namespace BeltaTia.Module {
         /// <summary>
         /// With no items, there are no executed ones, so the result is Pendente. Faturada is
         /// checked before Executada, so a fully executed and fully billed sample counts as
-        /// Faturada.
+        /// Faturada; a sample with items not yet billed never does.
         /// </summary>
         [NonPersistent, VisibleInDetailView(false), VisibleInListView(false), VisibleInLookupListView(false)]
         public StatusOrdemSevico StatusOS {
@@ -284,7 +284,7 @@ namespace BeltaTia.Module {
                 // For example, with 3 items, 2 executed and 1 billed, the result is Executando.
                 if (total_executadas == 0)
                     return StatusOrdemSevico.Pendente;
-                else if (total_faturadas == total_executadas)
+                else if (total_faturadas == total)
                     return StatusOrdemSevico.Faturada;
                 else if (total_executadas == total)
                     return StatusOrdemSevico.Executada;

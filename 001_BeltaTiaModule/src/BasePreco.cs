@@ -135,7 +135,7 @@ namespace BeltaTia.Module
 							{
 								ordemrelat = ITEM.OrdemItemProposta;
 							}
-							else if (ITEM.OrdemItemProposta < ordemrelat)
+							else if (ITEM.OrdemItemProposta != 0 && ITEM.OrdemItemProposta < ordemrelat)
 							{
 								ordemrelat = ITEM.OrdemItemProposta;
 							}
@@ -432,7 +432,7 @@ namespace BeltaTia.Module
 
 							if (PrazoEnsaioAnalise <= 0)
 							{
-								if (Analises.CodObjComercial.AsAnalise != null &&
+								if (Analises.CodObjComercial != null && Analises.CodObjComercial.AsAnalise != null &&
 									(PrazoEnsaio < Analises.CodObjComercial.AsAnalise.Prazo))
 								{
 									PrazoEnsaio = Analises.CodObjComercial.AsAnalise.Prazo;

@@ -143,7 +143,7 @@ namespace BeltaTia.Module
         public TipoCadastro Cadastro { get { return _Cadastro; } set { SetPropertyValue<TipoCadastro>("Cadastro", ref _Cadastro, value); } }
 
         string _HomePage;
-        [RuleRegularExpression("", DefaultContexts.Save, @"^[a-zA-Z'.\s]{1,40}$", CustomMessageTemplate = "Endereço de internet inválido",
+        [RuleRegularExpression("", DefaultContexts.Save, @"^(https?://)?[A-z0-9.-]+\.[A-z]{2,}(/\S*)?$", CustomMessageTemplate = "Endereço de internet inválido",
         TargetCriteria = "Cadastro='Definitivo' or ObjectType.TypeName <> 'BeltaTia.Module.Empresa'")]
         public string HomePage { get { return _HomePage; } set { SetPropertyValue<string>("HomePage", ref _HomePage, value); } }
 

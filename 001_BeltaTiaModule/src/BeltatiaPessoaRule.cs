@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using DevExpress.Persistent.Base;
@@ -22,11 +23,10 @@ namespace BeltaTia.Module
             int soma, resto;
             string digito;
             string tempCnpj;
-            // Strips mask characters. Any other non-digit makes int.Parse throw instead of the
-            // check returning false.
+            // Strips mask characters. Any other non-digit makes the check return false.
             cnpj = cnpj.Replace(".", "").Replace("-", "").Replace("/", "");
             cnpj = cnpj.Trim();
-            if (cnpj.Length != 14)
+            if (cnpj.Length != 14 || cnpj.Any(c => c < '0' || c > '9'))
             {
                 return false;
             }
@@ -78,11 +78,11 @@ namespace BeltaTia.Module
             string digito;
             int soma = 0;
             int resto;
-            // A CPF mask has no slash, so only dots and dashes are removed before the length
-            // check.
+            // A CPF mask has no slash, so only dots and dashes are removed before the length and
+            // digit check.
             cpf = cpf.Replace(".", "").Replace("-", "");
             cpf = cpf.Trim();
-            if (cpf.Length != 11)
+            if (cpf.Length != 11 || cpf.Any(c => c < '0' || c > '9'))
                 return false;
             tempCpf = cpf.Substring(0, 9);
             for (int i = 0; i < 9; i++)

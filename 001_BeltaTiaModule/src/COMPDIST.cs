@@ -17,7 +17,7 @@ namespace BeltaTia.Module {
     [OptimisticLocking(false), DefaultProperty("DESCCOMPDIST"), DeferredDeletion(false)]
     [Appearance("caCOMPDIST_ReadOnlyIntegracao", AppearanceItemType = "Action", 
                 TargetItems = "New, Delete, Edit, SwitchToEditMode", 
-                Visibility = ViewItemVisibility.Show, 
+                Visibility = ViewItemVisibility.Hide, 
                 Criteria = "Custom('EhIntegracaoUnilims')")]
     public class COMPDIST : XPCustomObject {
         public COMPDIST(Session session) : base(session) {

@@ -162,10 +162,6 @@ namespace BeltaTia.Module
                     if (ShowNavigationItemAction.Items[groupIndex].Items[itemIndex].Id == navigationItemID)
                     {
                         ShowNavigationItemAction.Items[groupIndex].Items.RemoveAt(itemIndex);
-                        // This extra decrement, added to the loop's own one, skips the item just
-                        // before a removed one, so two adjacent items with the same Id are not
-                        // both removed in one call.
-                        itemIndex--;
                     }
                 }
                 // The group is tested after its children, so a matching group is removed whole,

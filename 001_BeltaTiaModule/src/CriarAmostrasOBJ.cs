@@ -148,12 +148,12 @@ namespace BeltaTia.Module
             {
                 return _Analises;
             }
-            // Each assignment appends rows without clearing the table, so assigning again with
-            // codes already present throws on the duplicate key. A null list throws in the
-            // foreach.
+            // Each assignment replaces the table's rows with the new list. A null list throws in
+            // the foreach.
             set
             {
                 _Analises = value;
+                dtPlanilhaAnalises.Rows.Clear();
                 foreach (var analiMetodo in _Analises)
                 {
                     DataRow dr = dtPlanilhaAnalises.NewRow();

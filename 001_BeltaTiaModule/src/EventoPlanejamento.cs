@@ -33,7 +33,7 @@ namespace BeltaTia.Module
         [PersistentAlias("oid")]
         public Guid CodEventoPlanejamento
         {
-            get { return _CodEventoPlanejamento; }
+            get { return (Guid)EvaluateAlias("CodEventoPlanejamento"); }
             set { SetPropertyValue<Guid>("CodEventoPlanejamento", ref _CodEventoPlanejamento, value); }
         }
 
@@ -472,7 +472,9 @@ namespace BeltaTia.Module
             base.OnChanged(propertyName, oldValue, newValue);
             // Moving the start also moves the linked service order's execution date and saves it
             // at once. If the end would then be before the start, the end is pushed to start plus
-            // 1 hour.
+            // 1 hour. Loading changes nothing.
+            if (IsLoading)
+                return;
             if (propertyName == "StartOn")
             {
                 if (CodOrdemServico != null)

@@ -80,7 +80,7 @@ namespace BeltaTia.Module
 
         public static bool operator !=(HISTNORMAANALIMET_Key key1, HISTNORMAANALIMET_Key key2)
         {
-            return ((key1.CodAnali != key2.CodAnali) ||
+            return ((key1.CodAnali.CODANALI != key2.CodAnali.CODANALI) ||
                 (key1.CodMet.CODMET != key2.CodMet.CODMET) ||
                 (key1.CodInst.CODINST != key2.CodInst.CODINST) ||
                 (key1.CodNormaTecnica.CodNormaTecnica != key2.CodNormaTecnica.CodNormaTecnica) ||

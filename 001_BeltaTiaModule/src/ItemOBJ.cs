@@ -358,12 +358,13 @@ namespace BeltaTia.Module {
             if ((CodItemProposta.CodProposta.Contrato) && CodItemProposta.CodProposta.IsDeleted == false) {
                 throw new Exception("Não é possivel apagar itens de um contrato");
             }
-            // Moves the current pointer back to the previous version. When there is none, the
-            // shared current-item record goes too.
+            // Unless a newer version exists, moves the current pointer back to the previous
+            // version. When there is none, the shared current-item record goes too.
             ItemOBJ it = Session.FindObject<ItemOBJ>(CriteriaOperator.Parse("NumItemOBJ = ? and VersaoNumero = ?", NumItemOBJ.NumItemOBJ, (VersaoNumero - 1)));
-            if (it != null) {
+            ItemOBJ newer = Session.FindObject<ItemOBJ>(CriteriaOperator.Parse("NumItemOBJ = ? and VersaoNumero > ?", NumItemOBJ.NumItemOBJ, VersaoNumero));
+            if (it != null && newer == null) {
                 NumItemOBJ.CodItemOBJ = it;
-            } else {
+            } else if (newer == null) {
                 NumItemOBJ.Delete();
             }
             base.OnDeleting();

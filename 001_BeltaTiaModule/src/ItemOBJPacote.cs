@@ -87,7 +87,7 @@ namespace BeltaTia.Module
                         }
                         else
                         {
-                            DescontoConsiderado = 100M - (preco * 100M) / (this).ValorUnitario.Value;
+                            DescontoConsiderado = (this).ValorUnitario != 0 ? 100M - (preco * 100M) / (this).ValorUnitario.Value : DescontoConsiderado;
                             minimoAtingido = false;
                         }
                         
@@ -140,7 +140,7 @@ namespace BeltaTia.Module
                     if (minimoAtingido)
                     {
                         preco = (this).ValorMinimo;
-                        DescontoConsiderado = 100M - (this).ValorMinimo * 100M / (this).ValorUnitario.Value;
+                        DescontoConsiderado = (this).ValorUnitario != 0 ? 100M - (this).ValorMinimo * 100M / (this).ValorUnitario.Value : DescontoConsiderado;
                     }
 
                     return preco;
@@ -314,9 +314,9 @@ namespace BeltaTia.Module
             {
                 Preco.Copy(obj, this);
 
-                // Existing sub-items are deleted before the package's analyses are copied. All
-                // copied items start as included.
-                this.Session.Delete(this.Objetos);
+                // Existing sub-items, included or not, are deleted before the package's analyses
+                // are copied. All copied items start as included.
+                this.Session.Delete(this.TodosObjetos);
                 foreach (PacoteOBJ o in obj.Objetos)
                 {
                     ItemOBJPacoteOBJ item = new ItemOBJPacoteOBJ(this.Session);

@@ -4,9 +4,9 @@ using System.ComponentModel;
 namespace BeltaTia.Module {
     /// <summary>
     /// Links a contact to a quotation item, with flags for which notifications the contact
-    /// receives. Note that the DefaultProperty names CodOrg, which this class does not declare.
+    /// receives. It is shown by its contact.
     /// </summary>
-    [DefaultProperty("CodOrg")]
+    [DefaultProperty("CodContato")]
     public class ItemPropostaContato : XPLiteObject {
         int _CodItemPropostaContato;
         ItemProposta _CodItemProposta;

@@ -20,7 +20,7 @@ namespace BeltaTia.Module
         public decimal CODMET
         {
             get { return _CODMET; }
-            set { SetPropertyValue("CODMET", ref _CODMET, value); }
+            set { SetPropertyValue("CODMET", ref _CODMET, value); _Analises = null; }
         }
 
         public string DESCRICAO
@@ -103,7 +103,7 @@ namespace BeltaTia.Module
                 if (_Analises == null)
                 {
                    // A method with CODMET 0 gets a collection with no criteria, so it is not
-                   // limited to this method.
+                   // limited to this method; setting CODMET builds the collection again.
                    if(CODMET != new decimal(0))
                    {
                        CriteriaOperator Criteria = CriteriaOperator.Parse("CODMET = ?", CODMET);

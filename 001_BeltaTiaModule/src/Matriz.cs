@@ -18,28 +18,28 @@ namespace BeltaTia.Module {
         [Key(true), Browsable(false)]
         public int CodMatriz {
             get { return _CodMatriz; }
-            set { SetPropertyValue("CODMATRIZ", ref _CodMatriz, value); }
+            set { SetPropertyValue("CodMatriz", ref _CodMatriz, value); }
         }
 
         private string _descmatriz;
         [RuleRequiredField("", DefaultContexts.Save)]
         public string DescMatriz {
             get { return _descmatriz; }
-            set { SetPropertyValue("DESCMATRIZ", ref _descmatriz, value); }
+            set { SetPropertyValue("DescMatriz", ref _descmatriz, value); }
         }
 
         private COMPDIST _codcompdist;
         [RuleRequiredField("", DefaultContexts.Save)]
         public COMPDIST CodCompDist {
             get { return _codcompdist; }
-            set { SetPropertyValue("CODCOMPDIST", ref _codcompdist, value); }
+            set { SetPropertyValue("CodCompDist", ref _codcompdist, value); }
         }
 
         private TCLASSE _cdclasse;
         [RuleRequiredField("", DefaultContexts.Save)]
         public TCLASSE CdClasse {
             get { return _cdclasse; }
-            set { SetPropertyValue("CDCLASSE", ref _cdclasse, value); }
+            set { SetPropertyValue("CdClasse", ref _cdclasse, value); }
         }
 
         /// <summary>

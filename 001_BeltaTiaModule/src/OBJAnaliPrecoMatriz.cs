@@ -65,7 +65,7 @@ namespace BeltaTia.Module
 		}
 
 		private decimal _PrecoFixo;
-		[Appearance("caPreco", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Custo'")]
+		[Appearance("caPreco", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Custo'")]
 		public decimal PrecoFixo
 		{
 			get { return _PrecoFixo; }
@@ -73,7 +73,7 @@ namespace BeltaTia.Module
 		}
 
 		private decimal _Custo;
-		[Appearance("caPrecoCusto", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Fixo'")]
+		[Appearance("caPrecoCusto", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Fixo'")]
 		public decimal Custo
 		{
 			get { return _Custo; }
@@ -82,14 +82,14 @@ namespace BeltaTia.Module
 
 
 		private int _Margem;
-		[Appearance("caPrecoMargem", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Fixo'")]
+		[Appearance("caPrecoMargem", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Fixo'")]
 		public int Margem
 		{
 			get { return _Margem; }
 			set { SetPropertyValue("Margem", ref _Margem, value); }
 		}
 
-		[Appearance("caDescPreco", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Fixo'")]
+		[Appearance("caDescPreco", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Fixo'")]
 		public string DescPreco
 		{
 			get { return Preco.PegaDescPreco(this); }
@@ -111,7 +111,7 @@ namespace BeltaTia.Module
 		/// Same rule as the product: tax from the current user's business unit, 0 without one, and
 		/// the setter discards values.
 		/// </summary>
-		[Appearance("caPrecoImpostos", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Fixo'")]
+		[Appearance("caPrecoImpostos", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Fixo'")]
 		public decimal Imposto
 		{
 			get

@@ -208,10 +208,10 @@ namespace BeltaTia.Module
                         {
                             // A cost-based item is priced by grossing cost up to the margin on the
                             // sale price, e.g. cost 80 with margin 20 gives 80 / 0.8 = 100. A
-                            // margin of 100 divides by zero.
+                            // margin of 100 adds nothing, as it gives no price.
                             if (objPreco.ModoPreco == BasePreco.Fixo)
                                 retorno += objPreco.PrecoFixo;
-                            else
+                            else if (objPreco.Margem != 100)
                                 retorno += (objPreco.Custo / (decimal)(1-((decimal)objPreco.Margem / (decimal)100)));
                         }
                     }
@@ -253,7 +253,7 @@ namespace BeltaTia.Module
         {
             get {
                 Usuario user = SecuritySystem.CurrentUser as Usuario;
-                if (user != null)
+                if (user != null && user.UN != null)
                 {
                     return user.UN.ImpostoTotal;
                 }

@@ -59,7 +59,7 @@ namespace BeltaTia.Module
 		}
 
 		private decimal _PrecoFixo;
-		[Appearance("caPreco", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Custo'")]
+		[Appearance("caPreco", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Custo'")]
 		public decimal PrecoFixo
 		{
 			get { return _PrecoFixo; }
@@ -67,7 +67,7 @@ namespace BeltaTia.Module
 		}
 
 		private decimal _Custo;
-		[Appearance("caPrecoCusto", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Fixo'")]
+		[Appearance("caPrecoCusto", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Fixo'")]
 		public decimal Custo
 		{
 			get { return _Custo; }
@@ -76,7 +76,7 @@ namespace BeltaTia.Module
 
 
 		private int _Margem;
-		[Appearance("caPrecoMargem", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Fixo'")]
+		[Appearance("caPrecoMargem", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Fixo'")]
 		public int Margem
 		{
 			get { return _Margem; }
@@ -141,7 +141,7 @@ namespace BeltaTia.Module
         }
 
 		[NonPersistent]
-        [Appearance("caImposto", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Fixo'")]
+        [Appearance("caImposto", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Fixo'")]
 		public decimal Imposto
 		{
             // Not stored. Tax comes from the logged-in user's business unit, and is 0 when there
@@ -302,7 +302,7 @@ namespace BeltaTia.Module
 			}
 		}
 
-		[Appearance("caDescPreco", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Fixo'")]
+		[Appearance("caDescPreco", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Fixo'")]
 		public override string DescPreco
 		{
 			get { return Preco.PegaDescPreco(this); }
@@ -437,8 +437,8 @@ namespace BeltaTia.Module
 																" AND CodMet.CODMET = " + Metodo.CODMET + 
 																sCodNormaTec + 
 																" AND ? between (DataInc, IsNull(DataFim, ?))"
-                                                                , new Proposta(Session).DataCriacao
-                                                                , new Proposta(Session).DataCriacao.AddSeconds(1)
+                                                                , DateTime.Now
+                                                                , DateTime.Now.AddSeconds(1)
 				);
 				List<HISTNORMAANALIMET> histCol = new List<HISTNORMAANALIMET>(new XPCollection<HISTNORMAANALIMET>(Session, filter));
 
@@ -554,7 +554,7 @@ namespace BeltaTia.Module
 			{
 				if (this.PacoteAssociado.Count > 0)
 				{
-					for (int f = 0, total = PacoteAssociado.Count; f < total; f++)
+					for (int f = PacoteAssociado.Count - 1; f >= 0; f--)
 					{
 						PacoteAssociado[f].Delete();
 					}

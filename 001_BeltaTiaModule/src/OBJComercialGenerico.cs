@@ -45,7 +45,7 @@ namespace BeltaTia.Module
             get { return Observ; }
         }
 
-        [Appearance("caDescPreco", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Fixo'")]
+        [Appearance("caDescPreco", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Fixo'")]
         public override string DescPreco
         {
             // The price text comes from Preco.PegaDescPreco, which receives this whole object.
@@ -121,21 +121,21 @@ namespace BeltaTia.Module
             set { SetPropertyValue<BasePreco>("ModoPreco", ref _modoPreco, value); }
         }
 
-        [Appearance("caPreco", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Custo'")]
+        [Appearance("caPreco", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Custo'")]
         public decimal PrecoFixo
         {
             get { return _PrecoFixo; }
             set { SetPropertyValue("PrecoFixo", ref _PrecoFixo, value); }
         }
 
-        [Appearance("caPrecoCusto", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Fixo'")]
+        [Appearance("caPrecoCusto", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Fixo'")]
         public decimal Custo
         {
             get { return _Custo; }
             set { SetPropertyValue("Custo", ref _Custo, value); }
         }
 
-        [Appearance("caPrecoMargem", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Fixo'")]
+        [Appearance("caPrecoMargem", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Fixo'")]
         public int Margem
         {
             get { return _Margem; }
@@ -148,17 +148,17 @@ namespace BeltaTia.Module
             return typeof(ItemOBJGenerico);
         }
 
-        [Appearance("caImposto", Visibility = ViewItemVisibility.Show, Criteria = "ModoPreco='Fixo'")]
+        [Appearance("caImposto", Visibility = ViewItemVisibility.Hide, Criteria = "ModoPreco='Fixo'")]
         [NonPersistent]
         public decimal Imposto
         {
             get
             {
                 // Not stored. Read from the current user's business unit, and 0 when there is no
-                // user or the user is not a Usuario. The empty setter lets the view bind to it
-                // without storing anything.
+                // user, the user is not a Usuario or has no unit. The empty setter lets the view
+                // bind to it without storing anything.
                 Usuario user = SecuritySystem.CurrentUser as Usuario;
-                if (user != null)
+                if (user != null && user.UN != null)
                     return user.UN.ImpostoTotal;
 
                 return 0;

@@ -18,7 +18,7 @@ namespace BeltaTia.Module
     DefaultProperty("DESCORG"),
     DeferredDeletion(false),
     OptimisticLocking(false),
-    Appearance("caHideNew", TargetItems = "New, Edit, Delete, SwitchToEditMode", AppearanceItemType = "Action", Visibility = ViewItemVisibility.Show)
+    Appearance("caHideNew", TargetItems = "New, Edit, Delete, SwitchToEditMode", AppearanceItemType = "Action", Visibility = ViewItemVisibility.Hide)
     ]
     public class ORGREGULA : XPCustomObject
     {

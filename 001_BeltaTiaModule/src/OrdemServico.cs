@@ -348,8 +348,8 @@ namespace BeltaTia.Module {
 
             // When the execution date moves to a different day, each linked event starts at the
             // new date and time and keeps its original duration. Events already on that day are
-            // left unchanged.
-            if (propertyName == "DhExecucao" && newValue is DateTime)
+            // left unchanged, and so are all of them while the order is loading.
+            if (propertyName == "DhExecucao" && newValue is DateTime && !IsLoading)
             {
                 // The query filters by the integer key. A new, unsaved order has key 0, so it
                 // finds no events.
@@ -379,7 +379,7 @@ namespace BeltaTia.Module {
         public StatusOrdemSevico Status
         {
             // Only items that are not generic count. Despite its name, qtdPendente counts items
-            // whose status is Executada.
+            // whose status is Executada; qtdFaturada counts those whose status is Faturada.
             get
             {
                 int qtdPendente = 0;
@@ -401,15 +401,15 @@ namespace BeltaTia.Module {
 
 
                 // Worked example: 4 items with 2 executed and 0 billed gives Executando; 4
-                // executed gives Executada. When 2 are executed and 2 billed, the executed count
-                // equals the billed count, so the result is Faturada.
-                if (qtdPendente == 0)
+                // executed gives Executada, and so do 2 executed and 2 billed; 4 billed gives
+                // Faturada.
+                if (qtdPendente == 0 && qtdFaturada == 0)
                     return StatusOrdemSevico.Pendente;
 
-                if (qtdFaturada == qtdPendente)
+                if (qtdFaturada == qtdTotal)
                     return StatusOrdemSevico.Faturada;
 
-                if (qtdPendente == qtdTotal)
+                if (qtdPendente + qtdFaturada == qtdTotal)
                     return StatusOrdemSevico.Executada;
 
                 return StatusOrdemSevico.Executando;

@@ -148,8 +148,8 @@ namespace BeltaTia.Module
         {
             base.OnChanged(propertyName, oldValue, newValue);
             // Keeps the execution collection the same size as Qtd: it adds records when Qtd grows
-            // and removes unfilled ones when it shrinks.
-            if (propertyName == "Qtd")
+            // and removes unfilled ones when it shrinks. Loading leaves both as they are stored.
+            if (propertyName == "Qtd" && !IsLoading)
             {
                 if (Qtd > OsItemOBJExecs.Count)
                 {
@@ -188,6 +188,11 @@ namespace BeltaTia.Module
                             break;
                     }
 
+                    // A rejected or partial reduction puts back the Qtd that matches the records
+                    // kept.
+                    if (ContDel < DifDel)
+                        Qtd = Convert.ToInt32(oldValue) - ContDel;
+
                     // Nothing could be removed, so the change is rejected before any renumbering
                     // happens.
                     if (ContDel == 0)
@@ -204,7 +209,8 @@ namespace BeltaTia.Module
 
                 // Saldo on the contract item depends on this quantity, so its cached value is
                 // marked stale.
-                NumItemOBJ.SetChanged("Saldo");
+                if (NumItemOBJ != null)
+                    NumItemOBJ.SetChanged("Saldo");
             }
         }
 
@@ -272,9 +278,9 @@ namespace BeltaTia.Module
                 } 
                 if (executadas == 0)
                     return StatusOrdemSevico.Pendente;
-                // Checked before the all-executed test, so an item whose executed operations are
-                // all billed reads Faturada even while some operations are still pending.
-                if (faturadas == executadas)
+                // Checked before the all-executed test, so an item whose operations are all billed
+                // reads Faturada; one with operations still pending or unbilled does not.
+                if (faturadas == total)
                     return StatusOrdemSevico.Faturada;
                 else if (executadas == total)
                     return StatusOrdemSevico.Executada;

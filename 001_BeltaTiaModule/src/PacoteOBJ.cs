@@ -9,9 +9,8 @@ namespace BeltaTia.Module
 {
     /// <summary>
     /// Links a commercial object to a commercial package, with an optional group description.
-    /// DefaultProperty names "CodOBJComercial", while the member here is CodObjComercial.
     /// </summary>
-    [DefaultProperty("CodOBJComercial")]
+    [DefaultProperty("CodObjComercial")]
     [DeferredDeletion(false), OptimisticLocking(false)]
     public class PacoteOBJ : XPCustomObject
     {

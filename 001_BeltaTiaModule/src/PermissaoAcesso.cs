@@ -229,18 +229,13 @@ namespace BeltaTia.Module
             }
         }
 
-        /// <summary>
-        /// Not set through SetPropertyValue, so the other side of the association is not updated on
-        /// assignment, and the change notice is raised as "Role".
-        /// </summary>
         [Association("RegraAcesso-PermissaoAcessos")]
         public RegraAcesso CodRegraAcesso
         {
             get { return role; }
             set
             {
-                role = value;
-                OnChanged("Role");
+                SetPropertyValue("CodRegraAcesso", ref role, value);
             }
         }
         public PermissaoAcesso(Session session) : base(session) { }

@@ -86,9 +86,9 @@ namespace BeltaTia.Module
                     Param.ParameterName = "pPonto";
                     Param.Value = this.PONTO;
                     cmd.Parameters.Add(Param);
-                    // If no descponto row matches the point, ExecuteScalar returns null and
-                    // ToString throws.
-                    return cmd.ExecuteScalar().ToString();
+                    // If no descponto row matches the point, ExecuteScalar returns null, read as
+                    // an empty text.
+                    return Convert.ToString(cmd.ExecuteScalar());
                 }
                 return "";
             }

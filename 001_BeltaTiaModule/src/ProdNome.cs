@@ -8,7 +8,7 @@ using DevExpress.Data.Filtering;
 
 namespace BeltaTia.Module
 {
-    [DefaultProperty("DescProdNome")]
+    [DefaultProperty("NomeProd")]
     public class ProdNome : XPLiteObject
     {
         private decimal _CodProdNome;

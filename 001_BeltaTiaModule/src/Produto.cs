@@ -22,9 +22,10 @@ namespace BeltaTia.Module {
         }
 
         public string NomeProd {
-            // Throws an exception when no Estoque record exists for this product code.
+            // Empty when no Estoque record exists for this product code.
             get {
-                return Session.FindObject<Estoque>(new BinaryOperator("CodProd", this.CodProd)).NomeProd;
+                Estoque estoque = Session.FindObject<Estoque>(new BinaryOperator("CodProd", this.CodProd));
+                return estoque == null ? null : estoque.NomeProd;
             }
         }
 

@@ -125,9 +125,9 @@ namespace BeltaTia.Module {
             get { return _VersaoStatus; }
             set {
                 SetPropertyValue<StatusVersao>("VersaoStatus", ref _VersaoStatus, value);
-                // Raises a change on NumProposta, not on the status, so bindings that depend on
-                // the number refresh when the status suffix changes.
-                this.OnChanged("NumProposta");
+                // Raises a change on NumeroProposta, so bindings that show the number refresh
+                // when the status suffix changes.
+                this.OnChanged("NumeroProposta");
             }
         }
 
@@ -1016,7 +1016,7 @@ namespace BeltaTia.Module {
             string retorno = "";
             if (pcodgrupo != null) {
                 foreach (ItemProposta itemProposta in Itens)
-                    if (itemProposta.Codgrupoitemproposta != null && itemProposta.Codgrupoitemproposta == pcodgrupo)
+                    if (itemProposta.Codgrupoitemproposta != null && itemProposta.Codgrupoitemproposta == pcodgrupo && itemProposta.AsItemEnsaio != null)
                         retorno = retorno + itemProposta.AsItemEnsaio.CodMatriz.DescMatriz + ", ";
 
                 if (retorno != "") {
@@ -1034,7 +1034,7 @@ namespace BeltaTia.Module {
 
             if (pcodgrupo != null) {
                 foreach (ItemProposta itemProposta in Itens)
-                    if (itemProposta.Codgrupoitemproposta != null && itemProposta.Codgrupoitemproposta == pcodgrupo && itemProposta.AsItemEnsaio.CodItemProposta == itemProposta.CodItemProposta && itemProposta.AsItemEnsaio.Prazo > retorno)
+                    if (itemProposta.Codgrupoitemproposta != null && itemProposta.Codgrupoitemproposta == pcodgrupo && itemProposta.AsItemEnsaio != null && itemProposta.AsItemEnsaio.CodItemProposta == itemProposta.CodItemProposta && itemProposta.AsItemEnsaio.Prazo > retorno)
                         retorno = itemProposta.AsItemEnsaio.Prazo;
             }
             return retorno;

@@ -129,6 +129,11 @@ namespace BeltaTia.Module
                 lcRetorno = CriteriaOperator.And(lcRetorno, CriteriaOperator.Parse("CodProposta.Status = ?", Status));
             }
 
+            if (MotivoStatus != null)
+            {
+                lcRetorno = CriteriaOperator.And(lcRetorno, CriteriaOperator.Parse("CodProposta.MotivoStatus = ?", MotivoStatus));
+            }
+
             // Product codes are joined as literal text, for example "3, 7, 12". The subquery keeps
             // proposals that have at least one ItemOBJ with one of those products; ^.CodProposta
             // refers to the outer row's proposal.
@@ -230,6 +235,11 @@ namespace BeltaTia.Module
                 if (Status != null)
                 {
                     lcRetorno = CriteriaOperator.And(lcRetorno, CriteriaOperator.Parse("CodItemOBJ.CodItemProposta.CodProposta.Status = ?", Status));
+                }
+
+                if (MotivoStatus != null)
+                {
+                    lcRetorno = CriteriaOperator.And(lcRetorno, CriteriaOperator.Parse("CodItemOBJ.CodItemProposta.CodProposta.MotivoStatus = ?", MotivoStatus));
                 }
 
 

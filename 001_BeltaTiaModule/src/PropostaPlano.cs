@@ -19,7 +19,7 @@ namespace BeltaTia.Module
     /// </summary>
     [DeferredDeletion(false)]
     [OptimisticLocking(false)]
-    [Appearance("appearPropostaPlano_ReadOnly", TargetItems = "New, Delete, Edit, SwitchToEditMode", AppearanceItemType="Action", Visibility=ViewItemVisibility.Show)]
+    [Appearance("appearPropostaPlano_ReadOnly", TargetItems = "New, Delete, Edit, SwitchToEditMode", AppearanceItemType="Action", Visibility=ViewItemVisibility.Hide)]
 
     public class PropostaPlano : XPCustomObject
     {

@@ -77,10 +77,10 @@ namespace BeltaTia.Module
             }
             
             // Only the start date is checked. Setting it also sets DataExec_Final when that is
-            // empty, so Final has a value here whenever the setters were used.
+            // empty; an end cleared afterwards leaves the range open after the start.
             if (DataExec_Inicial != null )
             {
-                result = CriteriaOperator.And(result, CriteriaOperator.Parse("DhExecucao Between(?, ?)", DataExec_Inicial, DataExec_Final));               
+                result = CriteriaOperator.And(result, CriteriaOperator.Parse("DhExecucao Between(?, ?)", DataExec_Inicial, DataExec_Final ?? DateTime.MaxValue));               
             }
 
             if (EmpresaSolicitante != null)

@@ -15,7 +15,7 @@ namespace BeltaTia.Module
     /// </summary>
     [DefaultClassOptions,
     System.ComponentModel.DefaultProperty("DescTipoAmostra"),
-    RuleCriteria("rcConsLiquida", DefaultContexts.Save, "GruConsts = 0", CustomMessageTemplate = "Somente é permitido constantes do grupo 0 (Sim/Não)",
+    RuleCriteria("rcConsLiquida", DefaultContexts.Save, "ConsLiquida.GruConsts = 0", CustomMessageTemplate = "Somente é permitido constantes do grupo 0 (Sim/Não)",
                  TargetContextIDs = "ConsLiquida")]
     public class TipoAmostra : XPLiteObject
     {

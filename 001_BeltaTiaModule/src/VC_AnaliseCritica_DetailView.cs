@@ -244,6 +244,7 @@ namespace BeltaTia.Module
             }
             catch (Exception errEmail)
             {
+                statusConcluir = sender == saReprovado ? AnaliseCriticaStatus.Reprovado : AnaliseCriticaStatus.Aprovado;
                 UIMessageContainerObject.MostraMensagemConfirmacao(this, e.ShowViewParameters, "Não foi possível enviar o e-mail de realização da análise crítica para o responsável. " + "\n Deseja concluir a Análise Crítica mesmo assim?" + "\n\n Mensagem interna: " + errEmail.Message, AprovaAC);
                 // This rollback discards the status, responder and timestamp that approve or
                 // reject set before calling here. The record stays Aguardando unless the user
@@ -253,16 +254,19 @@ namespace BeltaTia.Module
             }
         }
 
+        // The status the failed e-mail was about: Reprovado from the reject action, else Aprovado.
+        private AnaliseCriticaStatus statusConcluir;
+
         /// <summary>
-        /// Accept handler of the e-mail failure dialog. It always sets Aprovado, even when the
-        /// failure came from the reject action.
+        /// Accept handler of the e-mail failure dialog. It sets the status the failed e-mail was
+        /// about, so a reject stays Reprovado.
         /// </summary>
         private void AprovaAC(object sender, DialogControllerAcceptingEventArgs e)
         {
             AnaliseCritica _analiseCritica = View.CurrentObject as AnaliseCritica;
             if (_analiseCritica != null)
             {
-                _analiseCritica.Status = AnaliseCriticaStatus.Aprovado;
+                _analiseCritica.Status = statusConcluir;
                 _analiseCritica.RegistroRespondeu = _analiseCritica.Session.FindObject<Usuario>(CriteriaOperator.Parse("Registro = ?", (SecuritySystem.CurrentUser as Usuario).Registro));
                 _analiseCritica.DHRegistroRespondeu = DateTime.Now;
                 _analiseCritica.Save();

@@ -32,36 +32,36 @@ namespace BeltaTia.Module
         {
          //Caso queira atualizar o status da proposta baseado nas ordens de serviço
            bool andamento = false;
-           // Both flags are declared outside the loops and never reset. Once set by one order or
-           // one proposta, they carry over to every later order and to later selected objects.
+           // Both flags start again for each selected proposta; within it, they carry over from
+           // one order to the next.
            bool finalizado = true;
 		  try { 
              // Each selected proposta is evaluated through the order list of its current proposal.
              foreach (Proposta proposta in e.SelectedObjects)
              {
+                    andamento = false;
+                    finalizado = true;
                     foreach (OrdemServico ordemservico in proposta.CodPropostaAtual.OrdensServico)
                     {
                         if (finalizado == true)
                         {
-                            // Only the first item of each order is examined: either break leaves
-                            // after one item. An order with no items leaves finalizado unchanged.
+                            // The first item whose billed count differs from its executed count
+                            // clears finalizado. An order with no items leaves it unchanged.
                             foreach (OrdemServicoItemOBJ itemservico in ordemservico.ItensOBJ)
                             {
                                 if (itemservico.Faturado == itemservico.Executado)
                                 {
-                                    break;
+                                    continue;
                                 }
                                 finalizado = false;
                                 break;
                             }
                         }
 
-                        // The first order with samples sets andamento and leaves the loop before
-                        // the status is assigned or saved for this proposta.
+                        // An order with samples sets andamento for this proposta.
                         if (ordemservico.OsAmostras.Count > 0)
                         {
                             andamento = true;
-                            break;
                         }
                         // Finalizado takes precedence over Andamento, and Aberto applies only when
                         // neither holds.
@@ -80,6 +80,7 @@ namespace BeltaTia.Module
                         proposta.Save();
 					}
              }
+             this.ObjectSpace.CommitChanges();
 		  } catch(Exception ex) {
                 // Any failure discards all pending changes in the object space, including statuses
                 // already assigned to earlier propostas in this run.

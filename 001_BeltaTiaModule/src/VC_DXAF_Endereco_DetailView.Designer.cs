@@ -81,8 +81,8 @@ namespace BeltaTia.Module {
             // 
             // saSelecBairro
             // 
-            this.saSelecBairro.Caption = "DXAF_Endereco_BairroActions";
-            this.saSelecBairro.Category = "RecordEdit";
+            this.saSelecBairro.Caption = "Selecionar um Bairro";
+            this.saSelecBairro.Category = "DXAF_Endereco_BairroActions";
             this.saSelecBairro.ConfirmationMessage = null;
             this.saSelecBairro.Id = "saSelecBairro";
             this.saSelecBairro.ImageName = "Action_Search";

@@ -273,6 +273,7 @@ namespace BeltaTia.Module
 				((View as ListView).CollectionSource as DevExpress.ExpressApp.PropertyCollectionSource).MasterObjectChanged -=
 				    new EventHandler(collectionSource_MasterObjectChanged);
 			}
+			base.OnDeactivated();
 		}
 		private void collectionSource_MasterObjectChanged(object sender, EventArgs e)
 		{
@@ -353,7 +354,7 @@ namespace BeltaTia.Module
 	[DeferredDeletion(false)]
 	[OptimisticLocking(false)]
     [DefaultProperty("NMCLASSE")]
-    [Appearance("caTCLASSE_ReadOnlyIntegracao", AppearanceItemType = "Action", TargetItems = "New, Delete, Edit, SwitchToEditMode", Visibility = ViewItemVisibility.Show, Criteria = "Custom('EhIntegracaoUnilims')")]
+    [Appearance("caTCLASSE_ReadOnlyIntegracao", AppearanceItemType = "Action", TargetItems = "New, Delete, Edit, SwitchToEditMode", Visibility = ViewItemVisibility.Hide, Criteria = "Custom('EhIntegracaoUnilims')")]
     public class TCLASSE : XPCustomObject
 	{
 		int xCDCLASSE;

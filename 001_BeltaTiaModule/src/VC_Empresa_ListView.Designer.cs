@@ -24,6 +24,7 @@ namespace BeltaTia.Module
             this.saEmpresaCriarFollow.ConfirmationMessage = null;
             this.saEmpresaCriarFollow.Id = "saEmpresaCriarFollow";
             this.saEmpresaCriarFollow.ImageName = null;
+            this.saEmpresaCriarFollow.SelectionDependencyType = DevExpress.ExpressApp.Actions.SelectionDependencyType.RequireMultipleObjects;
             this.saEmpresaCriarFollow.Shortcut = null;
             this.saEmpresaCriarFollow.Tag = null;
             this.saEmpresaCriarFollow.TargetObjectsCriteria = null;

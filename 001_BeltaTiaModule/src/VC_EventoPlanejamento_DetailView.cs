@@ -110,10 +110,8 @@ namespace BeltaTia.Module {
         void appearanceController_CollectAppearanceRules(object sender, CollectAppearanceRulesEventArgs e) {
             foreach(IAppearanceRuleProperties AppearanceRule in e.AppearanceRules) {
                 if(AppearanceRule.TargetItems == "CodPropostaAtual") {
-                    // This retargets the first rule in the list, not the rule that matched. With
-                    // several rules collected, the matching one keeps its target and rules[0] is
-                    // the one rewritten.
-                    e.AppearanceRules[0].TargetItems = "RecurrenceInfoXml";
+                    // The matching rule is retargeted to the recurrence editor.
+                    AppearanceRule.TargetItems = "RecurrenceInfoXml";
                 }
             }
         }
@@ -209,17 +207,17 @@ namespace BeltaTia.Module {
                                 uiEventosConflitos.EndOn = appt0.End;
                                 // Web
                                 // http://www.devexpress.com/Support/Center/p/T136590.aspx
-                                DataRowView sourceRow0 = appt0.GetSourceObject(eventoPlanejamentoScheduler.Storage) as DataRowView;
+                                object sourceRow0 = appt0.GetSourceObject(eventoPlanejamentoScheduler.Storage);
                                 // An exception occurrence may not map back to a data row itself;
                                 // its recurrence pattern's row is used as the source instead.
                                 if(sourceRow0 == null && appt0.RecurrencePattern != null) {
                                     // could be a recurring appointment exception
-                                    sourceRow0  = appt0.RecurrencePattern.GetSourceObject(eventoPlanejamentoScheduler.Storage) as DataRowView;
+                                    sourceRow0  = appt0.RecurrencePattern.GetSourceObject(eventoPlanejamentoScheduler.Storage);
                                 }
                                 if(sourceRow0  != null) {
-                                    // Column 0 of the source row is taken as the object key for
-                                    // the event lookup.
-                                    uiEventosConflitos.CodEventoPlanejamento = ObjectSpace.GetObject(sourceRow0[0]) as EventoPlanejamento;
+                                    // The source object is the stored event the scheduler was
+                                    // given.
+                                    uiEventosConflitos.CodEventoPlanejamento = ObjectSpace.GetObject(sourceRow0) as EventoPlanejamento;
                                 }
                                 // Add one object to the merge collection.
                                 csEventosConflitos.Add(uiEventosConflitos);

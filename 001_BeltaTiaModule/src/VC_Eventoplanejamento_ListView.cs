@@ -114,11 +114,11 @@ namespace BeltaTia.Module {
         /// <summary>
         /// Returns the planning object that stands for the chosen appointment. A plain occurrence
         /// is split out by adding a deleted-occurrence exception and a new standalone event; a
-        /// changed occurrence is copied and the original marked deleted. Returns null when no
-        /// appointment is given or selected.
+        /// changed occurrence is copied and the original marked deleted. When no appointment is
+        /// given or selected, the event itself stands for it.
         /// </summary>
         private EventoPlanejamento CriaEventoEspecifico(EventoPlanejamento vEvento, Appointment vAppointment = null) {
-            EventoPlanejamento vEvtResult = null;
+            EventoPlanejamento vEvtResult = vEvento;
 
             if(vAppointment == null) {
                 vAppointment = GetFirstSelectedAppointment();
@@ -327,7 +327,7 @@ namespace BeltaTia.Module {
             Proposta vProposta = vPcs.MasterObject as Proposta;
 
             // Same default-client rule as single creation, checked before any period is asked for.
-            if(CFGNetC.ObterValor((ObjectSpace as XPObjectSpace), "BELTATIA_VALIDARINADIMPLENTES") == "S" && vProposta.CodEmpresaFat.ClienteInadimplente) {
+            if(CFGNetC.ObterValor((ObjectSpace as XPObjectSpace), "BELTATIA_VALIDARINADIMPLENTES") == "S" && vProposta != null && vProposta.CodEmpresaFat.ClienteInadimplente) {
                 UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, CaptionHelper.GetLocalizedText("Messages", "msgClienteInadimplente_AcaoNaoPermitida"));
                 return;
             }

@@ -161,6 +161,10 @@ namespace BeltaTia.Module{
                 Object MO = PCS.MasterObject;
                 LV.CollectionSource.CollectionChanged -= this.RefreshFiltroItem;
             }
+            AppearanceController appearanceController = Frame.GetController<AppearanceController>();
+            if (appearanceController != null) {
+                appearanceController.CustomApplyAppearance -= this.appearanceController_CustomApplyAppearance;
+            }
             base.OnDeactivated();
         }
         #endregion "OnDeactivated"

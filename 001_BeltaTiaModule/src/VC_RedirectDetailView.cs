@@ -29,7 +29,7 @@ namespace BeltaTia.Module
             // The handler is attached only when the list view model names a non-empty
             // RedirectDetailView. Otherwise the default detail view opens.
             IModelRedirectDetailView modelRedirectDetailView = this.View.Model as IModelRedirectDetailView;
-            if ((modelRedirectDetailView != null) && (modelRedirectDetailView.RedirectDetailView != ""))
+            if ((modelRedirectDetailView != null) && !String.IsNullOrEmpty(modelRedirectDetailView.RedirectDetailView))
             {
                 RedirectDetailViewID = modelRedirectDetailView.RedirectDetailView;
                 // Access the Controller using the Frame's GetController method.

@@ -68,7 +68,7 @@ namespace BeltaTia.Module {
             // kept out of this so the catch-all entry is never removed here.
             IEnumerable<PermissaoAcesso> ObjetosToRemove = ra.PermissoesAcesso
                 .Where(c => c.ClassType != typeof(object) && !Application.Model.BOModel.OfType<IModelVisibleInRegraAcesso>()
-                    .Any(m => m.VisibleInRegraAcesso && (m as IModelClass).Name == c.ObjectTypeFullName));
+                    .Any(m => m.VisibleInRegraAcesso && (m as IModelClass).Name == c.ObjectTypeFullName)).ToList();
             foreach(PermissaoAcesso pa in ObjetosToRemove) {
                 ra.PermissoesAcesso.Remove(pa);
                 pa.Delete();

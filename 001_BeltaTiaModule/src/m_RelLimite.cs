@@ -11,7 +11,7 @@ namespace BeltaTia.Module
     /// are only reassigned to an organism.
     /// </summary>
     [AppearanceAttribute("caHideActions", AppearanceItemType = "Action", TargetItems = "New, Delete", Visibility = DevExpress.ExpressApp.Editors.ViewItemVisibility.Hide)]
-    [DefaultProperty("CdSitProcesso")]
+    [DefaultProperty("IdAuxLimite")]
     public class m_RelLimite : DevExpress.Xpo.XPLiteObject
     {
 

@@ -13,7 +13,7 @@ namespace BeltaTia.Module
     /// SwitchToEditMode actions.
     /// </summary>
     [DefaultProperty("NmLimite")]
-    [Appearance("caHideNew", TargetItems = "New, Edit, Delete, SwitchToEditMode", Visibility = ViewItemVisibility.Show, AppearanceItemType = "Action")]
+    [Appearance("caHideNew", TargetItems = "New, Edit, Delete, SwitchToEditMode", Visibility = ViewItemVisibility.Hide, AppearanceItemType = "Action")]
     public class m_UltLimite : XPLiteObject
     {
         private int _IdAuxLimite;

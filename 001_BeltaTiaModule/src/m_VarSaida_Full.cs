@@ -9,7 +9,7 @@ namespace BeltaTia.Module
     /// Lists and lookups show NmVs as the record's display text.
     /// </summary>
     [DefaultProperty("NmVs")]
-    [Appearance("caHideActions", TargetItems = "New, Edit, Delete, SwitchToEditMode", Visibility = DevExpress.ExpressApp.Editors.ViewItemVisibility.Show, AppearanceItemType = "Action")]
+    [Appearance("caHideActions", TargetItems = "New, Edit, Delete, SwitchToEditMode", Visibility = DevExpress.ExpressApp.Editors.ViewItemVisibility.Hide, AppearanceItemType = "Action")]
     public class m_VarSaida_Full : XPLiteObject
     {
         /// <summary>

@@ -73,6 +73,7 @@ namespace BeltaTia.Module.Win {
                         e.ShowViewParameters.TargetWindow = TargetWindow.Current;
                     }
                     else {
+                        os.Dispose();
                         UIMessageContainerObject.MostraMensagem(this, e.ShowViewParameters, "Ordem de servico não encontrata"); 
                     }
                 }

@@ -65,7 +65,7 @@ namespace BeltaTia.Module.Win {
             if(nestedObjectSpace != null) {
                 DevExpress.ExpressApp.DetailView detailView = nestedObjectSpace.ParentObjectSpace.Owner as DevExpress.ExpressApp.DetailView;
                 BeltaTia.Module.OrdemServico ordemServico = detailView.CurrentObject as BeltaTia.Module.OrdemServico;
-                VC_OrdemServico_ItensOBJ_ListView.AdicionaItens(e.SelectedObjects, ordemServico, e.ShowViewParameters, Convert.ToInt32(e.ParameterCurrentValue));
+                VC_OrdemServico_ItensOBJ_ListView.AdicionaItens(e.SelectedObjects, ordemServico, e.ShowViewParameters, Convert.ToInt32(e.ParameterCurrentValue ?? 1));
                 // Reloads this lookup list after items are added.
                 this.ObjectSpace.Refresh();
             }

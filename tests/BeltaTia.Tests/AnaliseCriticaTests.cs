@@ -240,6 +240,11 @@ namespace BeltaTia.Tests
                 Acao<SimpleAction>(form, "saReprovado").DoExecute();
                 app.ShowViewStrategy.LastShownWindow.GetController<DialogController>().CancelAction.DoExecute();
                 Assert.Equal(AnaliseCriticaStatus.Aguardando, ((PropertyEditor)((DetailView)form.View).FindItem("Status")).ControlValue);
+                // Answered Yes, the reject is concluded as rejected.
+                Acao<SimpleAction>(form, "saReprovado").DoExecute();
+                app.ShowViewStrategy.LastShownWindow.GetController<DialogController>().AcceptAction.DoExecute();
+                Assert.Equal(AnaliseCriticaStatus.Reprovado, app.CreateObjectSpace().GetObject(a).Status);
+                Acao<SimpleAction>(form, "saRefazer").DoExecute();
                 aprova.DoExecute();
             }
             finally { Config(os, "UNILIVE_PORT", fixture.Mail.Port); }

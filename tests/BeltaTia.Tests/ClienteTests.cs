@@ -48,9 +48,11 @@ namespace BeltaTia.Tests
             pessoa.TpoPessoa = TipoPessoa.Juridica;
             pessoa.InscrEstadual = "   .   .   ";
             pessoa.EMail = "contato@";
+            pessoa.HomePage = "https://www.lab-1.com.br/contato";
             Assert.False(dv.FindItem("Nome").Visible);
             erro = Quebra(w);
             foreach (string texto in new[] { "Nome Fantasia", "\"Inscr Estadual\" para ficar em banco é necessário marcar como Isento", "Email inválido" }) Assert.Contains(texto, erro);
+            Assert.DoesNotContain("Endereço de internet inválido", erro);
             pessoa.InscrEstadualIsento = true;
             Assert.DoesNotContain("Isento", Quebra(w));
             pessoa.Cadastro = TipoCadastro.Provisorio;
@@ -85,11 +87,12 @@ namespace BeltaTia.Tests
             Empresa e = NovaEmpresa(os, Unico("Digitos"), "11.222.333/0001-82");
             Window w = Mostra(app, app.CreateDetailView(os, e));
             Assert.Contains("\"CNPJ\" Inválido", Quebra(w));
+            e.CNPJ = "11.2A2.333/0001-81";
+            Assert.Contains("\"CNPJ\" Inválido", Quebra(w));
             foreach (string valido in new[] { "11.222.333/0001-81", "11222333000181", " .   .   /    -  " }) { e.CNPJ = valido; Salva(w); }
             e.TpoPessoa = TipoPessoa.Fisica;
             e.CNPJ = "123";
-            e.CPF = "529.982.247-24";
-            Assert.Contains("\"CPF\" Inválido", Quebra(w));
+            foreach (string invalido in new[] { "529.982.247-24", "529.98A.247-25" }) { e.CPF = invalido; Assert.Contains("\"CPF\" Inválido", Quebra(w)); }
             e.CPF = "529.982.247-25"; Salva(w);
             e.TpoPessoa = TipoPessoa.ProdutorRural;
             Assert.Contains("\"CNPJ\" Inválido", Quebra(w));
@@ -244,8 +247,11 @@ namespace BeltaTia.Tests
             // From the company list: one follow for each selected company.
             ListView empresasLv = app.CreateListView(os, typeof(Empresa), true);
             Window w = Mostra(app, empresasLv);
+            var criar = (SimpleAction)w.GetController<VC_Empresa_ListView>().Actions["saEmpresaCriarFollow"];
+            empresasLv.Editor.SetSelection(new object[0]);
+            Assert.False(criar.Enabled);
             empresasLv.Editor.SetSelection(empresasLv.CollectionSource.List.Cast<Empresa>().Where(x => empresas.Contains(x)).ToList());
-            ((SimpleAction)w.GetController<VC_Empresa_ListView>().Actions["saEmpresaCriarFollow"]).DoExecute();
+            criar.DoExecute();
             preenche(app.ShowViewStrategy.LastShownWindow);
             Assert.Equal(new[] { 1, 1 }, empresas.Select(x => follows(app.CreateObjectSpace(), x)));
 

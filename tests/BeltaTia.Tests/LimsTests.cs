@@ -127,6 +127,8 @@ namespace BeltaTia.Tests
                 Assert.Equal(new object[] { "Torneira", "Fundos", "Cliente " + tag, comp, classe },
                     new object[] { p.IDENTPONTO, p.COMPLEMENTOPONTO, p.CODREDEDIST.DESCREDEDIST, p.CODREDEDIST.CODCOMPDIST, p.CDCLASSE });
                 Assert.Equal("Cidade " + tag + " - R Augusta, 15", p.Procedencia);
+                fixture.Scalar("delete from descponto where ponto = " + p.PONTO);
+                Assert.Equal("", p.Procedencia);
                 Assert.Equal(cliente.getSetorAbast(false), Convert.ToInt32(fixture.Scalar("select codsetorabast from pontocoleta where ponto = " + p.PONTO)));
             }
         }

@@ -49,10 +49,16 @@ namespace BeltaTia.Tests
             foreach (Type type in new[] { typeof(Constantes), typeof(PLANOFINALIDADE), typeof(ORGREGULA) })
             {
                 Window list = Show(app, app.CreateListView(app.CreateObjectSpace(), type, true));
-                bool shown = type == typeof(ORGREGULA);
-                Assert.Equal(shown, list.GetController<NewObjectViewController>().NewObjectAction.Active);
-                Assert.Equal(shown, list.GetController<DeleteObjectsViewController>().DeleteAction.Active);
+                Assert.False(list.GetController<NewObjectViewController>().NewObjectAction.Active);
+                Assert.False(list.GetController<DeleteObjectsViewController>().DeleteAction.Active);
             }
+            // Distribution components and classes come from the LIMS when integrated with it.
+            foreach (Type type in new[] { typeof(COMPDIST), typeof(TCLASSE) })
+                using (new AppSettings("IntegracaoUnilims", "S"))
+                {
+                    IObjectSpace space = app.CreateObjectSpace();
+                    Assert.False(Show(app, app.CreateDetailView(space, space.CreateObject(type))).GetController<NewObjectViewController>().NewObjectAction.Active);
+                }
 
             // A matrix's distribution component, class and sample type are made from its own lookups (OK refuses what the rules refuse); constants offer no New.
             os = app.CreateObjectSpace();

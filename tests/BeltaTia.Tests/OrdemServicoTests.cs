@@ -7,6 +7,7 @@ using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.SystemModule;
 using DevExpress.ExpressApp.Web.Templates;
+using DevExpress.ExpressApp.Xpo;
 using Xunit;
 
 namespace BeltaTia.Tests
@@ -93,6 +94,10 @@ namespace BeltaTia.Tests
             Assert.Equal(new object[] { 3, 8, 1, 800m }, new object[] { item.QtdFaturado, item.QtdAFaturar, item.QtdExecutadoNaoFaturado, item.ValorAFaturar });
             Assert.Equal(800m + 10 * 80m, o.CodPropostaAtual.CodPropostaContrato.ValorAFaturar);
             Assert.Equal(StatusOrdemSevico.Faturada, e[0].AsOsItemOBJExecAmostra.Amostra.StatusOS);
+            // A second operation of the sample, not executed yet: the sample is still being executed.
+            var e2 = os.CreateObject<OsItemOBJExecAmostra>(); e2.Amostra = e[0].AsOsItemOBJExecAmostra.Amostra;
+            l.OsItemOBJExecs.Add(e2);
+            Assert.Equal(StatusOrdemSevico.Executando, e2.Amostra.StatusOS);
             Assert.Equal(StatusOrdemSevico.Pendente, o.Status);
             lp.OsItemOBJExecs[0].Executado = true;
             Assert.Equal(StatusOrdemSevico.Executando, lp.Status);
@@ -100,30 +105,43 @@ namespace BeltaTia.Tests
             Assert.Equal(StatusOrdemSevico.Executada, p.Status);
             foreach (var x in lp.OsItemOBJExecs) x.Faturado = true;
             Assert.Equal(StatusOrdemSevico.Faturada, lp.Status);
+            Assert.Equal(StatusOrdemSevico.Faturada, p.Status);
             Assert.True(p.todosFaturados);
         }
 
         [Fact]
         public void J64_AtualizarStatusDoContratoPelasOrdens()
         {
-            Window c = Contrato10();
+            Window c = Contrato10(), c2 = Contrato10();
             IObjectSpace os = logado.CreateObjectSpace();
+            // The first contract's order: nothing executed on its first line, its second line executed and not billed.
             OrdemServico o = Ordem(os, c, 0, 1);
-            o.ItensOBJ[0].OsItemOBJExecs[0].Executado = true;
+            var l = os.CreateObject<OrdemServicoItemOBJ>();
+            l.NumItemOBJ = os.GetObject(((ItemOBJ)Linhas(Lista(c, "ItensOBJ"))[1]).NumItemOBJ);
+            o.ItensOBJ.Add(l);
+            l.Qtd = 1;
+            l.OsItemOBJExecs[0].Executado = true;
+            // The second contract's order executed and billed.
+            OsItemOBJExec feita = Ordem(os, c2, 0, 1).ItensOBJ[0].OsItemOBJExecs[0];
+            feita.Executado = feita.Faturado = true;
             os.CommitChanges();
-            // The contract in a new contract list, its status recomputed there (not yet saved).
-            Func<StatusContrato> atualizar = () =>
+            // Both contracts picked in a new contract list, their statuses recomputed there and stored.
+            Func<StatusContrato[]> atualizar = () =>
             {
                 Window w = Mostrar(logado.CreateListView("Contrato_ListView", new CollectionSource(logado.CreateObjectSpace(), typeof(Proposta)), true));
-                var p = ((ListView)w.View).CollectionSource.List.Cast<Proposta>().Single(x => x.CodProposta == ((Proposta)c.View.CurrentObject).CodProposta);
-                Assert.Equal(StatusContrato.Andamento, p.StatusContrato);
-                Sel<SimpleAction>(w, "paAtualizarStatus", p).DoExecute();
-                return p.StatusContrato;
+                var ps = new[] { c, c2 }.Select(x => ((ListView)w.View).CollectionSource.List.Cast<Proposta>().Single(p => p.CodProposta == ((Proposta)x.View.CurrentObject).CodProposta)).ToArray();
+                Sel<SimpleAction>(w, "paAtualizarStatus", ps).DoExecute();
+                IObjectSpace lido = logado.CreateObjectSpace();
+                return ps.Select(p => lido.GetObject(p).StatusContrato).ToArray();
             };
-            Assert.Equal(StatusContrato.Aberto, atualizar());
-            o.ItensOBJ[0].OsItemOBJExecs[0].Faturado = true;
+            Assert.Equal(new[] { StatusContrato.Aberto, StatusContrato.Finalizado }, atualizar());
+            // An order with samples puts the first in progress; billing the line finishes it.
+            Ordem(os, c, 0, 1, "A");
             os.CommitChanges();
-            Assert.Equal(StatusContrato.Finalizado, atualizar());
+            Assert.Equal(new[] { StatusContrato.Andamento, StatusContrato.Finalizado }, atualizar());
+            l.OsItemOBJExecs[0].Faturado = true;
+            os.CommitChanges();
+            Assert.Equal(new[] { StatusContrato.Finalizado, StatusContrato.Finalizado }, atualizar());
         }
 
         [Fact]
@@ -217,7 +235,9 @@ namespace BeltaTia.Tests
             Assert.Equal("Foi possível diminuir apenas 1 Qtd, as operações restantes estão preenchidas.", Assert.ThrowsAny<Exception>(() => l.Qtd = 1).Message);
             Assert.Equal("Impossível diminuir a Qtd, todas operações estão preenchidas.", Assert.ThrowsAny<Exception>(() => l.Qtd = 0).Message);
             Assert.ThrowsAny<Exception>(() => l.Qtd = -1);
-            Assert.Equal("Quantidade inválida", Assert.ThrowsAny<Exception>(() => os.CommitChanges()).Message);
+            // A refused reduction leaves the quantity of the operations kept; a new line takes its quantity before its item.
+            Assert.Equal(new[] { 2, 2 }, new[] { l.Qtd, l.OsItemOBJExecs.Count });
+            Assert.Single(new OrdemServicoItemOBJ(((XPObjectSpace)os).Session) { Qtd = 1 }.OsItemOBJExecs);
             os.Rollback();
             Assert.Equal("Existem amostras geradas: ação não permitida.", Assert.ThrowsAny<Exception>(() => os.Delete(l)).Message);
             Assert.False(Abrir(os, o, "OrdemServico_DetailView").GetController<DeleteObjectsViewController>().DeleteAction.Enabled);
@@ -244,10 +264,11 @@ namespace BeltaTia.Tests
             Assert.Contains("Não existe saldo para Coleta", Assert.ThrowsAny<Exception>(adicionar).Message);
             Sel<ParametrizedAction>(f, "paAdicionarQTD", o.ItensOBJ[1]).DoExecute(2);
             Assert.Equal(3, logado.CreateObjectSpace().GetObject(o).ItensOBJ[1].Qtd);
-            // The Win lookup adds a quantity at once.
+            // The Win lookup adds a quantity at once, one when its box is left empty.
             Sel<SimpleAction>(f, "saOrdemServico_AdicionarItens").DoExecute();
             Window lw2 = Ultima;
-            Sel<ParametrizedAction>(lw2, "paAdicionarItensOS", Linhas(lw2)[1]).DoExecute(7);
+            Sel<ParametrizedAction>(lw2, "paAdicionarItensOS", Linhas(lw2)[1]).DoExecute(6);
+            Sel<ParametrizedAction>(lw2, "paAdicionarItensOS", Linhas(lw2)[1]).DoExecute(null);
             Assert.Equal(new[] { 10, 10 }, o.ItensOBJ.Select(l => l.Qtd));
             Assert.Contains("Não existe saldo", Assert.ThrowsAny<Exception>(() => Sel<ParametrizedAction>(lw2, "paAdicionarItensOS", Linhas(lw2)[1]).DoExecute(1)).Message);
             foreach (var e in o.ItensOBJ.SelectMany(l => l.OsItemOBJExecs)) e.Faturado = true;

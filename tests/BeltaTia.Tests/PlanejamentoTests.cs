@@ -113,6 +113,7 @@ namespace BeltaTia.Tests
         {
             EventoPlanejamento serie = Evento(d, Semanal(d, d.AddDays(2)));
             os.CommitChanges();
+            Assert.Equal(serie.Oid, serie.CodEventoPlanejamento);
             IObjectSpace os2 = app.CreateObjectSpace();
             var novo = os2.CreateObject<EventoPlanejamento>();
             novo.CodPropostaAtual = os2.GetObject(c.CodPropostaAtual);
@@ -181,6 +182,13 @@ namespace BeltaTia.Tests
             SchedulerListEditor ed;
             Lista(out ed);
             Assert.Equal(d.AddDays(14), Agenda(ed, serie, d.Date, d.AddDays(15)).Single().Start);
+            // From an order's own event list, with clients in default checked, the period is asked too.
+            IObjectSpace os2 = app.CreateObjectSpace();
+            Window ordem = Abrir(os2, os2.FindObject<OrdemServico>(CriteriaOperator.Parse("CodPropostaAtual = ?", c.CodPropostaAtual)), "OrdemServico_DetailView");
+            ordem.View.CreateControls();
+            using (new Cfg(app.CreateObjectSpace(), "BELTATIA_VALIDARINADIMPLENTES", "S"))
+                Acao(((ListPropertyEditor)((DetailView)ordem.View).FindItem("Eventos")).Frame, "saCriarOSLote").DoExecute();
+            Assert.IsType<UIPeriodoContainerObject>(app.ShowViewStrategy.LastShownWindow.View.CurrentObject);
         }
 
         [Fact]

@@ -119,7 +119,15 @@ namespace BeltaTia.Tests
             {
                 item.SetPrazoReal();
                 Assert.Equal(new[] { 12, 12 }, new[] { item.Prazo, item.PrazoReal });
+                // A package member left without a product adds no turnaround.
+                membros[1].CodObjComercial = null;
+                item.SetPrazoReal();
+                Assert.Equal(12, item.Prazo);
             }
+            // Copied again from the package, the line keeps only the new members, all included.
+            membros[0].Incluido = false;
+            lp.CopiaDadosOBJComercial();
+            Assert.Equal(2, lp.TodosObjetos.Count(o => !o.IsDeleted));
             // A line made on the item's list takes its product's data when the product is picked on its form.
             SingleChoiceAction novo = Lista(Abrir(Os(p), item, "ItemPropostaEnsaio_DetailView"), "OBJs").Frame.GetController<NewObjectViewController>().NewObjectAction;
             novo.DoExecute(novo.Items.First(i => (Type)i.Data == typeof(ItemOBJAnalise)));

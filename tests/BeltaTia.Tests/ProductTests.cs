@@ -123,6 +123,11 @@ namespace BeltaTia.Tests
             Assert.Equal(m.NUMMETODO + " (1 a 5 mg/L) - Acreditado", p.Detalhe);
             p.EnsaioTerceirizado = true;
             Assert.Equal(a.DESCANALI + " ***", p.DescOBJComercial);
+            // A method read before it has its code lists its own analyses, none, once it has one.
+            var novo = os.CreateObject<METODO>();
+            Assert.NotEmpty(novo.Analises);
+            novo.CODMET = Next<METODO>(os, "CODMET");
+            Assert.Empty(novo.Analises);
         }
 
         [Fact]
@@ -367,6 +372,8 @@ namespace BeltaTia.Tests
             OBJComercialAnalise used = Product(os, a, m), free = Product(os, a, off);
             var pk = os.CreateObject<OBJComercialPacote>(); pk.Nome = U("Pacote");
             var po = os.CreateObject<PacoteOBJ>(); po.CodObjComercial = free; pk.Objetos.Add(po);
+            var pk2 = os.CreateObject<OBJComercialPacote>(); pk2.Nome = U("Pacote");
+            var po2 = os.CreateObject<PacoteOBJ>(); po2.CodObjComercial = free; pk2.Objetos.Add(po2);
             os.CommitChanges();
             using (IObjectSpace sales = app.CreateObjectSpace())
             {
@@ -381,7 +388,7 @@ namespace BeltaTia.Tests
             free.Ativo = false;
             os.CommitChanges();
             using (IObjectSpace check = app.CreateObjectSpace())
-                Assert.Empty(check.GetObject(pk).Objetos);
+                Assert.Empty(check.GetObject(pk).Objetos.Concat(check.GetObject(pk2).Objetos));
         }
 
         [Fact]
@@ -399,6 +406,7 @@ namespace BeltaTia.Tests
                 + string.Join(", ", row(inst + 1, "current_date - 1, null", "B"), row(inst, "current_date - 1, null", "A"),
                     row(inst, "current_date - 10, current_date - 5", "Revogada"), row(inst, "current_date + 5, null", "Futura")));
             Assert.Equal("A", Product(os, a, m).HistNormaAnaliMet.Edicao);
+            Assert.Empty(((XPObjectSpace)os).Session.GetObjectsToSave().OfType<Proposta>());
         }
     }
 }

@@ -248,8 +248,12 @@ namespace BeltaTia.Tests
             ItemOBJ linha2 = Atual(w).Itens[0].OBJs[0];
             Assert.Equal(2, linha2.VersaoNumero);
             Assert.Equal(linha2.CodItemOBJ, Ler(Atual(w).CodProposta).Itens[0].OBJs[0].NumItemOBJ.CodItemOBJ.CodItemOBJ);
-            // Removing the line of the partial version moves the pointer back to the first version's line.
+            // Removing the first version's line keeps the current-item record of the newer line; removing the line of the
+            // partial version moves the pointer back to the first version's line.
             ItemOBJ linha1 = linha2.Session.FindObject<ItemOBJ>(CriteriaOperator.Parse("NumItemOBJ = ? and VersaoNumero = 1", linha2.NumItemOBJ));
+            w.View.ObjectSpace.Delete(linha1);
+            Assert.False(linha2.NumItemOBJ.IsDeleted);
+            w.View.ObjectSpace.Rollback();
             w.View.ObjectSpace.Delete(linha2);
             Assert.Same(linha1, linha1.NumItemOBJ.CodItemOBJ);
             w.View.ObjectSpace.Rollback();

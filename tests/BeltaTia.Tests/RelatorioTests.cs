@@ -161,6 +161,8 @@ namespace BeltaTia.Tests
             DateTime d = Periodo();
             IObjectSpace os = app.CreateObjectSpace();
             Proposta com = Prop(os, d.AddHours(9), k, k[4]), sem = Prop(os, d.AddHours(9), k, k[5]);
+            var motivo = os.CreateObject<MotivoStatusProposta>();
+            motivo.StatusProposta = com.Status; motivo.DescMotivo = "Motivo " + k[4]; com.MotivoStatus = motivo;
             BeltatiaRelat rel = Relatorio(os, typeof(PropostaAtual), typeof(PropostaAtualReportParameters));
             os.CommitChanges();
 
@@ -180,6 +182,12 @@ namespace BeltaTia.Tests
             pick.GetController<DialogController>().AcceptAction.DoExecute();
             Assert.Equal(new[] { k[4] }, Linhas(Lista(w, "Produtos")));
             Assert.Equal(new[] { k[4] }, rp.Produtos.Select(o => o.CodObjComercial));
+            Assert.Equal(new[] { com.CodProposta }, Aceitar(w).Cast<PropostaAtual>().Select(a => a.CodProposta.CodProposta));
+            // A status reason keeps the proposals given it.
+            w = Executar(app, rel);
+            rp = (PropostaAtualReportParameters)w.View.CurrentObject;
+            rp.DataCriacao_Inicial = d;
+            rp.MotivoStatus = w.View.ObjectSpace.GetObject(motivo);
             Assert.Equal(new[] { com.CodProposta }, Aceitar(w).Cast<PropostaAtual>().Select(a => a.CodProposta.CodProposta));
         }
 
@@ -203,6 +211,13 @@ namespace BeltaTia.Tests
             rp.DataCriacao_Final = d.AddDays(1);
             rp.DataCriacao_Inicial = d;
             Assert.Equal(new[] { certa.CodOrdemServico }, Aceitar(w).Cast<OrdemServico>().Select(o => o.CodOrdemServico));
+            // An execution start with its end cleared: the orders executed from that day on.
+            w = Executar(app, rel);
+            rp = (RPOrdemServico)w.View.CurrentObject;
+            rp.EmpresaContratante = w.View.ObjectSpace.GetObjectByKey<Empresa>(k[0]);
+            rp.DataExec_Inicial = d.AddDays(2);
+            rp.DataExec_Final = null;
+            Assert.Equal(new[] { fora.CodOrdemServico }, Aceitar(w).Cast<OrdemServico>().Select(o => o.CodOrdemServico));
         }
 
         [Fact]

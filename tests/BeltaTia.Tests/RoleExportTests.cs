@@ -84,6 +84,17 @@ namespace BeltaTia.Tests
                 NpgsqlConnection.ClearAllPools();
                 Execute(fixture.DatabaseConnection, "drop database if exists " + database + " with (force)");
             }
+            // A role without permissions is exported and imported again as it is.
+            var bare = os.CreateObject<Role>();
+            bare.Name = "Papel " + Guid.NewGuid();
+            os.CommitChanges();
+            roles = Ui.List(app, typeof(Role));
+            roles.CreateControls();
+            roles.Editor.SetSelection(roles.CollectionSource.List.Cast<Role>().Where(r => r.Name == bare.Name).ToList());
+            Run(app, roles, "saExportaRole", file);
+            Run(app, Ui.List(app, typeof(Role)), "saImportaRole", file);
+            File.Delete(file);
+            Assert.Empty(app.CreateObjectSpace().FindObject<Role>(new BinaryOperator("Name", bare.Name)).PersistentPermissions);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Updating;
 using DevExpress.Xpo;
@@ -26,16 +27,16 @@ namespace BeltaTia.Module.DatabaseUpdate {
                     user1.NomeLogin = "Administrador";
                     user1.Nome = "Administrador";
                     // The password is set through SetPassword rather than assigned directly, so it
-                    // is stored in the form the login check uses.
-                    user1.SetPassword("admin");
+                    // is stored in the form the login check uses. It comes from the settings.
+                    user1.SetPassword(ConfigurationManager.AppSettings["SenhaAdministrador"]);
                     user1.Save();
                 }
-                Usuario user2 = ObjectSpace.FindObject<Usuario>(new BinaryOperator("UserName", "Cliente"));
+                Usuario user2 = ObjectSpace.FindObject<Usuario>(new BinaryOperator("NomeLogin", "Cliente"));
                 if (user2 == null) {
                     user2 = ObjectSpace.CreateObject<Usuario>();
                     user2.NomeLogin = "Cliente";
                     user2.Nome = "Cliente";
-                    user2.SetPassword("beltatiacli");
+                    user2.SetPassword(ConfigurationManager.AppSettings["SenhaCliente"]);
                     user2.Save();
                 }
             }

@@ -53,6 +53,7 @@ namespace BeltaTia.Module.ViewControllers
             XPObjectSpace ops = os as XPObjectSpace;
 
             string paramVlr = CFGNetC.ObterValor(ops, "BELTATIA_CADASTROSDOUNIMASTER");
+            os.Dispose();
 
             // Only the exact value "S" locks creation and deletion; null, empty or any other value
             // leaves them enabled.

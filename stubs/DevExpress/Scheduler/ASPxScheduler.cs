@@ -1,6 +1,4 @@
 // Stand-in for the Web ASPxScheduler used off-screen to expand events: written from the callers in BeltaTia.
-using System.Data;
-using System.Runtime.CompilerServices;
 using DevExpress.XtraScheduler;
 
 namespace DevExpress.Web.ASPxScheduler
@@ -14,25 +12,11 @@ namespace DevExpress.Web.ASPxScheduler
         public void DataBind() { Storage.Appointments.DataSource = AppointmentDataSource; }
     }
 
-    // Rows come back as DataRowView: a data-row source as it is, any other object in column 0 of a one-column row.
+    // An appointment's source object is the item of the data source it came from.
     public class ASPxSchedulerStorage : SchedulerStorageBase
     {
-        readonly DataTable wrappers = new DataTable("SourceObjects");
-        readonly ConditionalWeakTable<object, DataRowView> wrapped = new ConditionalWeakTable<object, DataRowView>();
-        public ASPxSchedulerStorage() : base(new ASPxAppointmentStorage()) { wrappers.Columns.Add("Object", typeof(object)); }
+        public ASPxSchedulerStorage() : base(new ASPxAppointmentStorage()) { }
         public new ASPxAppointmentStorage Appointments { get { return (ASPxAppointmentStorage)base.Appointments; } }
-
-        internal override object WrapRow(object row)
-        {
-            if (row is DataRowView) return row;
-            return wrapped.GetValue(row, o =>
-            {
-                DataRowView v = wrappers.DefaultView.AddNew();
-                v[0] = o;
-                v.EndEdit();
-                return v;
-            });
-        }
     }
 
     public class ASPxAppointmentStorage : AppointmentStorage

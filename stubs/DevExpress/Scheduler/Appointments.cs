@@ -66,7 +66,7 @@ namespace DevExpress.XtraScheduler
             get { return type == AppointmentType.Normal ? null : recurrenceInfo ?? (RecurrencePattern != null ? RecurrencePattern.RecurrenceInfo : null); }
         }
 
-        public object GetRow(SchedulerStorageBase storage) { return Row == null || storage == null ? null : storage.WrapRow(Row); }
+        public object GetRow(SchedulerStorageBase storage) { return Row == null || storage == null ? null : Row; }
         public object GetSourceObject(SchedulerStorageBase storage) { return GetRow(storage); }
 
         // In a storage: a normal event loses its row; an occurrence becomes a deleted-occurrence exception of its series;

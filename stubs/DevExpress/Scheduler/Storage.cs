@@ -47,8 +47,6 @@ namespace DevExpress.XtraScheduler
             return new AppointmentBaseCollection(result.OrderBy(a => a.Start).ToList());
         }
 
-        internal virtual object WrapRow(object row) { return row; }
-
         internal bool RaiseChanging(Appointment a)
         {
             var e = new PersistentObjectCancelEventArgs(a);

@@ -132,7 +132,8 @@ namespace BeltaTia.Module {
                     // overwrites rather than merges.
                     session.Delete(role.PersistentPermissions);
                     // The Role column holds the exporting database's oid, which is why the filter
-                    // uses the file's oid.
+                    // uses the file's oid. A file of roles without permissions has no such table.
+                    if(roleDataSet.Tables["PersistentPermission"] != null)
                     foreach(DataRow permission in roleDataSet.Tables["PersistentPermission"].Select(String.Format("Role = '{0}'", oid))) {
                         role.PersistentPermissions.Add(new DevExpress.Persistent.BaseImpl.PersistentPermission(session, DevExpress.ExpressApp.Security.PermissionBase.FromXmlString(permission["SerializedPermission"].ToString())));
                     }

@@ -251,7 +251,8 @@ namespace DevExpress.ExpressApp.Actions
         public event ParametrizedActionExecuteEventHandler Execute;
         public bool DoExecute(object value)
         {
-            Value = DevExpress.ExpressApp.DC.ReflectionUtils.ConvertTo(value, ValueType);
+            // An empty editor gives no value (null), whatever the value type.
+            Value = value == null || value as string == "" ? null : DevExpress.ExpressApp.DC.ReflectionUtils.ConvertTo(value, ValueType);
             var args = new ParametrizedActionExecuteEventArgs(this, CurrentObjectOfContext, SelectedObjectsOfContext, Value);
             return ExecuteCore(() => { if (Execute != null) Execute(this, args); }, args);
         }
