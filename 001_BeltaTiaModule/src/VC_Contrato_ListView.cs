@@ -31,16 +31,14 @@ namespace BeltaTia.Module
         private void paAtualizarStatus_Execute(object sender, SimpleActionExecuteEventArgs e)
         {
          //Caso queira atualizar o status da proposta baseado nas ordens de serviço
-           bool andamento = false;
-           // Both flags start again for each selected proposta; within it, they carry over from
-           // one order to the next.
-           bool finalizado = true;
 		  try { 
              // Each selected proposta is evaluated through the order list of its current proposal.
              foreach (Proposta proposta in e.SelectedObjects)
              {
-                    andamento = false;
-                    finalizado = true;
+                    // Both flags start again for each selected proposta; within it, they carry
+                    // over from one order to the next.
+                    bool andamento = false;
+                    bool finalizado = true;
                     foreach (OrdemServico ordemservico in proposta.CodPropostaAtual.OrdensServico)
                     {
                         if (finalizado == true)
