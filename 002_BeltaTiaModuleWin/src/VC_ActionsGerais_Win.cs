@@ -49,7 +49,7 @@ namespace BeltaTia.Module.Win {
                 // without a message.
                 Regex expressao = new Regex(@"^([0-9]+)(|/[0-9]{4})$" );
                 Match vMatcher = expressao.Match(e.ParameterCurrentValue.ToString().Replace(" ", ""));
-                if ((vMatcher.Success))
+                if (vMatcher.Success)
                 {
                     string vNumeroOS = vMatcher.Groups[1].Value;
                     // Group 2 is either empty or "/" plus four digits; without a year the current
@@ -62,10 +62,9 @@ namespace BeltaTia.Module.Win {
                     // A separate object space lets the detail view be edited and saved apart from
                     // the current view.
                     IObjectSpace os = Application.CreateObjectSpace();
-                    OrdemServico vOS = null;
                     // Leading zeros are ignored ("0037" finds 37); a number beyond int range
                     // throws OverflowException.
-                    vOS = ((os as DevExpress.ExpressApp.Xpo.XPObjectSpace).FindObject<OrdemServico>(CriteriaOperator.Parse("AnoOrdemServico = ? and NumOrdemServico = ?", Convert.ToInt32(vAnoOS), Convert.ToInt32(vNumeroOS))));                    
+                    OrdemServico vOS = (os as DevExpress.ExpressApp.Xpo.XPObjectSpace).FindObject<OrdemServico>(CriteriaOperator.Parse("AnoOrdemServico = ? and NumOrdemServico = ?", Convert.ToInt32(vAnoOS), Convert.ToInt32(vNumeroOS)));                    
                     if (vOS != null)
                     {
                         // Opens as a root detail view in the current window.

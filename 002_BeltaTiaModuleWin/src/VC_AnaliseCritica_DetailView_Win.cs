@@ -64,7 +64,7 @@ namespace BeltaTia.Module.Win {
                  ReportData rd = this.ObjectSpace.GetObjectByKey<ReportData>(Convert.ToInt32(OidProposta));
                  ReportServiceController controller = this.Frame.GetController<ReportServiceController>();
                  // The filter limits the preview to the proposal whose code matches this analysis.
-                 controller.ShowPreview((IReportData)rd, new DevExpress.Data.Filtering.BinaryOperator("CodProposta", ac.CodProposta.CodProposta));
+                 controller.ShowPreview(rd, new DevExpress.Data.Filtering.BinaryOperator("CodProposta", ac.CodProposta.CodProposta));
 
              }
 

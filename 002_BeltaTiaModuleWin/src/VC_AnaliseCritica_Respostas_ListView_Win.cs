@@ -56,7 +56,7 @@ namespace BeltaTia.Module.Win
             base.OnViewControlsCreated();
             // Requires a GridListEditor; any other editor leaves vGridEditor null and the next
             // line fails.
-            vGridEditor = (((View as ListView).Editor) as GridListEditor);
+            vGridEditor = (View as ListView).Editor as GridListEditor;
             vGridEditor.GridView.RowStyle +=GridView_RowStyle;
         }
 

@@ -19,20 +19,20 @@ namespace BeltaTia.Module.Win{
         protected override void OnActivated(){
             base.OnActivated();
             // Users that are not Usuario, or whose Registro is zero or less, keep both actions.
-            bool vAccess = false;
+            bool vRestricted = false;
             if (SecuritySystem.CurrentUser is Usuario && (SecuritySystem.CurrentUser as Usuario).Registro > 0){
-                vAccess = true;
+                vRestricted = true;
             }
             rc = Frame.GetController<ReportsController>();
             if (rc != null){
                 // The key is this controller's Name, so the action stays off only until that key
                 // is removed, and other reasons to hide it stay in effect.
-                if (vAccess)
+                if (vRestricted)
                     rc.ShowReportDesignerAction.Active[Name] = false;
             }
             erc = Frame.GetController<EditReportController>();
             if (erc != null){
-                if (vAccess)
+                if (vRestricted)
                     erc.EditReportAction.Active[Name] = false;
             }
         }

@@ -91,11 +91,11 @@ namespace BeltaTia.Module.Win {
         /// GridControl editor.
         /// </summary>
         private void MostraCaption(string vCaption) {
-            var vList = ((View) as ListView);
-            var vLisControl = vList.Editor.Control as GridControl;
-            vLisControl.DefaultView.ViewCaption = vCaption;
-            ((vLisControl.DefaultView as GridView).OptionsView.ShowViewCaption) = (!string.IsNullOrEmpty(vCaption));  
-            (vLisControl.DefaultView as GridView).Appearance.ViewCaption.ForeColor = System.Drawing.Color.Red; 
+            var vList = View as ListView;
+            var vListControl = vList.Editor.Control as GridControl;
+            vListControl.DefaultView.ViewCaption = vCaption;
+            (vListControl.DefaultView as GridView).OptionsView.ShowViewCaption = !string.IsNullOrEmpty(vCaption);  
+            (vListControl.DefaultView as GridView).Appearance.ViewCaption.ForeColor = System.Drawing.Color.Red; 
         }
         protected override void OnViewControlsCreated() {
             base.OnViewControlsCreated();

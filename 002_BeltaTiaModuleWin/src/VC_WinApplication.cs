@@ -20,11 +20,11 @@ namespace BeltaTia.Module.Win {
             if ((vUsuario != null)&&(vUsuario.Registro > 0)){
                 // EditModelController must be present in the frame here; the column chooser may be
                 // absent.
-                var vEditModelController = (EditModelController)Frame.GetController<EditModelController>();
+                var vEditModelController = Frame.GetController<EditModelController>();
                 vEditModelController.EditModelAction.Active[Name] = false;
-                ColumnChooserControllerBase vTemp = Frame.GetController<ColumnChooserControllerBase>();
-                if (vTemp != null)
-                    vTemp.Active[Name] = false;
+                ColumnChooserControllerBase vColumnChooserController = Frame.GetController<ColumnChooserControllerBase>();
+                if (vColumnChooserController != null)
+                    vColumnChooserController.Active[Name] = false;
             }
             // Opening referenced objects is turned off for every user, whatever the Registro.
             OpenObjectController vOpenObjectController = Frame.GetController<OpenObjectController>();

@@ -87,9 +87,9 @@ namespace BeltaTia.Module {
                 // An XPO data layer over the in-memory DataSet. Cloned roles become rows in its
                 // tables, which WriteXml then serializes.
                 Session exportSession = new Session(new SimpleDataLayer(new DataSetDataStore(roleDataSet, DevExpress.Xpo.DB.AutoCreateOption.DatabaseAndSchema)));
-                SimpleObject.CloneIXPSimpleObjectHelper сloneIXPSimpleObjectHelper = new SimpleObject.CloneIXPSimpleObjectHelper(originalSession, exportSession);
+                SimpleObject.CloneIXPSimpleObjectHelper cloneIXPSimpleObjectHelper = new SimpleObject.CloneIXPSimpleObjectHelper(originalSession, exportSession);
                 foreach(object o in e.SelectedObjects) {
-                    DevExpress.Persistent.BaseImpl.Role Role = сloneIXPSimpleObjectHelper.Clone(o as DevExpress.Persistent.BaseImpl.Role, false);
+                    DevExpress.Persistent.BaseImpl.Role Role = cloneIXPSimpleObjectHelper.Clone(o as DevExpress.Persistent.BaseImpl.Role, false);
                     Role.Save();
                 }
                 System.Windows.Forms.SaveFileDialog diag = new System.Windows.Forms.SaveFileDialog();
