@@ -153,15 +153,15 @@ namespace BeltaTia.Module
       {
         if (CodProposta.CodPropostaAtual != null)
         {
-          DevExpress.Xpo.XPCollection<AnaliseCritica> listayui = new DevExpress.Xpo.XPCollection<AnaliseCritica>
+          DevExpress.Xpo.XPCollection<AnaliseCritica> versoesAnteriores = new DevExpress.Xpo.XPCollection<AnaliseCritica>
               (Session, CriteriaOperator.Parse("NumAnaliseCritica = ? and VersaoNumero < ?",
                                                 NumAnaliseCritica, VersaoNumero),
                                        new DevExpress.Xpo.SortProperty("VersaoNumero",
                                                                         DevExpress.Xpo.DB.SortingDirection.Descending));
           AnaliseCritica lac = null;
-          if (listayui.Count > 0)
+          if (versoesAnteriores.Count > 0)
           {
-            lac = listayui[0];
+            lac = versoesAnteriores[0];
           }
 
           if (lac != null)

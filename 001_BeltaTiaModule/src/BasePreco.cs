@@ -339,7 +339,7 @@ namespace BeltaTia.Module
 			// is 0 when either total is 0.
 			get
 			{
-				decimal ByuingPriceTotal = 0;
+				decimal BuyingPriceTotal = 0;
 				decimal customPriceTotal = 0;
 				decimal Margem = 0;
 
@@ -355,16 +355,16 @@ namespace BeltaTia.Module
 								decimal _salePrice = Convert.ToDecimal(ITEM.ValorUnitarioDesconto) * (1 - (ITEM.Imposto / 100));
 								if (_salePrice != 0)
 								{
-									ByuingPriceTotal += ip.Custo;
+									BuyingPriceTotal += ip.Custo;
 									customPriceTotal += _salePrice;
 								}
 							}
 						}
 					}
 				}
-				if (customPriceTotal != (decimal)0 && ByuingPriceTotal != (decimal)0)
+				if (customPriceTotal != (decimal)0 && BuyingPriceTotal != (decimal)0)
 				{
-					Margem = (1 - (ByuingPriceTotal / customPriceTotal)) * 100;
+					Margem = (1 - (BuyingPriceTotal / customPriceTotal)) * 100;
 				}
 
 				return Margem;

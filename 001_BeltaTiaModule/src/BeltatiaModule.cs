@@ -166,8 +166,8 @@ namespace BeltaTia.Module
         /// </summary>
         public static bool Get_ShowDetailView(IModelShowDetailView showDetailView)
         {
-            IModelDefaultShowDetailView foz = showDetailView.Parent as IModelDefaultShowDetailView;
-            return foz == null || foz.DefaultShowDetailViewFromListView;
+            IModelDefaultShowDetailView parentShowDetailView = showDetailView.Parent as IModelDefaultShowDetailView;
+            return parentShowDetailView == null || parentShowDetailView.DefaultShowDetailViewFromListView;
         }
     }
     [AttributeUsage(AttributeTargets.Property)]

@@ -382,7 +382,7 @@ namespace BeltaTia.Module
 
             if (temCPF && target.Cadastro == TipoCadastro.Definitivo) 
             {
-                if (!eixsteCPF_CNPJ("CPF", target.CPF, target.CodBusinessPessoa, target.Session))
+                if (!existeCPF_CNPJ("CPF", target.CPF, target.CodBusinessPessoa, target.Session))
                 {
                     errorMessageTemplate = "\"CPF\" já cadastrado.";
                     return false;
@@ -397,7 +397,7 @@ namespace BeltaTia.Module
         /// or more matches always fail, even if one of them is this record. A new record has key 0,
         /// so any single match fails.
         /// </summary>
-        static bool eixsteCPF_CNPJ(string tipoDocumento, string numDocumento, int codPesoa, Session s)
+        static bool existeCPF_CNPJ(string tipoDocumento, string numDocumento, int codPessoa, Session s)
         {
             CriteriaOperator critFilter = CriteriaOperator.Parse(String.Format("ObjectType.TypeName = 'BeltaTia.Module.FornecedorDXAF' AND {0} = ?", tipoDocumento), numDocumento);
             var fornecedores = new XPCollection<BeltatiaPessoa>(s, critFilter);
@@ -405,7 +405,7 @@ namespace BeltaTia.Module
             {
                 if (fornecedores.Count == 1)
                 {
-                    if (fornecedores[0].CodBusinessPessoa != codPesoa) return false;
+                    if (fornecedores[0].CodBusinessPessoa != codPessoa) return false;
                 }
                 else return false;
             }

@@ -14,15 +14,14 @@ namespace BeltaTia.Module {
             : base(session, dataType) {
         }
 
-        private bool _mostraRelatoiro;
+        private bool _mostraRelatorio;
         /// <summary>
-        /// The backing field spelling differs from the property name. SetPropertyValue is keyed by
-        /// the property name "MostraRelatorio".
+        /// SetPropertyValue is keyed by the property name "MostraRelatorio".
         /// </summary>
         public bool MostraRelatorio
         {
-            get { return _mostraRelatoiro; }
-            set { SetPropertyValue<bool>("MostraRelatorio", ref _mostraRelatoiro, value); }
+            get { return _mostraRelatorio; }
+            set { SetPropertyValue<bool>("MostraRelatorio", ref _mostraRelatorio, value); }
         }
     }
 }

@@ -282,9 +282,7 @@ namespace BeltaTia.Module
         {
             get
             {
-                string s = this.DescContato + " " + this.Sobrenome;
-                
-                return s;
+                return this.DescContato + " " + this.Sobrenome;
             }            
         }
 

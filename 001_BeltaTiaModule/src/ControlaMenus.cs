@@ -92,8 +92,8 @@ namespace BeltaTia.Module
             // role configuration rather than a cached set.
             SecuritySystem.ReloadPermissions();
             // Verifica se passa na permissao de navegar no objeto
-            bool accessYouCanCreate = SecuritySystem.IsGranted(new ObjectAccessPermission(typeof(EventoPlanejamento), DevExpress.ExpressApp.Security.ObjectAccess.Navigate, DevExpress.ExpressApp.Security.ObjectAccessModifier.Allow));
-            if (!accessYouCanCreate)
+            bool accessPlanejamento = SecuritySystem.IsGranted(new ObjectAccessPermission(typeof(EventoPlanejamento), DevExpress.ExpressApp.Security.ObjectAccess.Navigate, DevExpress.ExpressApp.Security.ObjectAccessModifier.Allow));
+            if (!accessPlanejamento)
             {
                 this.HideNavigationItem("Planejamento_NI");
             }
@@ -106,8 +106,8 @@ namespace BeltaTia.Module
             }
 
             // Verifica se passa na permissao de navegar no objeto
-            bool accesAnaliseCriticaListView = SecuritySystem.IsGranted(new ObjectAccessPermission(typeof(AnaliseCritica), DevExpress.ExpressApp.Security.ObjectAccess.Navigate, DevExpress.ExpressApp.Security.ObjectAccessModifier.Allow));
-            if (!accesAnaliseCriticaListView)
+            bool accessAnaliseCriticaListView = SecuritySystem.IsGranted(new ObjectAccessPermission(typeof(AnaliseCritica), DevExpress.ExpressApp.Security.ObjectAccess.Navigate, DevExpress.ExpressApp.Security.ObjectAccessModifier.Allow));
+            if (!accessAnaliseCriticaListView)
             {
                 this.HideNavigationItem("AnaliseCritica_ListView");
             }

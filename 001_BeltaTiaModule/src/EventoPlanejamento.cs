@@ -297,9 +297,9 @@ namespace BeltaTia.Module
             }
             get
             {
-                String s1 = (this.CodProposta != null && this.CodProposta.CodEmpresaSolicit != null ? this.CodProposta.CodEmpresaSolicit.Identificacao : "");
-                String s2 = (this.ResponsavelOS != null ? this.ResponsavelOS.Nome : "");
-                return s1 + " - " + s2;
+                String identEmpresa = (this.CodProposta != null && this.CodProposta.CodEmpresaSolicit != null ? this.CodProposta.CodEmpresaSolicit.Identificacao : "");
+                String nomeResponsavel = (this.ResponsavelOS != null ? this.ResponsavelOS.Nome : "");
+                return identEmpresa + " - " + nomeResponsavel;
             }
         }
 

@@ -41,14 +41,14 @@ namespace BeltaTia.Module
 
 				// Any value other than "S", including a missing key, turns both off.
 				bool HabilitaCadastros = (valueCfg == "S");
-				string TextoIndexCadastrosUninaster = "MostrarCadastrosUnimaster";
+				string TextoIndexCadastrosUnimaster = "MostrarCadastrosUnimaster";
 
 				// Clear drops every other key first, so this setting alone decides.
 				View.AllowDelete.Clear();
-				View.AllowDelete.SetItemValue(TextoIndexCadastrosUninaster, HabilitaCadastros);
+				View.AllowDelete.SetItemValue(TextoIndexCadastrosUnimaster, HabilitaCadastros);
 
 				View.AllowNew.Clear();
-				View.AllowNew.SetItemValue(TextoIndexCadastrosUninaster, HabilitaCadastros);
+				View.AllowNew.SetItemValue(TextoIndexCadastrosUnimaster, HabilitaCadastros);
 			}
 		}
 	}

@@ -27,11 +27,11 @@ namespace BeltaTia.Module
             set { SetPropertyValue("CODINST", ref _CODINST, value); }
         }
 
-        string _IDINSTRM;
+        string _IDINSTRUM;
         public string IDINSTRUM
         {
-            get { return _IDINSTRM; }
-            set { SetPropertyValue("IDINSTRUM", ref _IDINSTRM, value); }
+            get { return _IDINSTRUM; }
+            set { SetPropertyValue("IDINSTRUM", ref _IDINSTRUM, value); }
         }
 
         string _CODMODELO;

@@ -157,9 +157,9 @@ namespace BeltaTia.Module {
                 if (this as IPreco != null) {
                     if ((this as IPreco).ModoPreco == BasePreco.Custo) {
                         if (ValorUnitarioDesconto != null) {
-                            var imposto = (Convert.ToDecimal(ValorUnitarioDesconto) * (1 - Imposto / 100));
-                            if (imposto != 0) {
-                                var retorno = (1 - ((this as IPreco).Custo / imposto));
+                            var valorLiquido = (Convert.ToDecimal(ValorUnitarioDesconto) * (1 - Imposto / 100));
+                            if (valorLiquido != 0) {
+                                var retorno = (1 - ((this as IPreco).Custo / valorLiquido));
 
                                 return retorno * 100;
                             } else {
@@ -195,9 +195,8 @@ namespace BeltaTia.Module {
                 var s = x * y;
                 var desc = (100 - Desconto);
                 var produto = s * desc;
-                var total = produto / 100; 
 
-                return total;
+                return produto / 100;
             } else {                
                     var x = CalcValorUnitario();
                     var y = ((decimal)Qtd);

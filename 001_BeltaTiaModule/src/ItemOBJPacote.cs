@@ -194,17 +194,14 @@ namespace BeltaTia.Module
         {
             get
             {
-                decimal _cal1 = TodosObjetos.Sum(c => c.Preco);
-                return Convert.ToDecimal(_cal1);
+                return TodosObjetos.Sum(c => c.Preco);
             }
         }
         public decimal ValorAnalisesRemanescentes
         {
             get
             {
-                decimal _cal1 = Objetos.Sum(c => c.Preco);
-
-                return Convert.ToDecimal(_cal1);
+                return Objetos.Sum(c => c.Preco);
             }
         }
 
@@ -273,10 +270,7 @@ namespace BeltaTia.Module
 
             // The value returned is the discount amount, Desconto percent of valorDosItens. For
             // example, 10 on 500 gives 50.
-            decimal? valorComDesconto = Desconto * valorDosItens / 100;
-
-            
-            return valorComDesconto;
+            return Desconto * valorDosItens / 100;
 
         }
         public BasePreco ModoPreco

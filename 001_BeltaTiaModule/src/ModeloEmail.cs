@@ -270,14 +270,14 @@ namespace BeltaTia.Module
             }
             catch (Exception e)
             {
-                string Teste = System.Environment.NewLine + "Erro na montagem do e-mail...";
+                string lMensagem = System.Environment.NewLine + "Erro na montagem do e-mail...";
                 if (string.IsNullOrEmpty(Contato.Email)){
-                    Teste += System.Environment.NewLine + "Não foi possível concluir a análise crítica, pois o usuário " + Contato.Nome + " não possuí um e-mail cadastrado." + System.Environment.NewLine + "Realize o cadastro para continuar a operação.";
+                    lMensagem += System.Environment.NewLine + "Não foi possível concluir a análise crítica, pois o usuário " + Contato.Nome + " não possuí um e-mail cadastrado." + System.Environment.NewLine + "Realize o cadastro para continuar a operação.";
                 }else if (e.InnerException != null)
-                    Teste += System.Environment.NewLine + e.InnerException.Message + System.Environment.NewLine +
+                    lMensagem += System.Environment.NewLine + e.InnerException.Message + System.Environment.NewLine +
                              e.InnerException.StackTrace;
 
-                throw new Exception(Teste);
+                throw new Exception(lMensagem);
             }
         }
 
@@ -384,15 +384,15 @@ namespace BeltaTia.Module
             }
             catch (Exception e)
             {
-                string Teste = System.Environment.NewLine + "Erro na montagem do e-mail...";
+                string lMensagem = System.Environment.NewLine + "Erro na montagem do e-mail...";
                 if (string.IsNullOrEmpty(Contato.Email)){
-                    Teste += System.Environment.NewLine + "Não foi possível concluir a análise crítica, pois o usuário " + Contato.Nome + " não possuí um e-mail cadastrado." + System.Environment.NewLine + "Realize o cadastro para continuar a operação.";
+                    lMensagem += System.Environment.NewLine + "Não foi possível concluir a análise crítica, pois o usuário " + Contato.Nome + " não possuí um e-mail cadastrado." + System.Environment.NewLine + "Realize o cadastro para continuar a operação.";
                 }else if (e.InnerException != null){
-                    Teste += System.Environment.NewLine + e.InnerException.Message + System.Environment.NewLine +
+                    lMensagem += System.Environment.NewLine + e.InnerException.Message + System.Environment.NewLine +
                              e.InnerException.StackTrace;
                 }
 
-                throw new Exception(Teste);
+                throw new Exception(lMensagem);
             }
          }
         
@@ -418,9 +418,7 @@ namespace BeltaTia.Module
 
         public string ReplaceTagsContato(string pCorpo, Usuario Contato)
         {
-            string lCorpo = "";
-            
-            return lCorpo;
+            return "";
         }
     }
 }

@@ -212,7 +212,7 @@ namespace BeltaTia.Module
                             if (objPreco.ModoPreco == BasePreco.Fixo)
                                 retorno += objPreco.PrecoFixo;
                             else if (objPreco.Margem != 100)
-                                retorno += (objPreco.Custo / (decimal)(1-((decimal)objPreco.Margem / (decimal)100)));
+                                retorno += (objPreco.Custo / (1-((decimal)objPreco.Margem / (decimal)100)));
                         }
                     }
                 }

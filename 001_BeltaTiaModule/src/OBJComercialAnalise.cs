@@ -423,7 +423,7 @@ namespace BeltaTia.Module
 		{
 			// Picks the norm history row for this analysis and method that is valid on the date a
 			// new proposal gets. Among the latest-starting rows, the lowest instrument code wins.
-			// Analysis and method must be set. With no match, histCol2 is empty and reading [0]
+			// Analysis and method must be set. With no match, histColDataMax is empty and reading [0]
 			// throws.
 			get
 			{
@@ -449,18 +449,18 @@ namespace BeltaTia.Module
 					if (maxData.DataInc > dataMax)
 						dataMax = maxData.DataInc;
 				});
-				List<HISTNORMAANALIMET> histCol2 = new List<HISTNORMAANALIMET>(histCol.FindAll(x => x.DataInc == dataMax));
+				List<HISTNORMAANALIMET> histColDataMax = new List<HISTNORMAANALIMET>(histCol.FindAll(x => x.DataInc == dataMax));
 
-				if (histCol2.Count > 1)
+				if (histColDataMax.Count > 1)
 				{
-					histCol2.ForEach(minCodInst =>
+					histColDataMax.ForEach(minCodInst =>
 					{
 						if (minCodInst.CodInst.CODINST < instrumMin)
 							instrumMin = minCodInst.CodInst.CODINST;
 					});
-					return histCol2.Find(x => x.CodInst.CODINST == instrumMin);
+					return histColDataMax.Find(x => x.CodInst.CODINST == instrumMin);
 				}
-				return histCol2[0];
+				return histColDataMax[0];
 			}
 		}
 		#endregion

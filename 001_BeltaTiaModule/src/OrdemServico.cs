@@ -182,19 +182,19 @@ namespace BeltaTia.Module {
                 // A pending event may exist only in the unit of work and not yet in the database,
                 // so the objects waiting to be saved are checked as well. Without this, a second
                 // event would be created.
-                bool gravar = Session.FindObject<EventoPlanejamento>(new BinaryOperator("CodOrdemServico", this)) != null;
-                if (!gravar)
+                bool existeEvento = Session.FindObject<EventoPlanejamento>(new BinaryOperator("CodOrdemServico", this)) != null;
+                if (!existeEvento)
                 {
                     
                     foreach (var objeto in this.Session.GetObjectsToSave())
                         if (objeto is EventoPlanejamento && (objeto as EventoPlanejamento).CodOrdemServico == this)  
                         {
-                            gravar = true;
+                            existeEvento = true;
                             break;
                         }
                 }
 
-                if (!gravar)
+                if (!existeEvento)
                 {
                     EventoPlanejamento ev = CriaPlanejamento();
                     ev.Save();

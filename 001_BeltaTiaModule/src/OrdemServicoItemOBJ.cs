@@ -107,8 +107,7 @@ namespace BeltaTia.Module
             get
             {
                 // This can go negative when samples exceed Qtd; nothing here clamps it.
-                int saldo = Qtd - QtdAmostras;
-                return saldo;
+                return Qtd - QtdAmostras;
             }
         }
 

@@ -109,11 +109,11 @@ namespace BeltaTia.Module
             base.OnActivated();
             Contato selectedObject = this.View.CurrentObject as Contato;
             // Only when the main window shows a detail view; from a list view nothing is assigned.
-            if((this.Application.MainWindow.View as DevExpress.ExpressApp.DetailView != null))
+            if(this.Application.MainWindow.View as DevExpress.ExpressApp.DetailView != null)
             {
                 DevExpress.ExpressApp.DetailView vs = this.Application.MainWindow.View as DevExpress.ExpressApp.DetailView;
 
-                if ((selectedObject != null))
+                if (selectedObject != null)
                 {
                     if(vs.CurrentObject is Proposta)
                     {

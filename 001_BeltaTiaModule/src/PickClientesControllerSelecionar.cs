@@ -77,10 +77,10 @@ namespace BeltaTia.Module
         private void saAdicionar_Execute(object sender, SimpleActionExecuteEventArgs e)
         {
             PropertyCollectionSource a = (PropertyCollectionSource)base.View.CollectionSource;
-            object t = (object)a.MasterObject;
+            object t = a.MasterObject;
             IObjectSpace os = base.Application.CreateObjectSpace();
-            CollectionSourceBase os1 = new CollectionSource(os, typeof(Empresa));
-            DevExpress.ExpressApp.ListView vs = (DevExpress.ExpressApp.ListView)base.Application.CreateListView("Empresa_LookupListView", os1, false);
+            CollectionSourceBase cs = new CollectionSource(os, typeof(Empresa));
+            DevExpress.ExpressApp.ListView vs = (DevExpress.ExpressApp.ListView)base.Application.CreateListView("Empresa_LookupListView", cs, false);
             e.ShowViewParameters.CreatedView = vs;
             e.ShowViewParameters.TargetWindow = TargetWindow.NewModalWindow;
             e.ShowViewParameters.Context = TemplateContext.PopupWindow;

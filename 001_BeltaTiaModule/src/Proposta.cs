@@ -226,7 +226,7 @@ namespace BeltaTia.Module {
                                 if (valortotal <= 0)
                                     descTotal = 100;
                                 else
-                                    descTotal = ((1 - ((decimal)newval / valortotal)) * 100);
+                                    descTotal = ((1 - (newval / valortotal)) * 100);
 
                                 if (descTotal > autonomiaDesconto.DescontoMaximo) {
                                     throw new System.Exception(string.Format("Autonomia de desconto máximo excedido para o usuário conectado, \n\n  -> desconto total atual: {0:0.00}% \n  -> máximo permitido: {1:0.00}% ", descTotal, autonomiaDesconto.DescontoMaximo));
@@ -893,12 +893,12 @@ namespace BeltaTia.Module {
         public void CorrigeOrdemDosItens() {
             this.Itens.Sorting.Clear();
             this.Itens.Sorting.Add(new SortProperty("OrdemItemProposta", SortingDirection.Ascending));
-            List<ItemProposta> ListaDelete = new List<ItemProposta>(Itens);
+            List<ItemProposta> ListaItens = new List<ItemProposta>(Itens);
 
-            for(int i = 0; i < ListaDelete.Count; i++) {
-                if(!ListaDelete[i].IsDeleted) {
-                    ListaDelete[i].OrdemItemProposta = i + 1;
-                    ListaDelete[i].Save();
+            for(int i = 0; i < ListaItens.Count; i++) {
+                if(!ListaItens[i].IsDeleted) {
+                    ListaItens[i].OrdemItemProposta = i + 1;
+                    ListaItens[i].Save();
                 }
             }
         }

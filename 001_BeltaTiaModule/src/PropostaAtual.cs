@@ -101,8 +101,7 @@ namespace BeltaTia.Module
         {
 
 
-            var result = base.CreateCollection<T>(property);
-            return result;
+            return base.CreateCollection<T>(property);
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ namespace BeltaTia.Module
             this.scaVersoes = new DevExpress.ExpressApp.Actions.SingleChoiceAction(this.components);
             this.saCriaAnaliseCritica = new DevExpress.ExpressApp.Actions.SimpleAction(this.components);
             this.saPropostaChangeOrder = new DevExpress.ExpressApp.Actions.SimpleAction(this.components);
-            this.acCopiaPropsota = new DevExpress.ExpressApp.Actions.SimpleAction(this.components);
+            this.acCopiaProposta = new DevExpress.ExpressApp.Actions.SimpleAction(this.components);
             this.saCancelarContrato = new DevExpress.ExpressApp.Actions.SimpleAction(this.components);
             this.paReplicarAlteracoes = new DevExpress.ExpressApp.Actions.SimpleAction(this.components);
             // 
@@ -131,22 +131,22 @@ namespace BeltaTia.Module
             this.saPropostaChangeOrder.TypeOfView = null;
             this.saPropostaChangeOrder.Execute += new DevExpress.ExpressApp.Actions.SimpleActionExecuteEventHandler(this.saPropostaChangeOrder_Execute);
             // 
-            // acCopiaPropsota
+            // acCopiaProposta
             // 
-            this.acCopiaPropsota.Caption = "Copiar para nova Proposta";
-            this.acCopiaPropsota.ConfirmationMessage = null;
-            this.acCopiaPropsota.Id = "acCopiaPropsota";
-            this.acCopiaPropsota.ImageName = "copy";
-            this.acCopiaPropsota.Shortcut = null;
-            this.acCopiaPropsota.Tag = null;
-            this.acCopiaPropsota.TargetObjectsCriteria = null;
-            this.acCopiaPropsota.TargetObjectType = typeof(BeltaTia.Module.Proposta);
-            this.acCopiaPropsota.TargetViewId = null;
-            this.acCopiaPropsota.TargetViewType = DevExpress.ExpressApp.ViewType.DetailView;
-            this.acCopiaPropsota.ToolTip = "Irá criar uma nova proposta, com os mesmo ítens desta, sem vínculo com esta propo" +
+            this.acCopiaProposta.Caption = "Copiar para nova Proposta";
+            this.acCopiaProposta.ConfirmationMessage = null;
+            this.acCopiaProposta.Id = "acCopiaPropsota";
+            this.acCopiaProposta.ImageName = "copy";
+            this.acCopiaProposta.Shortcut = null;
+            this.acCopiaProposta.Tag = null;
+            this.acCopiaProposta.TargetObjectsCriteria = null;
+            this.acCopiaProposta.TargetObjectType = typeof(BeltaTia.Module.Proposta);
+            this.acCopiaProposta.TargetViewId = null;
+            this.acCopiaProposta.TargetViewType = DevExpress.ExpressApp.ViewType.DetailView;
+            this.acCopiaProposta.ToolTip = "Irá criar uma nova proposta, com os mesmo ítens desta, sem vínculo com esta propo" +
     "sta ou contrato. ";
-            this.acCopiaPropsota.TypeOfView = typeof(DevExpress.ExpressApp.DetailView);
-            this.acCopiaPropsota.Execute += new DevExpress.ExpressApp.Actions.SimpleActionExecuteEventHandler(this.acCopiaPropsota_Execute);
+            this.acCopiaProposta.TypeOfView = typeof(DevExpress.ExpressApp.DetailView);
+            this.acCopiaProposta.Execute += new DevExpress.ExpressApp.Actions.SimpleActionExecuteEventHandler(this.acCopiaProposta_Execute);
             // 
             // saCancelarContrato
             // 
@@ -198,7 +198,7 @@ namespace BeltaTia.Module
         private DevExpress.ExpressApp.Actions.SingleChoiceAction scaVersoes;
         private DevExpress.ExpressApp.Actions.SimpleAction saCriaAnaliseCritica;
         private DevExpress.ExpressApp.Actions.SimpleAction saPropostaChangeOrder;
-        private DevExpress.ExpressApp.Actions.SimpleAction acCopiaPropsota;
+        private DevExpress.ExpressApp.Actions.SimpleAction acCopiaProposta;
         private DevExpress.ExpressApp.Actions.SimpleAction saCancelarContrato;
         private DevExpress.ExpressApp.Actions.SimpleAction paReplicarAlteracoes;
     }

@@ -110,11 +110,11 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
 
                 if (p.Contrato)
                 {
-                    acCopiaPropsota.ToolTip = "Irá criar uma nova proposta sem vínculo com este contrato, mas com os mesmos itens";
+                    acCopiaProposta.ToolTip = "Irá criar uma nova proposta sem vínculo com este contrato, mas com os mesmos itens";
                 }
                 else
                 {
-                    acCopiaPropsota.ToolTip = "Irá criar uma nova proposta sem vínculo com esta, mas com os mesmos itens";
+                    acCopiaProposta.ToolTip = "Irá criar uma nova proposta sem vínculo com esta, mas com os mesmos itens";
                 }
 
                 ///pode gerar análise crítica??
@@ -129,7 +129,7 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
             // so all three need Create permission.
             bool CanCreateProposta = SecuritySystem.IsGranted(new ObjectAccessPermission(typeof(Proposta), ObjectAccess.Create));
 
-            acCopiaPropsota.Active["CanCreateProposta"] = CanCreateProposta;
+            acCopiaProposta.Active["CanCreateProposta"] = CanCreateProposta;
             acCriarContrato.Active["CanCreateProposta"] = CanCreateProposta;
             acNovaVersao.Active["CanCreateProposta"] = CanCreateProposta;
 
@@ -329,7 +329,7 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
                 // True when the chain already holds a contract with a higher version number than
                 // this one. For example, a contract at version 3 blocks creating a contract from
                 // version 2.
-                bool CanCreateContract = (proposta.CodPropostaAtual != null) &&
+                bool HasNewerContract = (proposta.CodPropostaAtual != null) &&
                     (proposta.CodPropostaAtual.CodPropostaContrato != null) &&
                     (proposta.CodPropostaAtual.CodPropostaContrato.VersaoNumero > proposta.VersaoNumero);
                 
@@ -351,7 +351,7 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
                 
                     acCriarContrato.Active.SetItemValue(reasonKey, 
                         (proposta.VersaoStatus == StatusVersao.Finalizada) &&
-                        !CanCreateContract);
+                        !HasNewerContract);
 
                     // Creating a contract is still allowed when the client has not approved, but
                     // the user must confirm first.
@@ -360,7 +360,7 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
                         acCriarContrato.ConfirmationMessage = "Essa proposta ainda não foi aprovada pelo cliente, deseja continuar?";
                     }
 
-                    acCopiaPropsota.ConfirmationMessage = "Essa ação irá gerar uma proposta igual a esta.\n\nDeseja continuar?";
+                    acCopiaProposta.ConfirmationMessage = "Essa ação irá gerar uma proposta igual a esta.\n\nDeseja continuar?";
                 }
                 else
                 {
@@ -368,7 +368,7 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
                     // version, whether or not it is finalized.
                     acNovaVersao.Active.SetItemValue(reasonKey, v);
                     acNovaVersao.ConfirmationMessage = "Será aberto uma nova proposta e até que ela seja aprovada esse contrato continuará ativo, deseja continuar?";
-                    acCopiaPropsota.ConfirmationMessage = "Essa ação irá gerar uma proposta baseada neste contrato.\n\nDeseja continuar?";
+                    acCopiaProposta.ConfirmationMessage = "Essa ação irá gerar uma proposta baseada neste contrato.\n\nDeseja continuar?";
                 }    
             }
     
@@ -567,7 +567,7 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
                 foreach (ItemOBJ iOBJ in item.OBJs)
                 {
                     // Points each item's shared ItemOBJAtual at this contract's item.
-                    // acCopiaPropsota_Execute clears this link on copies.
+                    // acCopiaProposta_Execute clears this link on copies.
                     iOBJ.NumItemOBJ.CodItemOBJContrato = iOBJ;
                     iOBJ.Save();
                 }
@@ -729,7 +729,7 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
         /// Clones this proposal, or this contract, into a new proposal with version 1 and a new
         /// number, with no link back to the source.
         /// </summary>
-        private void acCopiaPropsota_Execute(object sender, SimpleActionExecuteEventArgs e)
+        private void acCopiaProposta_Execute(object sender, SimpleActionExecuteEventArgs e)
         {
             if (e.CurrentObject is Proposta)
             {
@@ -881,11 +881,11 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
         {
             Proposta p = View.CurrentObject as Proposta;
 
-            UIInputBox wSetorInput = e.AcceptActionArgs.CurrentObject as UIInputBox;
+            UIInputBox wInput = e.AcceptActionArgs.CurrentObject as UIInputBox;
 
             // The input is trimmed, then compared with the exact "NumProposta/AnoProposta" text.
             // For example, number 15 must be typed as "15/" followed by the year, with no padding.
-            if (wSetorInput.Valor.Trim() == p.NumProposta + "/" + p.AnoProposta)
+            if (wInput.Valor.Trim() == p.NumProposta + "/" + p.AnoProposta)
             {
                 XPObjectSpace os = (XPObjectSpace)ObjectSpace;
                 // The stored procedure runs inside the session transaction. On any error it is

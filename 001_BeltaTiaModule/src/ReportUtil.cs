@@ -194,8 +194,7 @@ namespace BeltaTia.Module
 
         public static bool Value()
         {
-            bool eh = Beltatia.IntegracaoUnilims;
-            return eh;
+            return Beltatia.IntegracaoUnilims;
         }
 
     }

@@ -32,9 +32,9 @@ namespace BeltaTia.Module
         /// have CodStatus equal to its TipoStatusProposta value. Returns null if no such row
         /// exists.
         /// </summary>
-        public static StatusProposta ObterStatusSistema(Session ObjectSpace, TipoStatusProposta TipoStatus)
+        public static StatusProposta ObterStatusSistema(Session session, TipoStatusProposta TipoStatus)
         {
-            return ObjectSpace.GetObjectByKey<StatusProposta>(
+            return session.GetObjectByKey<StatusProposta>(
                 Convert.ToInt32(TipoStatus));
         }
 

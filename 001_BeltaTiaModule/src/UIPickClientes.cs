@@ -27,10 +27,10 @@ namespace BeltaTia.Module{
         [Browsable(false)]
         public RPCotacoes currentObject;
 
-        private ViewController _MasterViewConbtroller;
+        private ViewController _MasterViewController;
         public ViewController MasterViewConbtroller {
-            get { return _MasterViewConbtroller; }
-            set { _MasterViewConbtroller = value; }
+            get { return _MasterViewController; }
+            set { _MasterViewController = value; }
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace BeltaTia.Module
         public string PickLabelProperty;
         [Browsable(false)]
         public Object PickObjectHolder;
-        ViewController _MasterViewConbtroller;
+        ViewController _MasterViewController;
         public IList<OBJComercial> Produtos
         {
             get;
@@ -42,8 +42,8 @@ namespace BeltaTia.Module
 
         public ViewController MasterViewConbtroller
         {
-            get { return _MasterViewConbtroller; }
-            set { _MasterViewConbtroller = value; }
+            get { return _MasterViewController; }
+            set { _MasterViewController = value; }
         }
         /// <summary>
         /// Opens the picker modally over the current object of vc, which must be one of the three
@@ -64,18 +64,18 @@ namespace BeltaTia.Module
             if (vc.View.CurrentObject is PropostaAtualReportParameters)
             {
                 PropostaAtualReportParameters prAtu = vc.View.CurrentObject as PropostaAtualReportParameters;
-                criterios.Produtos = (prAtu as PropostaAtualReportParameters).Produtos;
+                criterios.Produtos = prAtu.Produtos;
             }
             if (vc.View.CurrentObject is PropostaAtualReportParameters_Contrato)
             {
                 PropostaAtualReportParameters_Contrato prAtuCont = vc.View.CurrentObject as PropostaAtualReportParameters_Contrato;
-                criterios.Produtos = (prAtuCont as PropostaAtualReportParameters_Contrato).Produtos;
+                criterios.Produtos = prAtuCont.Produtos;
             }
 
             if (vc.View.CurrentObject is RPProdutos)
             {
                 RPProdutos rpProdutos = vc.View.CurrentObject as RPProdutos;
-                criterios.Produtos = (rpProdutos as RPProdutos).Produtos;
+                criterios.Produtos = rpProdutos.Produtos;
             }
 
 

@@ -87,7 +87,7 @@ namespace BeltaTia.Module
                 // Balance is checked per item against the requested quantity, except for on-demand
                 // items, which do not control balance.
                 if (Validar && !i.NumItemOBJ.CodItemOBJContrato.ItemPorDemanda)//Se o item for por demanda não controla saldo
-                    if (i.NumItemOBJ.Saldo - Convert.ToInt32(qtdOSs) < 0)
+                    if (i.NumItemOBJ.Saldo - qtdOSs < 0)
                         throw new Exception("Não há saldo suficiente para gerar amostras para o item '" + i.CodOBJComercial.DescOBJComercial + "'");
 
                 ItensOBJ.Add(i);
@@ -114,7 +114,7 @@ namespace BeltaTia.Module
             ItemOBJ Item = SelectedObjects[0] as ItemOBJ;
             Matriz Matriz = (Item.CodItemProposta as ItemPropostaEnsaio).CodMatriz;
             Proposta Proposta = (Item.CodItemProposta as ItemPropostaEnsaio).CodProposta;
-            int qtd = Convert.ToInt32(qtdOSs);
+            int qtd = qtdOSs;
             OrdemServico os = null;
 
             obj.Itens = ItensOBJ;

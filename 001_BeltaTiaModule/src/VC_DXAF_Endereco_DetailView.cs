@@ -40,7 +40,7 @@ namespace BeltaTia.Module
                 obj.SetupInterface();
 
             if (View is DetailView)
-                ((DetailView)View).ViewEditModeChanged += new EventHandler<EventArgs>(VC_DXAF_OSAbertura_DetailView_ViewEditModeChanged);
+                ((DetailView)View).ViewEditModeChanged += new EventHandler<EventArgs>(VC_DXAF_Endereco_DetailView_ViewEditModeChanged);
 
             UpdateActionsViewstate();
             View.CurrentObjectChanged += new EventHandler(View_CurrentObjectChanged);
@@ -55,7 +55,7 @@ namespace BeltaTia.Module
                 obj.SetupInterface();
         }
 
-        void VC_DXAF_OSAbertura_DetailView_ViewEditModeChanged(object sender, EventArgs e)
+        void VC_DXAF_Endereco_DetailView_ViewEditModeChanged(object sender, EventArgs e)
         {
             UpdateActionsViewstate();
         }
@@ -105,7 +105,7 @@ namespace BeltaTia.Module
         {
             if (View is DetailView)
             {
-                ((DetailView)View).ViewEditModeChanged -= new EventHandler<EventArgs>(VC_DXAF_OSAbertura_DetailView_ViewEditModeChanged);
+                ((DetailView)View).ViewEditModeChanged -= new EventHandler<EventArgs>(VC_DXAF_Endereco_DetailView_ViewEditModeChanged);
                 if (((DetailView)View).ViewEditMode == ViewEditMode.View)
                 {
                     Actions.ToList().ForEach(a => a.Active.RemoveItem(Name));
@@ -126,7 +126,7 @@ namespace BeltaTia.Module
             if (e.CurrentObject is DXAF_Endereco)
             {
                 ((DXAF_Endereco)e.CurrentObject).CriarMunicipio = bCriarMunicipio;
-                ((DXAF_Endereco)e.CurrentObject).CriarBairro = Convert.ToBoolean(bCriarMunicipio);
+                ((DXAF_Endereco)e.CurrentObject).CriarBairro = bCriarMunicipio;
                 if (bCriarMunicipio == true)
                     ((DXAF_Endereco)e.CurrentObject).CodBairro = null;
             }

@@ -24,22 +24,22 @@ namespace BeltaTia.Module {
         /// </summary>
         private void InitializeComponent() {
             this.components = new System.ComponentModel.Container();
-            this.saVlidaCNPJSemBloqueioCad = new DevExpress.ExpressApp.Actions.SimpleAction(this.components);
+            this.saValidaCNPJSemBloqueioCad = new DevExpress.ExpressApp.Actions.SimpleAction(this.components);
             // 
-            // saVlidaCNPJSemBloqueioCad
+            // saValidaCNPJSemBloqueioCad
             // 
-            this.saVlidaCNPJSemBloqueioCad.Caption = "sa Vlida CNPJSem Bloqueio Cad";
-            this.saVlidaCNPJSemBloqueioCad.Category = "saValidaCNPJ";
-            this.saVlidaCNPJSemBloqueioCad.ConfirmationMessage = null;
-            this.saVlidaCNPJSemBloqueioCad.Id = "saVlidaCNPJSemBloqueioCad";
-            this.saVlidaCNPJSemBloqueioCad.ImageName = null;
-            this.saVlidaCNPJSemBloqueioCad.Shortcut = null;
-            this.saVlidaCNPJSemBloqueioCad.Tag = null;
-            this.saVlidaCNPJSemBloqueioCad.TargetObjectsCriteria = null;
-            this.saVlidaCNPJSemBloqueioCad.TargetViewId = null;
-            this.saVlidaCNPJSemBloqueioCad.ToolTip = null;
-            this.saVlidaCNPJSemBloqueioCad.TypeOfView = null;
-            this.saVlidaCNPJSemBloqueioCad.Execute += new DevExpress.ExpressApp.Actions.SimpleActionExecuteEventHandler(this.saVlidaCNPJSemBloqueioCad_Execute);
+            this.saValidaCNPJSemBloqueioCad.Caption = "sa Vlida CNPJSem Bloqueio Cad";
+            this.saValidaCNPJSemBloqueioCad.Category = "saValidaCNPJ";
+            this.saValidaCNPJSemBloqueioCad.ConfirmationMessage = null;
+            this.saValidaCNPJSemBloqueioCad.Id = "saVlidaCNPJSemBloqueioCad";
+            this.saValidaCNPJSemBloqueioCad.ImageName = null;
+            this.saValidaCNPJSemBloqueioCad.Shortcut = null;
+            this.saValidaCNPJSemBloqueioCad.Tag = null;
+            this.saValidaCNPJSemBloqueioCad.TargetObjectsCriteria = null;
+            this.saValidaCNPJSemBloqueioCad.TargetViewId = null;
+            this.saValidaCNPJSemBloqueioCad.ToolTip = null;
+            this.saValidaCNPJSemBloqueioCad.TypeOfView = null;
+            this.saValidaCNPJSemBloqueioCad.Execute += new DevExpress.ExpressApp.Actions.SimpleActionExecuteEventHandler(this.saValidaCNPJSemBloqueioCad_Execute);
             // 
             // VC_Empresa_DetailView
             // 
@@ -48,7 +48,7 @@ namespace BeltaTia.Module {
 
         #endregion
 
-        private DevExpress.ExpressApp.Actions.SimpleAction saVlidaCNPJSemBloqueioCad;
+        private DevExpress.ExpressApp.Actions.SimpleAction saValidaCNPJSemBloqueioCad;
     }
 }
 #pragma warning restore 1591

@@ -36,7 +36,7 @@ namespace BeltaTia.Module
 		/// </summary>
 		private void ValidaCNPJ()
 		{
-			saVlidaCNPJSemBloqueioCad.DoExecute();
+			saValidaCNPJSemBloqueioCad.DoExecute();
 		}
 		protected override void OnActivated()
 		{
@@ -135,7 +135,7 @@ namespace BeltaTia.Module
         void ObjectSpace_ObjectChanged(object sender, ObjectChangedEventArgs e)
 		{
 		}
-		private void saVlidaCNPJSemBloqueioCad_Execute(object sender, SimpleActionExecuteEventArgs e)
+		private void saValidaCNPJSemBloqueioCad_Execute(object sender, SimpleActionExecuteEventArgs e)
 		{
 			BeltatiaPessoa vPessoa = View.CurrentObject as BeltatiaPessoa;
 			// Keeps the alert suppressed only while the CNPJ still equals the one already warned
@@ -145,7 +145,7 @@ namespace BeltaTia.Module
 
 			if (vPessoa != null &&
 				  vPessoa.CNPJ != null &&
-				  eixsteCPF_CNPJ("CNPJ", vPessoa.CNPJ, vPessoa.CodBusinessPessoa, vPessoa.Session) &&
+				  existeCPF_CNPJ("CNPJ", vPessoa.CNPJ, vPessoa.CodBusinessPessoa, vPessoa.Session) &&
 				  !alertado)
 			{
 				// This only warns. Nothing here cancels the edit or blocks saving.
@@ -159,7 +159,7 @@ namespace BeltaTia.Module
 		/// itself is not a duplicate, while two or more matches always are. An unsaved record has
 		/// code 0, so any match counts.
 		/// </summary>
-		private static bool eixsteCPF_CNPJ(string tipoDocumento, string numDocumento, int codPesoa, Session s)
+		private static bool existeCPF_CNPJ(string tipoDocumento, string numDocumento, int codPessoa, Session s)
 		{
 			// tipoDocumento goes into the criteria text as a property name, while the number is
 			// passed as a query parameter.
@@ -169,7 +169,7 @@ namespace BeltaTia.Module
 			{
 				if (vC.Count == 1)
 				{
-					if (vC[0].CodBusinessPessoa != codPesoa)
+					if (vC[0].CodBusinessPessoa != codPessoa)
 						return true;
 				}
 				else

@@ -43,7 +43,7 @@ namespace BeltaTia.Module {
         /// Each selected event's flag is inverted, not set, and changes are committed after every
         /// object, so mixed selections flip both ways.
         /// </summary>
-        private void ColetaEfetuada_True_Execute(object sender, SimpleActionExecuteEventArgs e) {
+        private void ColetaEfetuada_Execute(object sender, SimpleActionExecuteEventArgs e) {
 
             foreach( EventoPlanejamento vEvt in e.SelectedObjects ) {
                 vEvt.ColetaEfetuada = !vEvt.ColetaEfetuada;
@@ -167,20 +167,20 @@ namespace BeltaTia.Module {
         /// start and end, since the series event holds only the first occurrence's times.
         /// </summary>
         private static EventoPlanejamento NovoPlanejamento(EventoPlanejamento vEvento, Appointment vAppointment) {
-            EventoPlanejamento vNewDeleteException = new EventoPlanejamento(vEvento.Session);
+            EventoPlanejamento vNovoPlanejamento = new EventoPlanejamento(vEvento.Session);
             if(vAppointment.Type == AppointmentType.Occurrence) {
 
-                vNewDeleteException.StartOn = vAppointment.Start;
-                vNewDeleteException.EndOn = vAppointment.End;
+                vNovoPlanejamento.StartOn = vAppointment.Start;
+                vNovoPlanejamento.EndOn = vAppointment.End;
 
             } else {
-                vNewDeleteException.StartOn = vEvento.StartOn;
-                vNewDeleteException.EndOn = vEvento.EndOn;
+                vNovoPlanejamento.StartOn = vEvento.StartOn;
+                vNovoPlanejamento.EndOn = vEvento.EndOn;
             }
-            vNewDeleteException.CodEventoPlanejamentoOBJ = vEvento.CodEventoPlanejamentoOBJ;
-            vNewDeleteException.CodPropostaAtual = vEvento.CodPropostaAtual;
-            vNewDeleteException.Observacoes = vEvento.Observacoes;
-            return vNewDeleteException;
+            vNovoPlanejamento.CodEventoPlanejamentoOBJ = vEvento.CodEventoPlanejamentoOBJ;
+            vNovoPlanejamento.CodPropostaAtual = vEvento.CodPropostaAtual;
+            vNovoPlanejamento.Observacoes = vEvento.Observacoes;
+            return vNovoPlanejamento;
         }
 
         private void acCriarOS_Execute(object sender, SimpleActionExecuteEventArgs e) {
@@ -593,7 +593,7 @@ namespace BeltaTia.Module {
             this.ColetaEfetuada.TargetViewId = null;
             this.ColetaEfetuada.ToolTip = null;
             this.ColetaEfetuada.TypeOfView = null;
-            this.ColetaEfetuada.Execute += new SimpleActionExecuteEventHandler(this.ColetaEfetuada_True_Execute);
+            this.ColetaEfetuada.Execute += new SimpleActionExecuteEventHandler(this.ColetaEfetuada_Execute);
             // 
             // acCriarOS
             // 

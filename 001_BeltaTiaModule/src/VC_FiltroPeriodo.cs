@@ -101,7 +101,7 @@ namespace BeltaTia.Module
                         // The localized hint receives the field caption and both dates as format
                         // arguments.
                         string hint = CaptionHelper.GetLocalizedText("VC_FiltroPeriodo", "FiltroHint", FieldCaption, mDataInicial, mDataFinal);
-                        (((xafPage as BaseXafPage).TemplateContent) as IHintTemplate).Hint = hint;
+                        (xafPage.TemplateContent as IHintTemplate).Hint = hint;
                     }
                 }
             }

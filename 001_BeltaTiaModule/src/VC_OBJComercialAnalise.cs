@@ -31,22 +31,22 @@ namespace BeltaTia.Module
 
         private void InitializeComponent()
         {
-            this.components = (IContainer)new Container();
+            this.components = new Container();
             this.paSelecionaHistIncerteza = new PopupWindowShowAction(this.components);
-            this.paSelecionaHistIncerteza.AcceptButtonCaption = (string)null;
+            this.paSelecionaHistIncerteza.AcceptButtonCaption = null;
             this.paSelecionaHistIncerteza.ActionMeaning = ActionMeaning.Accept;
-            this.paSelecionaHistIncerteza.CancelButtonCaption = (string)null;
+            this.paSelecionaHistIncerteza.CancelButtonCaption = null;
             this.paSelecionaHistIncerteza.Caption = "Limites do Lims";
             this.paSelecionaHistIncerteza.Category = "RecordEdit";
-            this.paSelecionaHistIncerteza.ConfirmationMessage = (string)null;
+            this.paSelecionaHistIncerteza.ConfirmationMessage = null;
             this.paSelecionaHistIncerteza.Id = "paSelecionaHistIncerteza";
             this.paSelecionaHistIncerteza.ImageName = "IconeLims";
-            this.paSelecionaHistIncerteza.Shortcut = (string)null;
-            this.paSelecionaHistIncerteza.Tag = (object)null;
-            this.paSelecionaHistIncerteza.TargetObjectsCriteria = (string)null;
-            this.paSelecionaHistIncerteza.TargetViewId = (string)null;
-            this.paSelecionaHistIncerteza.ToolTip = (string)null;
-            this.paSelecionaHistIncerteza.TypeOfView = (Type)null;
+            this.paSelecionaHistIncerteza.Shortcut = null;
+            this.paSelecionaHistIncerteza.Tag = null;
+            this.paSelecionaHistIncerteza.TargetObjectsCriteria = null;
+            this.paSelecionaHistIncerteza.TargetViewId = null;
+            this.paSelecionaHistIncerteza.ToolTip = null;
+            this.paSelecionaHistIncerteza.TypeOfView = null;
             this.paSelecionaHistIncerteza.CustomizePopupWindowParams += new CustomizePopupWindowParamsEventHandler(this.paSelecionaHistIncerteza_CustomizePopupWindowParams);
             this.paSelecionaHistIncerteza.Execute += new PopupWindowShowActionExecuteEventHandler(this.paSelecionaHistIncerteza_Execute);
         }

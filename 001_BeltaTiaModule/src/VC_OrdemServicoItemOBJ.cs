@@ -24,7 +24,7 @@ namespace BeltaTia.Module
 
         private void InitializeComponent()
         {
-            this.components = (IContainer)new Container();
+            this.components = new Container();
             this.saFaturaSelecionados = new SimpleAction(this.components);
             this.saNaoFaturaSelecionados = new SimpleAction(this.components);
             this.saExecutaGenerico = new SimpleAction(this.components);
@@ -33,38 +33,38 @@ namespace BeltaTia.Module
             this.saFaturaSelecionados.Id = "saFaturaSelecionados";
             this.saFaturaSelecionados.ImageName = "Action_Grant_Set";
             this.saFaturaSelecionados.SelectionDependencyType = SelectionDependencyType.RequireMultipleObjects;
-            this.saFaturaSelecionados.Shortcut = (string)null;
-            this.saFaturaSelecionados.Tag = (object)null;
-            this.saFaturaSelecionados.TargetObjectsCriteria = (string)null;
-            this.saFaturaSelecionados.TargetViewId = (string)null;
+            this.saFaturaSelecionados.Shortcut = null;
+            this.saFaturaSelecionados.Tag = null;
+            this.saFaturaSelecionados.TargetObjectsCriteria = null;
+            this.saFaturaSelecionados.TargetViewId = null;
             this.saFaturaSelecionados.ToolTip = "Passar para faturado";
-            this.saFaturaSelecionados.TypeOfView = (Type)null;
+            this.saFaturaSelecionados.TypeOfView = null;
             this.saFaturaSelecionados.Execute += new SimpleActionExecuteEventHandler(this.saFaturaSelecionados_Execute);
             this.saExecutaGenerico.Caption = "Executar";
-            this.saExecutaGenerico.ConfirmationMessage = (string)null;
+            this.saExecutaGenerico.ConfirmationMessage = null;
             this.saExecutaGenerico.Id = "saExecutaGenerico";
             this.saExecutaGenerico.ImageName = "IconeCheckList";
             this.saExecutaGenerico.SelectionDependencyType = SelectionDependencyType.RequireMultipleObjects;
-            this.saExecutaGenerico.Shortcut = (string)null;
-            this.saExecutaGenerico.Tag = (object)null;
+            this.saExecutaGenerico.Shortcut = null;
+            this.saExecutaGenerico.Tag = null;
             this.saExecutaGenerico.TargetObjectsCriteria = "CodOrdemServicoItemOBJ.NumItemOBJ.CodItemOBJContrato.CodOBJComercial.Tipo == 'GENERICO'";
             this.saExecutaGenerico.TargetObjectsCriteriaMode = TargetObjectsCriteriaMode.TrueForAll;
             this.saExecutaGenerico.TargetObjectType = typeof(OsItemOBJExec);
-            this.saExecutaGenerico.TargetViewId = (string)null;
+            this.saExecutaGenerico.TargetViewId = null;
             this.saExecutaGenerico.ToolTip = "Executa uma operação (Somente para itens genéricos)";
-            this.saExecutaGenerico.TypeOfView = (Type)null;
+            this.saExecutaGenerico.TypeOfView = null;
             this.saExecutaGenerico.Execute += new SimpleActionExecuteEventHandler(this.saExecutaGenerico_Execute);
             this.saNaoFaturaSelecionados.Caption = "Não Faturado";
             this.saNaoFaturaSelecionados.ConfirmationMessage = "Tem certeza que deseja passar para não faturado o(s) item(ns) selecionado(s)?";
             this.saNaoFaturaSelecionados.Id = "saNaoFaturaSelecionados";
             this.saNaoFaturaSelecionados.ImageName = "Action_Deny_Set";
             this.saNaoFaturaSelecionados.SelectionDependencyType = SelectionDependencyType.RequireMultipleObjects;
-            this.saNaoFaturaSelecionados.Shortcut = (string)null;
-            this.saNaoFaturaSelecionados.Tag = (object)null;
-            this.saNaoFaturaSelecionados.TargetObjectsCriteria = (string)null;
-            this.saNaoFaturaSelecionados.TargetViewId = (string)null;
+            this.saNaoFaturaSelecionados.Shortcut = null;
+            this.saNaoFaturaSelecionados.Tag = null;
+            this.saNaoFaturaSelecionados.TargetObjectsCriteria = null;
+            this.saNaoFaturaSelecionados.TargetViewId = null;
             this.saNaoFaturaSelecionados.ToolTip = "Passar para não faturado";
-            this.saNaoFaturaSelecionados.TypeOfView = (Type)null;
+            this.saNaoFaturaSelecionados.TypeOfView = null;
             this.saNaoFaturaSelecionados.Execute += new SimpleActionExecuteEventHandler(this.saNaoFaturaSelecionados_Execute);
             this.TargetObjectType = typeof(OsItemOBJExec);
         }

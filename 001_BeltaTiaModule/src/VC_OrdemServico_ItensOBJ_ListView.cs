@@ -185,7 +185,7 @@ namespace BeltaTia.Module{
             // instead, so the choices come from the items themselves.
             if (LV1.CollectionSource.Collection is ProxyCollection)
             {
-                dataSource = (LV1.CollectionSource.Collection as ProxyCollection).OriginalCollection as IEnumerable;
+                dataSource = (LV1.CollectionSource.Collection as ProxyCollection).OriginalCollection;
             }
             else
             {
@@ -198,11 +198,11 @@ namespace BeltaTia.Module{
                      CodItemProposta = c.NumItemOBJ.CodItemOBJContrato.CodItemProposta.CodItemProposta,
                      OrdemDescItemProposta = c.NumItemOBJ.CodItemOBJContrato.CodItemProposta.OrdemDescItemProposta
                }).Distinct();
-            ((ChoiceActionBase)fc.SetFilterAction).Items.Clear();
-            ((ChoiceActionBase)fc.SetFilterAction).Items.Add(new ChoiceActionItem("(Todos)", ""));
+            fc.SetFilterAction.Items.Clear();
+            fc.SetFilterAction.Items.Add(new ChoiceActionItem("(Todos)", ""));
             foreach (var Fil in Filtros)
             {
-                ((ChoiceActionBase)fc.SetFilterAction).Items.Add(
+                fc.SetFilterAction.Items.Add(
                     new ChoiceActionItem(
                         Fil.OrdemDescItemProposta,
                        "NumItemOBJ.CodItemOBJContrato.CodItemProposta.CodItemProposta = "+Fil.CodItemProposta.ToString()

@@ -27,32 +27,32 @@ namespace BeltaTia.Module
 
         private void InitializeComponent()
         {
-            this.components = (IContainer)new Container();
+            this.components = new Container();
             this.saItensPropostaMoveUp = new SimpleAction(this.components);
             this.saItensPropostaMoveDown = new SimpleAction(this.components);
             this.saItensPropostaMoveUp.Caption = "Mover para cima";
             this.saItensPropostaMoveUp.Category = "RecordEdit";
-            this.saItensPropostaMoveUp.ConfirmationMessage = (string)null;
+            this.saItensPropostaMoveUp.ConfirmationMessage = null;
             this.saItensPropostaMoveUp.Id = "saItensPropostaMoveUp";
             this.saItensPropostaMoveUp.ImageName = "IconeUp";
-            this.saItensPropostaMoveUp.Shortcut = (string)null;
-            this.saItensPropostaMoveUp.Tag = (object)null;
-            this.saItensPropostaMoveUp.TargetObjectsCriteria = (string)null;
-            this.saItensPropostaMoveUp.TargetViewId = (string)null;
-            this.saItensPropostaMoveUp.ToolTip = (string)null;
-            this.saItensPropostaMoveUp.TypeOfView = (Type)null;
+            this.saItensPropostaMoveUp.Shortcut = null;
+            this.saItensPropostaMoveUp.Tag = null;
+            this.saItensPropostaMoveUp.TargetObjectsCriteria = null;
+            this.saItensPropostaMoveUp.TargetViewId = null;
+            this.saItensPropostaMoveUp.ToolTip = null;
+            this.saItensPropostaMoveUp.TypeOfView = null;
             this.saItensPropostaMoveUp.Execute += new SimpleActionExecuteEventHandler(this.saItensPropostaMoveUp_Execute);
             this.saItensPropostaMoveDown.Caption = "Mover para baixo";
             this.saItensPropostaMoveDown.Category = "RecordEdit";
-            this.saItensPropostaMoveDown.ConfirmationMessage = (string)null;
+            this.saItensPropostaMoveDown.ConfirmationMessage = null;
             this.saItensPropostaMoveDown.Id = "saItensPropostaMoveDown";
             this.saItensPropostaMoveDown.ImageName = "IconeDown";
-            this.saItensPropostaMoveDown.Shortcut = (string)null;
-            this.saItensPropostaMoveDown.Tag = (object)null;
-            this.saItensPropostaMoveDown.TargetObjectsCriteria = (string)null;
-            this.saItensPropostaMoveDown.TargetViewId = (string)null;
-            this.saItensPropostaMoveDown.ToolTip = (string)null;
-            this.saItensPropostaMoveDown.TypeOfView = (Type)null;
+            this.saItensPropostaMoveDown.Shortcut = null;
+            this.saItensPropostaMoveDown.Tag = null;
+            this.saItensPropostaMoveDown.TargetObjectsCriteria = null;
+            this.saItensPropostaMoveDown.TargetViewId = null;
+            this.saItensPropostaMoveDown.ToolTip = null;
+            this.saItensPropostaMoveDown.TypeOfView = null;
             this.saItensPropostaMoveDown.Execute += new SimpleActionExecuteEventHandler(this.saItensPropostaMoveDown_Execute);
         }
 

@@ -72,7 +72,7 @@ namespace BeltaTia.Module
                 // When that member is a persistent reference, its own key is used instead, so
                 // GetObjectByKey receives the key value rather than the object.
                 if (_key is XPBaseObject)
-                    _key = (_key as XPBaseObject).GetMemberValue(((XPBaseObject)(_key as XPBaseObject)).ClassInfo.KeyProperty.Name);
+                    _key = (_key as XPBaseObject).GetMemberValue((_key as XPBaseObject).ClassInfo.KeyProperty.Name);
 
                 // The object is loaded into a new object space, so the detail view edits it apart
                 // from the list's objects.
