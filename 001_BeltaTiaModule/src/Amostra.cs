@@ -269,7 +269,7 @@ namespace BeltaTia.Module {
         /// Faturada; a sample with items not yet billed never does.
         /// </summary>
         [NonPersistent, VisibleInDetailView(false), VisibleInListView(false), VisibleInLookupListView(false)]
-        public StatusOrdemSevico StatusOS {
+        public StatusOrdemServico StatusOS {
             get {
                 long total_executadas = 0;
                 long total_faturadas = 0;
@@ -283,13 +283,13 @@ namespace BeltaTia.Module {
                 }
                 // For example, with 3 items, 2 executed and 1 billed, the result is Executando.
                 if (total_executadas == 0)
-                    return StatusOrdemSevico.Pendente;
+                    return StatusOrdemServico.Pendente;
                 else if (total_faturadas == total)
-                    return StatusOrdemSevico.Faturada;
+                    return StatusOrdemServico.Faturada;
                 else if (total_executadas == total)
-                    return StatusOrdemSevico.Executada;
+                    return StatusOrdemServico.Executada;
 
-                return StatusOrdemSevico.Executando;
+                return StatusOrdemServico.Executando;
             }
         }
     }

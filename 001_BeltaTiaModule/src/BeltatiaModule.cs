@@ -120,7 +120,7 @@ namespace BeltaTia.Module
             typeof(DevExpress.Persistent.Validation.IRuleBaseProperties));
             ValidationRulesRegistrator.RegisterRule(moduleManager, typeof(FornecedorDXAFRule),
             typeof(DevExpress.Persistent.Validation.IRuleBaseProperties));           
-            ValidationRulesRegistrator.RegisterRule(moduleManager, typeof(OBJCOmercialPacoteRule),
+            ValidationRulesRegistrator.RegisterRule(moduleManager, typeof(OBJComercialPacoteRule),
              typeof(DevExpress.Persistent.Validation.IRuleBaseProperties));
 
             

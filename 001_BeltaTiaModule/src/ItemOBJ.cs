@@ -122,7 +122,7 @@ namespace BeltaTia.Module {
             }
         }
 
-        public bool ValorMinomoAtingido
+        public bool ValorMinimoAtingido
         {
             get
             {

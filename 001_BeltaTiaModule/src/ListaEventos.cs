@@ -57,11 +57,11 @@ namespace BeltaTia.Module
       set { _FiltroInicio = value; }
     }
 
-    private bool _FiltroSomentePanejamento;
-    public bool FiltroSomentePanejamento
+    private bool _FiltroSomentePlanejamento;
+    public bool FiltroSomentePlanejamento
     {
-      get { return _FiltroSomentePanejamento; }
-      set { _FiltroSomentePanejamento = value; }
+      get { return _FiltroSomentePlanejamento; }
+      set { _FiltroSomentePlanejamento = value; }
     }
 
     private BindingList<EventoPlanejamentoAppointment> _Lista;
@@ -137,7 +137,7 @@ namespace BeltaTia.Module
 
         bool add = true;
         // With the planning-only flag set, events already linked to a service order are left out.
-        if (FiltroSomentePanejamento)
+        if (FiltroSomentePlanejamento)
         {
           add = eo.CodOrdemServico == null;
         }

@@ -376,7 +376,7 @@ namespace BeltaTia.Module {
         [VisibleInListView(false)]
         [VisibleInLookupListView(false)]
         [VisibleInDetailView(false)]
-        public StatusOrdemSevico Status
+        public StatusOrdemServico Status
         {
             // Only items that are not generic count. Despite its name, qtdPendente counts items
             // whose status is Executada; qtdFaturada counts those whose status is Faturada.
@@ -391,10 +391,10 @@ namespace BeltaTia.Module {
                     if (item.NumItemOBJ.CodItemOBJ.AsItemOBJGenerico == null)
                     {
                         qtdTotal++;
-                        if (item.Status == StatusOrdemSevico.Executada)
+                        if (item.Status == StatusOrdemServico.Executada)
                             qtdPendente++;
 
-                        if (item.Status == StatusOrdemSevico.Faturada)
+                        if (item.Status == StatusOrdemServico.Faturada)
                             qtdFaturada++;
                     }
                 }
@@ -404,15 +404,15 @@ namespace BeltaTia.Module {
                 // executed gives Executada, and so do 2 executed and 2 billed; 4 billed gives
                 // Faturada.
                 if (qtdPendente == 0 && qtdFaturada == 0)
-                    return StatusOrdemSevico.Pendente;
+                    return StatusOrdemServico.Pendente;
 
                 if (qtdFaturada == qtdTotal)
-                    return StatusOrdemSevico.Faturada;
+                    return StatusOrdemServico.Faturada;
 
                 if (qtdPendente + qtdFaturada == qtdTotal)
-                    return StatusOrdemSevico.Executada;
+                    return StatusOrdemServico.Executada;
 
-                return StatusOrdemSevico.Executando;
+                return StatusOrdemServico.Executando;
                 
             }
         }

@@ -254,7 +254,7 @@ namespace BeltaTia.Module
         #region PersistentAlias 
 
         [NonPersistent, VisibleInListView(false), VisibleInLookupListView(false), VisibleInDetailView(false)]
-        public StatusOrdemSevico Status
+        public StatusOrdemServico Status
         {
             get
             {
@@ -276,15 +276,15 @@ namespace BeltaTia.Module
                     }
                 } 
                 if (executadas == 0)
-                    return StatusOrdemSevico.Pendente;
+                    return StatusOrdemServico.Pendente;
                 // Checked before the all-executed test, so an item whose operations are all billed
                 // reads Faturada; one with operations still pending or unbilled does not.
                 if (faturadas == total)
-                    return StatusOrdemSevico.Faturada;
+                    return StatusOrdemServico.Faturada;
                 else if (executadas == total)
-                    return StatusOrdemSevico.Executada;
+                    return StatusOrdemServico.Executada;
                 else
-                    return StatusOrdemSevico.Executando;
+                    return StatusOrdemServico.Executando;
             }
         }
 

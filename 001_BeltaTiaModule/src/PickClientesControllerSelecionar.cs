@@ -130,7 +130,7 @@ namespace BeltaTia.Module
             }
 
             // The refresh runs whether or not the add loop failed.
-            classePrincipal.MasterViewConbtroller.View.Refresh();
+            classePrincipal.MasterViewController.View.Refresh();
         }
     }
 }

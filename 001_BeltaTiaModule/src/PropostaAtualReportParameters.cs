@@ -17,7 +17,7 @@ namespace BeltaTia.Module
     /// into criteria for proposal reports.
     /// </summary>
     [NonPersistent]
-    public class PropostaAtualReportParameters : ReportParametersObjectBase, IProperyChanged
+    public class PropostaAtualReportParameters : ReportParametersObjectBase, IPropertyChanged
     {
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace BeltaTia.Module
     /// whose Tipo is PASTA.
     /// </summary>
     [NonPersistent()]
-    public class RPProdutos : ReportParametersObjectBase, IProperyChanged
+    public class RPProdutos : ReportParametersObjectBase, IPropertyChanged
     {
         /// <summary>
         /// The product picker tells which property its list changed; the form reads it again.

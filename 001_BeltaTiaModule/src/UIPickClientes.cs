@@ -28,7 +28,7 @@ namespace BeltaTia.Module{
         public RPCotacoes currentObject;
 
         private ViewController _MasterViewController;
-        public ViewController MasterViewConbtroller {
+        public ViewController MasterViewController {
             get { return _MasterViewController; }
             set { _MasterViewController = value; }
         }
@@ -49,7 +49,7 @@ namespace BeltaTia.Module{
             
             UIPickClientes un = new UIPickClientes();
             un.Clientes = ListaEmpresas;
-            un.MasterViewConbtroller = vc;
+            un.MasterViewController = vc;
             un.currentObject = current;
 
             // Show the target View in a Popup Window.

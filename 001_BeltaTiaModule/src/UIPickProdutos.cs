@@ -40,7 +40,7 @@ namespace BeltaTia.Module
             set;
         }
 
-        public ViewController MasterViewConbtroller
+        public ViewController MasterViewController
         {
             get { return _MasterViewController; }
             set { _MasterViewController = value; }
@@ -58,7 +58,7 @@ namespace BeltaTia.Module
             UIPickProdutos criterios = new UIPickProdutos();
             criterios.PickLabelProperty = LabelProperty;
             criterios.PickObjectHolder = vc.View.CurrentObject;
-            criterios.MasterViewConbtroller = vc;
+            criterios.MasterViewController = vc;
             // The type checks run in sequence, so if a type matched more than one check the last
             // match would win.
             if (vc.View.CurrentObject is PropostaAtualReportParameters)
@@ -134,9 +134,9 @@ namespace BeltaTia.Module
             }
             // Tells the holder that its label property changed so the summary text is rebuilt
             // after the list edit.
-            if (criterios.PickObjectHolder is IProperyChanged)
+            if (criterios.PickObjectHolder is IPropertyChanged)
             {
-                (criterios.PickObjectHolder as IProperyChanged).ChangedProperty(criterios.PickLabelProperty);
+                (criterios.PickObjectHolder as IPropertyChanged).ChangedProperty(criterios.PickLabelProperty);
             }
         }
 
@@ -188,9 +188,9 @@ namespace BeltaTia.Module
                         criterios.Produtos.Add(u);
                     }
                 }
-                if (criterios.PickObjectHolder is IProperyChanged)
+                if (criterios.PickObjectHolder is IPropertyChanged)
                 {
-                    (criterios.PickObjectHolder as IProperyChanged).ChangedProperty(criterios.PickLabelProperty);
+                    (criterios.PickObjectHolder as IPropertyChanged).ChangedProperty(criterios.PickLabelProperty);
                 }
 
             }
@@ -203,7 +203,7 @@ namespace BeltaTia.Module
 
             // Runs even after an error, so the master view always reflects what actually got
             // added.
-            criterios.MasterViewConbtroller.View.Refresh();
+            criterios.MasterViewController.View.Refresh();
         }
     }
 }

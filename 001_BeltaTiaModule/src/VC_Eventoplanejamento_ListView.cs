@@ -373,7 +373,7 @@ namespace BeltaTia.Module {
                     // The chosen end date is stretched to 23:59:59 so events on that last day are
                     // included.
                     vLista.FiltroFim = vPeriodoObj.DhFim.Date.Add( new TimeSpan( 23, 59, 59 ) );
-                    vLista.FiltroSomentePanejamento = true;
+                    vLista.FiltroSomentePlanejamento = true;
                     vLista.FiltrarEventos(null);
 
                     CollectionSource vColecao = new CollectionSource(vAuxOs, typeof(EventoPlanejamentoAppointment));

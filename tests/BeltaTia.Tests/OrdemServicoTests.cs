@@ -93,19 +93,19 @@ namespace BeltaTia.Tests
             item.CodItemOBJContrato.ValorUnitarioDesconto = 100m; lp.NumItemOBJ.CodItemOBJContrato.ValorUnitarioDesconto = 80m;
             Assert.Equal(new object[] { 3, 8, 1, 800m }, new object[] { item.QtdFaturado, item.QtdAFaturar, item.QtdExecutadoNaoFaturado, item.ValorAFaturar });
             Assert.Equal(800m + 10 * 80m, o.CodPropostaAtual.CodPropostaContrato.ValorAFaturar);
-            Assert.Equal(StatusOrdemSevico.Faturada, e[0].AsOsItemOBJExecAmostra.Amostra.StatusOS);
+            Assert.Equal(StatusOrdemServico.Faturada, e[0].AsOsItemOBJExecAmostra.Amostra.StatusOS);
             // A second operation of the sample, not executed yet: the sample is still being executed.
             var e2 = os.CreateObject<OsItemOBJExecAmostra>(); e2.Amostra = e[0].AsOsItemOBJExecAmostra.Amostra;
             l.OsItemOBJExecs.Add(e2);
-            Assert.Equal(StatusOrdemSevico.Executando, e2.Amostra.StatusOS);
-            Assert.Equal(StatusOrdemSevico.Pendente, o.Status);
+            Assert.Equal(StatusOrdemServico.Executando, e2.Amostra.StatusOS);
+            Assert.Equal(StatusOrdemServico.Pendente, o.Status);
             lp.OsItemOBJExecs[0].Executado = true;
-            Assert.Equal(StatusOrdemSevico.Executando, lp.Status);
+            Assert.Equal(StatusOrdemServico.Executando, lp.Status);
             lp.OsItemOBJExecs[1].Executado = true;
-            Assert.Equal(StatusOrdemSevico.Executada, p.Status);
+            Assert.Equal(StatusOrdemServico.Executada, p.Status);
             foreach (var x in lp.OsItemOBJExecs) x.Faturado = true;
-            Assert.Equal(StatusOrdemSevico.Faturada, lp.Status);
-            Assert.Equal(StatusOrdemSevico.Faturada, p.Status);
+            Assert.Equal(StatusOrdemServico.Faturada, lp.Status);
+            Assert.Equal(StatusOrdemServico.Faturada, p.Status);
             Assert.True(p.todosFaturados);
         }
 

@@ -294,7 +294,7 @@ namespace BeltaTia.Tests
             esperado.AddRange(new[] { dia10, dia10.AddMonths(1) }.Where(x => x < d.Date.AddDays(22)));
             Assert.Equal(esperado.OrderBy(x => x), lista.Lista.Select(a => a.DhEvento));
             Assert.Equal(semanal.Oid, lista.Lista.Single(a => a.DhEvento == d.AddDays(14).AddHours(4)).CodEventoPlanejamento.Oid);
-            lista.FiltroSomentePanejamento = true;
+            lista.FiltroSomentePlanejamento = true;
             lista.FiltrarEventos(null);
             Assert.DoesNotContain(d.AddDays(21).AddHours(6), lista.Lista.Select(a => a.DhEvento));
         }

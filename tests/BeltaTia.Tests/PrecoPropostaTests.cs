@@ -167,7 +167,7 @@ namespace BeltaTia.Tests
                 Assert.Equal(new decimal?[] { 75, 63.75m, 15, 63.75m }, new[] { l.ValorUnitario, l.Valor, l.DescontoConsiderado, l.ValorUnitarioDesconto });
                 l.ValorMinimo = 70;
                 l.RecalcularValorSubItem();
-                Assert.True(l.ValorMinomoAtingido);
+                Assert.True(l.ValorMinimoAtingido);
                 Assert.Equal(new decimal?[] { 70, 6.666667m, 70 }, new[] { l.Valor, Math.Round(l.DescontoConsiderado, 6), Math.Round(l.ValorUnitarioDesconto.Value, 6) });
             }
             // Without the setting the stored unit price and considered discount apply.

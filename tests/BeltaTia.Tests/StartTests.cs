@@ -27,7 +27,7 @@ namespace BeltaTia.Tests
             Assert.IsAssignableFrom<IModelShowDetailView>(application.Model.Views["Usuario_ListView"]);
             Assert.IsAssignableFrom<IModelVisibleInRegraAcesso>(application.Model.BOModel.GetClass(typeof(Usuario)));
             Assert.Contains(Validator.RuleSet.RegisteredRules, r => r is BeltatiaPessoaRule);
-            Assert.Contains(Validator.RuleSet.RegisteredRules, r => r is OBJCOmercialPacoteRule);
+            Assert.Contains(Validator.RuleSet.RegisteredRules, r => r is OBJComercialPacoteRule);
         }
 
         [Fact]

@@ -88,7 +88,7 @@ namespace BeltaTia.Tests
             XafApplication app = fixture.CreateApplication();
             try
             {
-                var language = (SingleChoiceAction)Ui.Show(app, Ui.List(app, typeof(Matriz))).GetController<WC_MudaLigua>().Actions["scEscolheLingua"];
+                var language = (SingleChoiceAction)Ui.Show(app, Ui.List(app, typeof(Matriz))).GetController<WC_MudaLingua>().Actions["scEscolheLingua"];
                 language.DoExecute(language.Items.Single(i => (string)i.Data == "en"));
                 Assert.Equal("en", Thread.CurrentThread.CurrentUICulture.Name);
                 Assert.Equal("en-US", Thread.CurrentThread.CurrentCulture.Name);

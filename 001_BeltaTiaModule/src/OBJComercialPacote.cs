@@ -279,7 +279,7 @@ namespace BeltaTia.Module
     }
 
     [CodeRule]
-    public class OBJCOmercialPacoteRule : RuleBase<OBJComercialPacote>
+    public class OBJComercialPacoteRule : RuleBase<OBJComercialPacote>
     {
         public override ReadOnlyCollection<string> UsedProperties
         {
@@ -289,14 +289,14 @@ namespace BeltaTia.Module
             }
         }
 
-        public OBJCOmercialPacoteRule()
+        public OBJComercialPacoteRule()
             : base("ValidaPrecos", "Save")
         {
             // The rule must also run when ValorMinimo is zero.
             Properties.SkipNullOrEmptyValues = false;
         }
 
-        public OBJCOmercialPacoteRule(IRuleBaseProperties properties)
+        public OBJComercialPacoteRule(IRuleBaseProperties properties)
             : base(properties)
         {
             properties.SkipNullOrEmptyValues = false;

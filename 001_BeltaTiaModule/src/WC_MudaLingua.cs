@@ -16,13 +16,13 @@ using DevExpress.ExpressApp.Localization;
 
 namespace BeltaTia.Module
 {    
-    public class WC_MudaLigua : ViewController
+    public class WC_MudaLingua : ViewController
     {
         private System.ComponentModel.IContainer components;
 
         private SingleChoiceAction scEscolheLingua;
 
-        public WC_MudaLigua()
+        public WC_MudaLingua()
         {
             InitializeComponent();
             RegisterActions(components);

@@ -15,7 +15,7 @@ namespace BeltaTia.Module
     /// <summary>
     /// Explicit values keep the stored numbers fixed if members are reordered.
     /// </summary>
-    public enum StatusOrdemSevico
+    public enum StatusOrdemServico
     {
         Pendente = 0,
         Executando = 1,

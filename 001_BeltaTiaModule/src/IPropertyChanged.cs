@@ -9,7 +9,7 @@ namespace BeltaTia.Module
     /// <summary>
     /// Receives a notification with the name of a property that changed.
     /// </summary>
-    public interface IProperyChanged
+    public interface IPropertyChanged
     {
         void ChangedProperty(string propertyName);
     }
