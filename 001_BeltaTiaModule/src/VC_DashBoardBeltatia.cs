@@ -1,6 +1,0 @@
-namespace BeltaTia.Module {
-	using DevExpress.ExpressApp;
-	using DevExpress.ExpressApp.Actions;
-	using DevExpress.Persistent.Base;
-	using DevExpress.Data.Filtering;
-}
