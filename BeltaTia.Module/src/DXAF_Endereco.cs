@@ -72,7 +72,7 @@ namespace BeltaTia.Module
             {
                 if (_CodUF == null && CodEstado != null)
                 {
-                    _CodUF = Session.FindObject<Cep_UFs>(new BinaryOperator("Sigla", CodEstado.AbrevEstado)); ;
+                    _CodUF = Session.FindObject<Cep_UFs>(new BinaryOperator("Sigla", CodEstado.AbrevEstado));
                 }
                 return _CodUF;
             }

@@ -85,7 +85,7 @@ namespace BeltaTia.Module
                 {
                     result = CodEventoPlanejamentoOBJ.ResponsavelOS;
                 }
-                return result; ;
+                return result;
             }
             // The value is written to both holders so they stay the same.
             set

@@ -340,7 +340,7 @@ namespace BeltaTia.Module
 			get
 			{
 				decimal BuyingPriceTotal = 0;
-				decimal customPriceTotal = 0;
+				decimal salePriceTotal = 0;
 				decimal Margem = 0;
 
 				foreach (ItemOBJ ITEM in OBJs)
@@ -356,15 +356,15 @@ namespace BeltaTia.Module
 								if (_salePrice != 0)
 								{
 									BuyingPriceTotal += ip.Custo;
-									customPriceTotal += _salePrice;
+									salePriceTotal += _salePrice;
 								}
 							}
 						}
 					}
 				}
-				if (customPriceTotal != (decimal)0 && BuyingPriceTotal != (decimal)0)
+				if (salePriceTotal != (decimal)0 && BuyingPriceTotal != (decimal)0)
 				{
-					Margem = (1 - (BuyingPriceTotal / customPriceTotal)) * 100;
+					Margem = (1 - (BuyingPriceTotal / salePriceTotal)) * 100;
 				}
 
 				return Margem;

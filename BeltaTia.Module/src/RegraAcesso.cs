@@ -73,7 +73,7 @@ namespace BeltaTia.Module {
         [Association("RelUsuarioRegraAcesso", UseAssociationNameAsIntermediateTableName = true)]
         public XPCollection<Usuario> Usuarios {
             get {
-                return GetCollection<Usuario>("Usuarios"); ;
+                return GetCollection<Usuario>("Usuarios");
             }
         }
 

@@ -161,7 +161,7 @@ namespace BeltaTia.Module {
                 // Only the next six months from now are checked, so conflicts before now or beyond
                 // six months are never listed, even for recurring events.
                 TimeInterval visibleInterval = new TimeInterval(DateTime.Now, DateTime.Now.AddMonths(6));
-                AppointmentBaseCollection allOccurrancesEventoPlanejamento;
+                AppointmentBaseCollection allOccurrencesEventoPlanejamento;
                 // Get All occurrence eventos planejamento
                 AppointmentBaseCollection appointmentBaseCollection0 = eventoPlanejamentoScheduler.Storage.GetAppointments(visibleInterval);
                 // Create collection ui
@@ -182,15 +182,15 @@ namespace BeltaTia.Module {
                     // range values of the object, not from what is stored.
                     OccurrenceCalculator calc = OccurrenceCalculator.CreateInstance(recInfo);
                     // varios eventos repetitivos.
-                    allOccurrancesEventoPlanejamento = calc.CalcOccurrences(visibleInterval, pattern);
+                    allOccurrencesEventoPlanejamento = calc.CalcOccurrences(visibleInterval, pattern);
                 } else { // Evento unico: ponto no tempo.
                     // Create a simple appointment.
                     Appointment pattern = new Appointment(AppointmentType.Normal);
                     // Assign info to the pattern.
                     pattern.Start = eventoPlanejamento.StartOn;
                     pattern.End = eventoPlanejamento.EndOn;
-                    allOccurrancesEventoPlanejamento = new AppointmentBaseCollection();
-                    allOccurrancesEventoPlanejamento.Add(pattern);
+                    allOccurrencesEventoPlanejamento = new AppointmentBaseCollection();
+                    allOccurrencesEventoPlanejamento.Add(pattern);
                 }
                 // The list is replaced on every run, so conflicts from an earlier check do not
                 // accumulate.
@@ -200,7 +200,7 @@ namespace BeltaTia.Module {
                 // are possible.
                 foreach(Appointment appt0 in appointmentBaseCollection0) {
                     // Verifica periodo existente no intervalo de tempo das ocorrencias
-                    foreach(Appointment appt1 in allOccurrancesEventoPlanejamento) {
+                    foreach(Appointment appt1 in allOccurrencesEventoPlanejamento) {
                             if (OverlappingPeriods(appt1.Start,appt1.End, appt0.Start, appt0.End)) {
                                 UIEventosConflitos uiEventosConflitos = ObjectSpace.CreateObject<UIEventosConflitos>();
                                 uiEventosConflitos.StartOn = appt0.Start;
