@@ -240,6 +240,7 @@ namespace BeltaTia.Tests
                 Acao<SimpleAction>(form, "saReprovado").DoExecute();
                 app.ShowViewStrategy.LastShownWindow.GetController<DialogController>().CancelAction.DoExecute();
                 Assert.Equal(AnaliseCriticaStatus.Aguardando, ((PropertyEditor)((DetailView)form.View).FindItem("Status")).ControlValue);
+                Assert.True(Acao<SimpleAction>(Lista(form), "saSim").Enabled);
                 // Answered Yes, the reject is concluded as rejected.
                 Acao<SimpleAction>(form, "saReprovado").DoExecute();
                 app.ShowViewStrategy.LastShownWindow.GetController<DialogController>().AcceptAction.DoExecute();

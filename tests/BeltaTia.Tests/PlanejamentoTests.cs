@@ -175,9 +175,13 @@ namespace BeltaTia.Tests
             EventoPlanejamento serie = Evento(d, Semanal(d));
             Evento(d.AddHours(3));
             os.CommitChanges();
-            Acao(Aninhada("CodPropostaAtual.Eventos").Frame, "saCriarOSLote").DoExecute();
+            ListPropertyEditor eventos = Aninhada("CodPropostaAtual.Eventos");
+            Acao(eventos.Frame, "saCriarOSLote").DoExecute();
             Periodo(d.Date, d.Date.AddDays(7));
             Assert.Equal(new[] { "Sucesso", "Sucesso", "Sucesso" }, Linhas<EventoPlanejamentoAppointment>().Select(a => a.DescLabel));
+            // Closing the results reads the contract's events again: those the batch deleted are gone.
+            app.ShowViewStrategy.LastShownWindow.GetController<DialogController>().AcceptAction.DoExecute();
+            Assert.Equal(fixture.Scalar("select count(*) from event where codpropostaatual = " + c.CodPropostaAtual.CodPropostaAtual), (long)eventos.ListView.CollectionSource.List.Count);
             Assert.Equal("4,4,2,2", fixture.Scalar("select string_agg(i.qtd::text, ',' order by o.dhexecucao, i.numitemobj) from ordemservicoitemobj i join ordemservico o on o.codordemservico = i.codordemservico where o.codpropostaatual = " + c.CodPropostaAtual.CodPropostaAtual));
             SchedulerListEditor ed;
             Lista(out ed);

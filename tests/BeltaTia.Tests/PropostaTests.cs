@@ -261,6 +261,15 @@ namespace BeltaTia.Tests
             ItemOBJ linhaC = Atual(w).Itens[0].OBJs[0];
             Assert.Same(linhaC, linhaC.NumItemOBJ.CodItemOBJContrato);
             Assert.Contains("Não é possivel apagar itens de um contrato", Assert.ThrowsAny<Exception>(() => w.View.ObjectSpace.Delete(linhaC)).Message);
+            // A cancelled contract is deleted with its versions and their lines.
+            w.View.ObjectSpace.Rollback();
+            Exec(w, "saCancelarContrato");
+            Window caixa = app.ShowViewStrategy.LastShownWindow;
+            ((UIInputBox)caixa.View.CurrentObject).Valor = Atual(w).NumProposta + "/" + Atual(w).AnoProposta;
+            caixa.GetController<DialogController>().AcceptAction.DoExecute();
+            string onde = " where anoproposta = " + Atual(w).AnoProposta + " and numproposta = " + Atual(w).NumProposta;
+            w.GetController<DeleteObjectsViewController>().DeleteAction.DoExecute();
+            Assert.Equal("0 0", Sql("select (select count(*) from proposta" + onde + ") || ' ' || (select count(*) from itemobj where numitemobj = " + linhaC.NumItemOBJ.NumItemOBJ + ")"));
         }
 
         [Fact]

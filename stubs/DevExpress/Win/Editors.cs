@@ -91,8 +91,9 @@ namespace DevExpress.ExpressApp.Win.Editors
             if (ValueRead != null) ValueRead(this, EventArgs.Empty);
         }
 
-        // A lookup's New: the New action of a list view of the member's class on a nested object space, in a frame of its own
-        // with the appearance rules (which may target "New"). What a New that was not accepted left there is dropped first.
+        // A lookup's New: the New action of the member's class's lookup list view on a nested object space, in a frame of its own
+        // with the application's controllers (appearance rules and the module's own may act on "New"). What a New that was not
+        // accepted left there is dropped first.
         public SingleChoiceAction LookupNewAction
         {
             get
@@ -100,8 +101,10 @@ namespace DevExpress.ExpressApp.Win.Editors
                 if (lookupFrame != null) return lookupFrame.GetController<NewObjectViewController>().NewObjectAction;
                 XafApplication app = View.Application;
                 IObjectSpace nested = View.ObjectSpace.CreateNestedObjectSpace();
-                lookupFrame = new Frame(app, TemplateContext.LookupWindow, app.CreateController<NewObjectViewController>(), app.CreateController<AppearanceController>());
-                lookupFrame.SetView(app.CreateListView(nested, MemberInfo.MemberType, false));
+                lookupFrame = app.CreateFrame(TemplateContext.LookupWindow);
+                string id = app.FindLookupListViewId(MemberInfo.MemberType) ?? app.FindListViewId(MemberInfo.MemberType);
+                lookupFrame.SetView(app.CreateListView(id, app.CreateCollectionSource(nested, MemberInfo.MemberType, id), false));
+                lookupFrame.View.CreateControls();
                 SingleChoiceAction action = lookupFrame.GetController<NewObjectViewController>().NewObjectAction;
                 action.Executing += (s, e) => nested.Rollback();
                 action.ExecuteCompleted += (s, e) =>

@@ -306,21 +306,28 @@ namespace DevExpress.ExpressApp.Win
         readonly SchedulerListEditor editor;
         readonly ListBox list = new ListBox { IntegralHeight = false };
         readonly DateTime from = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+        readonly IObjectSpace objectSpace;
         object shown;
         int count = -1;
+        // The object space committed, rolled back or read its objects again since the box was drawn: its events may have moved.
+        bool changed;
 
         public SchedulerRenderer(WinApplication app, ListView view)
         {
             editor = (SchedulerListEditor)view.Editor;
+            objectSpace = view.ObjectSpace;
+            if (objectSpace != null) { objectSpace.Committed += ObjectSpace_Changed; objectSpace.Rolledback += ObjectSpace_Changed; objectSpace.Reloaded += ObjectSpace_Changed; }
             list.DisplayMember = "Value";
             list.SelectedIndexChanged += (s, e) => { if (list.SelectedItem != null) editor.SelectAppointments(new[] { ((KeyValuePair<Appointment, string>)list.SelectedItem).Key }); };
             list.DoubleClick += (s, e) => WinUI.RunAction(app, () => editor.OnProcessSelectedItem());
             Sync();
         }
         public Control Control { get { return list; } }
+        void ObjectSpace_Changed(object sender, EventArgs e) { changed = true; }
         public void Sync()
         {
-            if (editor.List == shown && editor.List.Count == count) return;
+            if (editor.List == shown && editor.List.Count == count && !changed) return;
+            changed = false;
             shown = editor.List;
             count = editor.List.Count;
             SchedulerControl scheduler = editor.SchedulerControl;
@@ -330,7 +337,10 @@ namespace DevExpress.ExpressApp.Win
                 list.Items.Add(new KeyValuePair<Appointment, string>(a, a.Start.ToString("d") + "  " + scheduler.GetAppointmentText(a)));
             list.EndUpdate();
         }
-        public void Dispose() { }
+        public void Dispose()
+        {
+            if (objectSpace != null) { objectSpace.Committed -= ObjectSpace_Changed; objectSpace.Rolledback -= ObjectSpace_Changed; objectSpace.Reloaded -= ObjectSpace_Changed; }
+        }
     }
 
     // DetailView: one row per item (caption + editor), static texts as labels, list properties as nested frames.
@@ -461,8 +471,8 @@ namespace DevExpress.ExpressApp.Win
                     if (type != underlying) combo.Items.Add(new Item(null, ""));
                     foreach (object v in Enum.GetValues(underlying)) combo.Items.Add(new Item(v, CaptionHelper.GetDisplayText(v)));
                 }
-                // An editable lookup offers New for its class, beside the list.
-                if (lookup && editable && win != null && win.LookupNewAction.Active.ResultValue)
+                // An editable lookup offers New for its class, beside the list, where its lookup list view allows it.
+                if (lookup && editable && win != null && win.LookupNewAction.Available)
                 {
                     var strip = new ToolStrip { Dock = DockStyle.Right, GripStyle = ToolStripGripStyle.Hidden, AutoSize = true };
                     Toolbar.Fill(app, strip, new ActionBase[] { win.LookupNewAction });

@@ -67,6 +67,8 @@ namespace DevExpress.Xpo
         }
         protected void OnChanged(string propertyName) { if (loading == 0) OnChanged(propertyName, null, null); }
         internal void RaiseChanged(string propertyName, object oldValue, object newValue) { OnChanged(propertyName, oldValue, newValue); }
+        // Its values were read again (a rollback or refresh put them back): its Changed listeners hear of it, no property named.
+        internal void RaiseReloaded() { if (Changed != null) Changed(this, new ObjectChangeEventArgs(this, null, null, null)); }
 
         // Association ends follow a changed reference, then OnChanged runs (never while loading).
         void AfterSet(string propertyName, object oldValue, object newValue)

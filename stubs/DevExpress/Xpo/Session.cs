@@ -401,6 +401,8 @@ namespace DevExpress.Xpo
             try
             {
                 o.CallOnDeleting();
+                // Deleted from here on: its aggregated parts, deleted next, see it so.
+                o.isDeleted = true;
                 var ci = o.ClassInfo;
                 foreach (var m in ci.Members.Where(m => m.IsAggregated && !m.HasAttribute(typeof(NonPersistentAttribute))).ToList())
                 {
@@ -427,12 +429,12 @@ namespace DevExpress.Xpo
                 }
                 links.RemoveAll(l => l.Owner == o || l.Element == o);
                 toSave.Remove(o);
-                o.isDeleted = true;
                 DeleteVersion++;
                 if (o.isNew) { Untrack(o); o.isInvalidated = true; }
                 else toDelete.Add(o);
                 o.CallOnDeleted();
             }
+            catch { o.isDeleted = false; throw; }
             finally { o.isDeleting = false; }
             if (!InTransaction && !IsObjectsSaving) CommitCore();
         }
@@ -462,6 +464,10 @@ namespace DevExpress.Xpo
             toSave.Clear(); toDelete.Clear(); links.Clear();
             DeleteVersion++;
             foreach (var o in toReload) { ReloadObject(o); o.isModified = false; }
+            ResetLoadedCollections();
+        }
+        void ResetLoadedCollections()
+        {
             foreach (var set in byRoot.Values.ToList())
                 foreach (var o in set.ToList())
                     foreach (var c in o.collections.Values.ToList()) if (c.IsLoaded) c.Reset();
@@ -644,6 +650,7 @@ namespace DevExpress.Xpo
             o.loading++; loadingDepth++;
             try { ApplyRow(o, o.ClassInfo, rows[0], layer.Store); }
             finally { o.loading--; loadingDepth--; }
+            o.RaiseReloaded();
             return true;
         }
 
@@ -657,11 +664,13 @@ namespace DevExpress.Xpo
         public ICollection GetObjectsToDelete() { return GetObjectsToDelete(false); }
         public virtual ICollection GetObjectsToDelete(bool includeParent) { return toDelete.ToList(); }
 
-        // A refresh: every saved object held is read again from its row (one object per row stays); one whose row is gone is let go.
+        // A refresh: every saved object held is read again from its row (one object per row stays); one whose row is gone is let go,
+        // and the collections read since the rollback are read again without it.
         internal void ReloadHeldObjects()
         {
             foreach (var set in byRoot.Values.ToList())
                 foreach (var o in set.ToList()) if (!o.isNew && !ReloadObject(o)) { Untrack(o); o.isInvalidated = true; }
+            ResetLoadedCollections();
         }
 
         public void UpdateSchema(params Type[] types)
@@ -761,6 +770,7 @@ namespace DevExpress.Xpo
             if (!toParent.TryGetValue(o, out p) || p.isDeleted || p.isInvalidated) return false;
             o.loading++;
             try { CopyValues(p, o, FromParent); } finally { o.loading--; }
+            o.RaiseReloaded();
             return true;
         }
 
