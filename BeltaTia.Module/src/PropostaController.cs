@@ -450,6 +450,9 @@ Application.CreateDetailView(newObjectSpace, "Proposta_DetailView", true, newObj
                     {
                         uow.CommitTransaction();
                     }
+                    // The view's session reads again what the unit of work stored, such as the
+                    // current-item records that now point at the new version's lines.
+                    ObjectSpace.Refresh();
 
                     // The new object is looked up again in the view's session. The copy held by
                     // the unit of work belongs to a different session.

@@ -154,6 +154,10 @@ namespace BeltaTia.Tests
             Assert.True(os.GetObject(a1).UltimaVersao);
             Assert.Equal(a1.CodAnaliseCritica, os.GetObject(v2).CodPropostaAtual.CodAnaliseCritica.CodAnaliseCritica);
             Assert.Null(os.GetObject(v2).CodAnaliseCritica);
+            // Deleted from the list without being opened, a review takes its answers with it.
+            lista.Editor.SetSelection(lista.CollectionSource.List.Cast<AnaliseCritica>().Where(a => a.CodAnaliseCritica == a1.CodAnaliseCritica).ToList());
+            main.GetController<DeleteObjectsViewController>().DeleteAction.DoExecute();
+            Assert.Equal(0L, fixture.Scalar("select count(*) from analisecriticaresposta where codanalisecritica = " + a1.CodAnaliseCritica));
         }
 
         [Fact]

@@ -254,9 +254,11 @@ namespace BeltaTia.Tests
             w.View.ObjectSpace.Delete(linha1);
             Assert.False(linha2.NumItemOBJ.IsDeleted);
             w.View.ObjectSpace.Rollback();
-            w.View.ObjectSpace.Delete(linha2);
-            Assert.Same(linha1, linha1.NumItemOBJ.CodItemOBJ);
-            w.View.ObjectSpace.Rollback();
+            ItemOBJ outra2 = Atual(w).Itens[1].OBJs[0];
+            ItemOBJ outra1 = outra2.Session.FindObject<ItemOBJ>(CriteriaOperator.Parse("NumItemOBJ = ? and VersaoNumero = 1", outra2.NumItemOBJ));
+            w.View.ObjectSpace.Delete(outra2);
+            Salvar(w);
+            Assert.Equal(outra1.CodItemOBJ, Sql("select coditemobj from itemobjatual where numitemobj = " + outra2.NumItemOBJ.NumItemOBJ));
             Exec(w, "acFinalizaVersao", "acCriarContrato");
             ItemOBJ linhaC = Atual(w).Itens[0].OBJs[0];
             Assert.Same(linhaC, linhaC.NumItemOBJ.CodItemOBJContrato);

@@ -220,7 +220,7 @@ namespace DevExpress.Xpo
                 object raw;
                 if (!row.TryGetValue(store.Ident(m.MappingField), out raw)) continue;
                 if (m.IsDelayed) { o.delayed[m.Name] = new object[] { raw, null }; continue; }
-                object v = m.ReferenceType != null ? (raw == null ? null : GetObjectByKey(m.ReferenceType, raw)) : XpoStorage.FromStore(m.MemberType, raw);
+                object v = m.ReferenceType != null ? HeldOrLoaded(m.ReferenceType, raw) : XpoStorage.FromStore(m.MemberType, raw);
                 m.SetValue(o, v);
             }
         }
@@ -345,6 +345,12 @@ namespace DevExpress.Xpo
         #region queries
         public object GetObjectByKey(XPClassInfo classInfo, object id)
         {
+            var o = HeldOrLoaded(classInfo, id);
+            return o != null && !o.isDeleted ? o : null;
+        }
+        // The object of a key, held or read; a row being read names it so even while it is deleted (its aggregated parts are read then).
+        XPBaseObject HeldOrLoaded(XPClassInfo classInfo, object id)
+        {
             if (id == null) return null;
             var key = XpoStorage.NormalizeKey(classInfo, id);
             XPBaseObject o;
@@ -353,7 +359,7 @@ namespace DevExpress.Xpo
                 if (!XpoStorage.IsEmptyKey(key)) o = TrackedOf(classInfo.TableRoot).FirstOrDefault(x => x.isNew && Equals(XpoStorage.KeyOf(x), key));
                 if (o == null) o = LoadObjectByKey(classInfo, key);
             }
-            return o != null && !o.isDeleted && classInfo.ClassType.IsInstanceOfType(o) ? o : null;
+            return o != null && classInfo.ClassType.IsInstanceOfType(o) ? o : null;
         }
         public object GetObjectByKey(Type classType, object id) { return GetObjectByKey(GetClassInfo(classType), id); }
         public T GetObjectByKey<T>(object id) { return (T)GetObjectByKey(typeof(T), id); }

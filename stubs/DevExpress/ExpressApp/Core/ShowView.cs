@@ -60,7 +60,10 @@ namespace DevExpress.ExpressApp
             if (target == TargetWindow.Default || target == TargetWindow.Current)
             {
                 Window sourceWindow = source as Window;
-                if (source != null && sourceWindow == null && target == TargetWindow.Default) target = TargetWindow.NewWindow;
+                var nested = source as NestedFrame;
+                // A list inside a modal window opens its windows modal over it, else they would open behind it.
+                if (source != null && sourceWindow == null && target == TargetWindow.Default)
+                    target = nested != null && windows.Any(w => w.IsModal && w.View == nested.ViewItem.View) ? TargetWindow.NewModalWindow : TargetWindow.NewWindow;
                 else if (sourceWindow != null && sourceWindow.IsModal && target == TargetWindow.Default) target = TargetWindow.NewModalWindow;
                 else
                 {
